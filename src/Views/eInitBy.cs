@@ -1,0 +1,9 @@
+namespace TalnoTec.Views
+{
+    internal enum eInitBy
+    {
+        LaserActivate,
+        LaserChange,
+        VisibleChange
+    }
+}

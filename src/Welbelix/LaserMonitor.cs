@@ -1,0 +1,252 @@
+using Aurora.Api;
+using System.Collections.Generic;
+using TalnoTec.Lase;
+
+
+namespace TalnoTec.Welbelix
+{
+    /// <summary>
+    /// Builds the polling sequence for one laser. It asks the driver to refresh one parameter per
+    /// step, then loops back to the activation check.
+    /// </summary>
+    public class LaserMonitor
+    {
+        private static readonly Logger Log = new Logger("LaserMonitoring");
+
+        private const int SLEEP_TIME_MS = 50;
+
+        private const string INIT = "Init";
+
+        private const string CHECK_ACTIVE = "Check Activated";
+
+        private const string CHECK_LASER_STATUS = "Check Stutus";
+
+        private const string CHECK_LASER_FAULT_CODE = "Check Fault Code";
+        private const string CHECK_LASER_PUMP_LEVEL = "Check Pump Level";
+        private const string CHECK_LASER_FAULT_MSG = "Check Fault Msg";
+        private const string CHECK_LASER_WAVELENGTH = "Check WaveLength";
+        private const string CHECK_LASER_ENERGYLEVEL = "Check EnergyLevel";
+        private const string CHECK_LASER_TTEC1 = "Check TTEC1";
+        private const string CHECK_LASER_BURSTMODE = "Check BurstMode";
+        private const string CHECK_LASER_QSWADJ_DELAY = "Check QSWADJ Delay";
+        private const string CHECK_LASER_BURSTLENTH = "Check BurstLength";
+        private const string CHECK_LASER_SYNCMODE = "Check SyncMode";
+        private const string CHECK_LASER_SH1TEMP = "Check SH1 Temp";
+        private const string CHECK_LASER_ATTNTRANS = "Check AttnTrans";
+        private const string CHECK_LASER_REPRATE = "Check Repetition Rate";
+        private const string CHECK_LASER_SHOTCNT = "Check Shot Count";
+
+        /// <summary>
+        /// Static fields: building a second monitor replaces the device id used by every instance,
+        /// and Init then rebinds _laser.
+        /// </summary>
+        private static string DeviceId;
+
+        private static NL202Laser _laser;
+
+        public static SequenceBuilder Builder(string laserDeviceId)
+        {
+            DeviceId = laserDeviceId;
+
+            // The meaning of the constructor's three arguments is defined by SequenceBuilder.
+            var builder = new SequenceBuilder(1000, true, LogLevel.Info);
+
+            builder.AddAction(INIT, Init);
+
+            builder.AddDecision(CHECK_ACTIVE, CheckActive);
+            builder.AddDecision(CHECK_LASER_STATUS, CheckStatus);
+            builder.AddAction(CHECK_LASER_FAULT_CODE, CheckLaserFaultCode);
+            builder.AddAction(CHECK_LASER_PUMP_LEVEL, CheckLaserPumpLevel);
+            builder.AddAction(CHECK_LASER_FAULT_MSG, CheckLaserFaultMsg);
+            builder.AddAction(CHECK_LASER_WAVELENGTH, CheckLaserWaveLength);
+            builder.AddAction(CHECK_LASER_ENERGYLEVEL, CheckLaserEnergyLevel);
+            builder.AddAction(CHECK_LASER_TTEC1, CheckLaserTTEC1);
+            builder.AddAction(CHECK_LASER_BURSTMODE, CheckLaserBurstMode);
+            builder.AddAction(CHECK_LASER_QSWADJ_DELAY, CheckLaserQSWADJDelay);
+            builder.AddAction(CHECK_LASER_BURSTLENTH, CheckLaserBurstLength);
+            builder.AddAction(CHECK_LASER_SYNCMODE, CheckLaserSyncMode);
+            builder.AddAction(CHECK_LASER_SH1TEMP, CheckLaserSH1Temp);
+            builder.AddAction(CHECK_LASER_ATTNTRANS, CheckLaserAttnTrans);
+            builder.AddAction(CHECK_LASER_REPRATE, CheckLaserReprate);
+            builder.AddAction(CHECK_LASER_SHOTCNT, CheckLaserShotCnt);
+
+            // Init must run first, because every later step uses _laser, which only Init assigns.
+            builder.Flows(builder.Init > builder[INIT] > builder[CHECK_ACTIVE]);
+            builder.Flows(builder[CHECK_ACTIVE] > builder[CHECK_LASER_STATUS]);
+            // CheckActive either continues with the status check or ends the sequence, ending only
+            // once a stop has been requested.
+            builder.Flows(builder[CHECK_ACTIVE] > builder.Final);
+
+            // Laser State Error 일 때 체크하는 곳
+            builder.Flows(
+                builder[CHECK_LASER_STATUS] >
+                builder[CHECK_LASER_FAULT_CODE] >
+                builder[CHECK_LASER_FAULT_MSG] >
+                builder[CHECK_LASER_PUMP_LEVEL]
+                );
+
+            // Path taken when the state is not a fault state; the fault code and fault message are
+            // skipped.
+            builder.Flows(
+                builder[CHECK_LASER_STATUS] >
+                builder[CHECK_LASER_PUMP_LEVEL]
+                );
+            // Every path joins here, and the last step returns to CHECK_ACTIVE, so polling repeats
+            // until the sequence stops.
+            builder.Flows(
+                builder[CHECK_LASER_PUMP_LEVEL] >
+                builder[CHECK_LASER_WAVELENGTH] >
+                builder[CHECK_LASER_ENERGYLEVEL] >
+                builder[CHECK_LASER_TTEC1] >
+                builder[CHECK_LASER_BURSTMODE] >
+                builder[CHECK_LASER_QSWADJ_DELAY] >
+                builder[CHECK_LASER_BURSTLENTH] >
+                builder[CHECK_LASER_SYNCMODE] >
+                builder[CHECK_LASER_SH1TEMP] >
+                builder[CHECK_LASER_ATTNTRANS] >
+                builder[CHECK_LASER_REPRATE] >
+                builder[CHECK_LASER_SHOTCNT] >
+                builder[CHECK_ACTIVE]
+                );
+
+            builder.OnStopped(OnStopped);
+            builder.OnForceError(OnForceError);
+            return builder;
+        }
+
+        private static void OnForceError(SequenceContext arg1, string arg2)
+        {
+            return;
+        }
+
+        private static void OnStopped(SequenceContext obj)
+        {
+            return;
+        }
+
+        private static SequenceActionResult Init(SequenceContext context, string id, SequenceActionResult param)
+        {
+            _laser = context.Devices[DeviceId] as NL202Laser;
+            return SequenceAction.Ok();
+        }
+
+        /// <summary>
+        /// Blocks the sequence thread, checking every 50 ms, until the laser is activated or a stop
+        /// is requested. "#FINAL#" is taken here to be the final node's id.
+        /// </summary>
+        private static string CheckActive(SequenceContext context, string id, ICollection<string> branches, SequenceActionResult param)
+        {
+            while (!context.Stopped)
+            {
+                if (_laser.IsActivated == true)
+                {
+                    return CHECK_LASER_STATUS;
+                }
+                System.Threading.Thread.Sleep(SLEEP_TIME_MS);
+            }
+
+            return "#FINAL#";
+        }
+
+        /// <summary>
+        /// Refreshes STATE first, so GetState returns the fresh value. States 2 and 3 also read the
+        /// fault code and message.
+        /// </summary>
+        private static string CheckStatus(SequenceContext context, string id, ICollection<string> branches, SequenceActionResult param)
+        {
+            _laser.GetLaserParam((int)eLaserParamIndex.STATE);
+            var state = _laser.GetState();
+            if (state == 2 ||
+                state == 3)
+            {
+                return CHECK_LASER_FAULT_CODE;
+            }
+
+            return CHECK_LASER_PUMP_LEVEL;
+        }
+
+        private static SequenceActionResult CheckLaserFaultCode(SequenceContext context, string id, SequenceActionResult param)
+        {
+            _laser.GetLaserParam((int)eLaserParamIndex.FAULT_CODE);
+
+            return SequenceAction.Ok();
+        }
+        private static SequenceActionResult CheckLaserPumpLevel(SequenceContext context, string id, SequenceActionResult param)
+        {
+            _laser.GetLaserParam((int)eLaserParamIndex.PUMP_LEVEL);
+            return SequenceAction.Ok();
+        }
+
+        private static SequenceActionResult CheckLaserFaultMsg(SequenceContext context, string id, SequenceActionResult param)
+        {
+            _laser.GetLaserParam((int)eLaserParamIndex.FAULT_MSG);
+            return SequenceAction.Ok();
+        }
+
+        private static SequenceActionResult CheckLaserWaveLength(SequenceContext context, string id, SequenceActionResult param)
+        {
+            _laser.GetLaserParam((int)eLaserParamIndex.WAVELENGTH);
+            return SequenceAction.Ok();
+        }
+
+        private static SequenceActionResult CheckLaserEnergyLevel(SequenceContext context, string id, SequenceActionResult param)
+        {
+            _laser.GetLaserParam((int)eLaserParamIndex.ENERGYLEVEL);
+            return SequenceAction.Ok();
+        }
+
+        private static SequenceActionResult CheckLaserTTEC1(SequenceContext context, string id, SequenceActionResult param)
+        {
+            _laser.GetLaserParam((int)eLaserParamIndex.TTEC1);
+            return SequenceAction.Ok();
+        }
+
+        private static SequenceActionResult CheckLaserBurstMode(SequenceContext context, string id, SequenceActionResult param)
+        {
+            _laser.GetLaserParam((int)eLaserParamIndex.BURSTMODE);
+            return SequenceAction.Ok();
+        }
+
+        private static SequenceActionResult CheckLaserQSWADJDelay(SequenceContext context, string id, SequenceActionResult param)
+        {
+            _laser.GetLaserParam((int)eLaserParamIndex.QSWADJ_DELAY);
+            return SequenceAction.Ok();
+        }
+
+        private static SequenceActionResult CheckLaserBurstLength(SequenceContext context, string id, SequenceActionResult param)
+        {
+            _laser.GetLaserParam((int)eLaserParamIndex.BURSTLENTH);
+            return SequenceAction.Ok();
+        }
+
+        private static SequenceActionResult CheckLaserSyncMode(SequenceContext context, string id, SequenceActionResult param)
+        {
+            _laser.GetLaserParam((int)eLaserParamIndex.SYNCMODE);
+            return SequenceAction.Ok();
+        }
+
+        private static SequenceActionResult CheckLaserSH1Temp(SequenceContext context, string id, SequenceActionResult param)
+        {
+            _laser.GetLaserParam((int)eLaserParamIndex.SH1TEMP);
+            return SequenceAction.Ok();
+        }
+
+        private static SequenceActionResult CheckLaserAttnTrans(SequenceContext context, string id, SequenceActionResult param)
+        {
+            _laser.GetLaserParam((int)eLaserParamIndex.ATT_TRANS);
+            return SequenceAction.Ok();
+        }
+
+        private static SequenceActionResult CheckLaserReprate(SequenceContext context, string id, SequenceActionResult param)
+        {
+            _laser.GetLaserParam((int)eLaserParamIndex.REPETITION_RATE);
+            return SequenceAction.Ok();
+        }
+
+        private static SequenceActionResult CheckLaserShotCnt(SequenceContext context, string id, SequenceActionResult param)
+        {
+            _laser.GetLaserParam((int)eLaserParamIndex.SHOT_COUNTER);
+            return SequenceAction.Ok();
+        }
+    }
+}
