@@ -10,6 +10,6 @@ namespace TalnoTec
         bool SetControlSignal(bool laserEnable, bool pilotEnable, bool cwPulse);
         (bool laserEnable, bool pilotEnable, bool cwPulse) GetControlSignal();
         bool SetAnalogueSetPoint(ushort channel, ushort value);
-        (ushort Parameter1, ushort Parameter2) GetAnalogueSignal(ushort channel);
+        (ushort channel, ushort value) GetAnalogueSignal(ushort channel);
     }
 }

@@ -7,7 +7,7 @@ namespace TalnoTec
     public interface ILaserPulse
     {
         bool SetPulseWaveform(ushort index);     // NL1000 has only 1 waveform (index 0)
-        (ushort index, uint count) GetPulseWaveform();
+        (ushort selectedWaveform, uint totalWaveforms) GetPulseWaveform();
 
         bool SetPulseRate(uint prf);             // Hz
         uint GetPulseRate();

@@ -85,6 +85,25 @@ namespace TalnoTec
         Trumpf_IO,
     }
 
+    public enum eLaserErr
+    {
+        OK = 0,
+        COMMUNICATION_ERR = -17000,
+        LASER_SETTING_MISSED = -17001,
+    }
+
+    public enum NODETYPE : byte
+    {
+        SBYTE = 0,
+        FLOAT = 1,
+        STRING = 2,
+        UNS16 = 3,
+        UNS32 = 4,
+        UNS64 = 5,
+        BYTE = 6,
+        BOOL = 7,
+    }
+
     public enum eTruFiberType
     {
         TruFiberP,

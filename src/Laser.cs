@@ -1,9 +1,6 @@
 using Aurora;
 using Aurora.Api;
 using Aurora.Api.Devices;
-using Aurora.Api.Interfaces;
-using Aurora.Memory;
-using TalnoTec.Properties;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -480,11 +477,11 @@ namespace TalnoTec
                     break;
 
                 case eLaserType.TrueDiskLaser: //Trumpf
-                    _Laser = new LaserTrueDisk(DeviceId, IsSimul);
+                    _Laser = new LaserTrueDisk(DeviceId, IsSimul, SocketProtocol.NonStop);
                     break;
 
                 case eLaserType.TruFiber: //Trumpf TruFiber
-                    _Laser = new LaserTruFiber(DeviceId, IsSimul, Config.Opcua_Slot_No);
+                    _Laser = new LaserTruFiber(DeviceId, IsSimul, Config.Opcua_Slot_No, SocketProtocol.NonStop);
                     break;
 
                 case eLaserType.TruPulse:

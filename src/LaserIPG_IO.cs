@@ -12,7 +12,7 @@ namespace TalnoTec
     /// every I/O helper reports success without touching hardware and every status read returns
     /// false.
     /// </summary>
-    class LaserIPG_IO : Aurora.Api.ILaser
+    class LaserIPG_IO : ILaser
     {
         bool _IsSimul = false;
         int _Status = 0;

@@ -12,7 +12,7 @@ namespace TalnoTec
     /// Drives the laser over the serial ASCII protocol inherited from SerialConn. Commands are
     /// formatted "$code;value\r", and replies are parsed as "code;payload".
     /// </summary>
-    class LaserIPG_YLPN : SerialConn, Aurora.Api.ILaser
+    class LaserIPG_YLPN : SerialConn, ILaser
     {
         bool _IsSimul = false;
         int _Status = 0;

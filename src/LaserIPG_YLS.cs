@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Controls;
 using Aurora.Api.Devices;
-using Aurora.Api.Common;
 
 namespace TalnoTec
 {

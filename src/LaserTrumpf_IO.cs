@@ -189,7 +189,7 @@ namespace TalnoTec
             {
                 // Needs the WPF application and the device manager, so this path works only inside
                 // the running application.
-                LaserConfig conf = (LaserConfig)(Aurora.ApplicationExt.AuroraEnv(App.Current).DeviceManager.GetDeviceConfig(_deviceId));
+                LaserConfig conf = (LaserConfig)(Aurora.ApplicationExt.AuroraEnv(System.Windows.Application.Current).DeviceManager.GetDeviceConfig(_deviceId));
                 PROG_No = conf.Program_No;
             }
 

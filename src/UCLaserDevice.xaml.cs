@@ -9,7 +9,6 @@ using Aurora.Api.Manager;
 using Aurora.View;
 
 
-using Aurora.Api.ViewModels;
 using Aurora.Api.Devices;
 
 namespace TalnoTec

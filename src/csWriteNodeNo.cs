@@ -41,5 +41,39 @@ namespace TalnoTec
         public const int IW18 = 29;
         public const int IW19 = 30;
         public const int IW20 = 31;
+
+        // The names the TruFiber driver uses for the same nodes.
+        public const int INPUT_BIT_WORD0_EXTACTIV = EXT_ACTIVATION;
+        public const int INPUT_BIT_WORD0_RESET = LASER_RESET;
+        public const int INPUT_BIT_WORD0_LASERON = LASER_ON;
+        public const int INPUT_BIT_WORD0_PROGSTOP = PROG_STOP;
+        public const int INPUT_BIT_WORD0_PSTARTDYN = PSTART_DYN;
+        public const int INPUT_BIT_WORD0_REQUEST_LASER = REQUEST_LASER;
+        public const int INPUT_BIT_WORD0_PSTARTSTATICAL = PSTART_STATICAL;
+        public const int INPUT_BIT_WORD0_INQUIRY_1 = INQUIRY_1;
+        public const int INPUT_BIT_WORD0_INQUIRY_2 = INQUIRY_2;
+        public const int INPUT_BIT_WORD0_PILOT_LASER_ON = PILOT_LASER_ON;
+        public const int INPUT_BIT_WORD0_FAULT_EXT = FAULT_EXT;
+        public const int INPUT_BIT_WORD0_LOCK_OPERATING_PANEL = LOCK_OPERATING_PANEL;
+        public const int INPUT_WORD1_PROGRAM_NO = PROGRAM_NO;
+        public const int INPUT_WORD1_LIGHTPATH_NO = LIGHT_PATH_NO;
+        public const int INPUT_WORD3 = IW03;
+        public const int INPUT_WORD4 = IW04;
+        public const int INPUT_WORD5 = IW05;
+        public const int INPUT_WORD6 = IW06;
+        public const int INPUT_WORD7 = IW07;
+        public const int INPUT_WORD8 = IW08;
+        public const int INPUT_WORD9 = IW09;
+        public const int INPUT_WORD10 = IW10;
+        public const int INPUT_WORD11 = IW11;
+        public const int INPUT_WORD12 = IW12;
+        public const int INPUT_WORD13 = IW13;
+        public const int INPUT_WORD14 = IW14;
+        public const int INPUT_WORD15 = IW15;
+        public const int INPUT_WORD16 = IW16;
+        public const int INPUT_WORD17 = IW17;
+        public const int INPUT_WORD18 = IW18;
+        public const int INPUT_WORD19 = IW19;
+        public const int INPUT_WORD20 = IW20;
     }
 }

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Opc.Ua;
 
 using System.Diagnostics;
 using System.IO.Ports;

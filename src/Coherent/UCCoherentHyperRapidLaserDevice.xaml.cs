@@ -1,6 +1,5 @@
 using AuroraIO;
 using TalnoTec;
-using TalnoTec.Fianium;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,5 +1,4 @@
 using Aurora.Api.Control;
-using Aurora.Api.Enum;
 using TalnoTec.Coherent;
 using MahApps.Metro.Controls;
 using MathNet.Numerics.RootFinding;

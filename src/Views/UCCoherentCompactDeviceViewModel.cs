@@ -12,9 +12,8 @@ namespace TalnoTec.Views
 
         public UCCoherentCompactDeviceViewModel(IAuroraEnvironment aurora, string deviceId) {
             CompactControl = new UCLaserCompactControlViewModel(aurora, deviceId);
-            // The cast to IDeviceEntry throws if it does not fit. An entry that is not a
-            // LaserCompact gives CompactInfo a null.
-            CompactInfo = new UCLaserCompactInfoViewModel(((IDeviceEntry)aurora.DeviceManager)[deviceId] as LaserCompact);
+            // An entry that is not a LaserCompact gives CompactInfo a null.
+            CompactInfo = new UCLaserCompactInfoViewModel(aurora.DeviceManager[deviceId] as LaserCompact);
         }
     }
 }

@@ -109,6 +109,13 @@ namespace TalnoTec.Views
             IsSelected = false;
         }
 
+        public string Name { get; }
+
+        public CalibRadioButton(string id, string name, LaserCompact laser, AuroraPowerMeter.PowerMeter powerMeter) : this(id) {
+            Name = name;
+            _laser = laser ?? _laser;
+        }
+
     }
 
     public struct stPowerModelEnable

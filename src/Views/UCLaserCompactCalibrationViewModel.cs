@@ -397,7 +397,7 @@ namespace TalnoTec.Views {
         #endregion
 
         public UCLaserCompactCalibrationViewModel() {
-            _aurora = Global.Aurora;
+            _aurora = System.Windows.Application.Current.AuroraEnv();
 
             // Both subscriptions read _laser and _pm30 only when a message arrives, so those
             // fields must be set before the first event.
@@ -442,50 +442,46 @@ namespace TalnoTec.Views {
                 new ScatterSeries<ObservablePoint> {
                     Name = "Current Training",
                     Values = observableValuesCurrent,
-                    YToolTipLabelFormatter = (chartPoint) => $"X: {chartPoint.SecondaryValue}, Y: {chartPoint.PrimaryValue:F3}",
+                    YToolTipLabelFormatter = (chartPoint) => $"X: {chartPoint.Coordinate.SecondaryValue}, Y: {chartPoint.Coordinate.PrimaryValue:F3}",
                     GeometrySize = 15,
                     Stroke = new SolidColorPaint(SKColors.Red, 4),
-                    GeometryStroke = null,
                 });
             Series.Add(
                 new ScatterSeries<ObservablePoint> {
                     Name = "New Training",
                     Values = observableValuesNew,
-                    YToolTipLabelFormatter = (chartPoint) => $"X: {chartPoint.SecondaryValue}, Y: {chartPoint.PrimaryValue:F3}",
+                    YToolTipLabelFormatter = (chartPoint) => $"X: {chartPoint.Coordinate.SecondaryValue}, Y: {chartPoint.Coordinate.PrimaryValue:F3}",
                     GeometrySize = 15,
                     Stroke = new SolidColorPaint(SKColors.Blue, 4),
-                    GeometryStroke = null,
                 });
 
             Series.Add(
                 new ScatterSeries<ObservablePoint> {
                     Name = "Train Data (Processed)",
                     Values = observableValuesPreProcessing,
-                    YToolTipLabelFormatter = (chartPoint) => $"X: {chartPoint.SecondaryValue}, Y: {chartPoint.PrimaryValue:F3}",
+                    YToolTipLabelFormatter = (chartPoint) => $"X: {chartPoint.Coordinate.SecondaryValue}, Y: {chartPoint.Coordinate.PrimaryValue:F3}",
                     GeometrySize = 15,
                     Stroke = new SolidColorPaint(SKColors.Blue, 4),
-                    GeometryStroke = new SolidColorPaint(SKColors.Green, 4),
-                    GeometryFill = new SolidColorPaint(SKColors.Green),
+                    Fill = new SolidColorPaint(SKColors.Green),
                 });
 
             Series.Add(
                 new ScatterSeries<ObservablePoint> {
                     Name = "Estimated Model",
                     Values = observableValuesEstimatedModel,
-                    YToolTipLabelFormatter = (chartPoint) => $"X: {chartPoint.SecondaryValue}, Y: {chartPoint.PrimaryValue:F3}",
+                    YToolTipLabelFormatter = (chartPoint) => $"X: {chartPoint.Coordinate.SecondaryValue}, Y: {chartPoint.Coordinate.PrimaryValue:F3}",
                     GeometrySize = 5,
                     Stroke = new SolidColorPaint(SKColors.Black, 2),
-                    GeometryStroke = new SolidColorPaint(SKColors.Pink, 2),
-                    GeometryFill = new SolidColorPaint(SKColors.Pink),
+                    Fill = new SolidColorPaint(SKColors.Pink),
                 });
             for (var i = 0; i < Series.Count; i++) {
                 Series[i].IsVisible = false;
             }
             PlotList = new List<PlotCheckBox> {
-                new PlotCheckBox {Id = 0, Name = "Current", AxisX = "Power[%]", AxisY = "Power[W]", IsSelected = false},
-                new PlotCheckBox {Id = 1, Name = "New", AxisX = "Power[%]", AxisY = "Power[W]", IsSelected = false},
-                new PlotCheckBox {Id = 2, Name = "Train Data (Processed)", AxisX = "Power[%]", AxisY = "Power[W]", IsSelected = false},
-                new PlotCheckBox {Id = 3, Name = "Estimated Model", AxisX = "Power[%]", AxisY = "Power[W]", IsSelected = false },
+                new PlotCheckBox(0, "Current", Series[0]) { IsSelected = false },
+                new PlotCheckBox(1, "New", Series[1]) { IsSelected = false },
+                new PlotCheckBox(2, "Train Data (Processed)", Series[2]) { IsSelected = false },
+                new PlotCheckBox(3, "Estimated Model", Series[3]) { IsSelected = false },
             };
 
             CalibModelList = new List<CalibRadioButton> {
@@ -552,24 +548,24 @@ namespace TalnoTec.Views {
 
             _swTest = new Stopwatch();
 
-            CMD_VisibleChanged = new RelayCommand(VisibleChanged);
+            CMD_VisibleChanged = new DelegateCommand(VisibleChanged);
 
-            CMD_CopyFromCurernt2New = new RelayCommand(CopyFromCurrent2New);
-            CMD_PowerMeterSetZero = new RelayCommand(PowerMeterSetZero);
+            CMD_CopyFromCurernt2New = new DelegateCommand(CopyFromCurrent2New);
+            CMD_PowerMeterSetZero = new DelegateCommand(PowerMeterSetZero);
 
-            CMD_LaserTargetPowerSet = new RelayCommand(LaserTargetPowerSet);
-            CMD_LaserTargetPowerWattSet = new RelayCommand(LaserTargetPowerWattSet);
-            CMD_LaserPowerMeasureStart = new RelayCommand(LaserPowerMeasureStart);
-            CMD_LaserPowerMeasureStop = new RelayCommand(LaserPowerMeasureStop);
+            CMD_LaserTargetPowerSet = new DelegateCommand(LaserTargetPowerSet);
+            CMD_LaserTargetPowerWattSet = new DelegateCommand(LaserTargetPowerWattSet);
+            CMD_LaserPowerMeasureStart = new DelegateCommand(LaserPowerMeasureStart);
+            CMD_LaserPowerMeasureStop = new DelegateCommand(LaserPowerMeasureStop);
 
-            CMD_AxesSwitch = new RelayCommand(PlotAxesSwitch);
-            CMD_PlotZoomReset = new RelayCommand(PlotZoomReset);
+            CMD_AxesSwitch = new DelegateCommand(PlotAxesSwitch);
+            CMD_PlotZoomReset = new DelegateCommand(PlotZoomReset);
 
-            CMD_SetROI = new RelayCommand(SetROI);
-            CMD_SolveModel = new RelayCommand(SolveModel);
+            CMD_SetROI = new DelegateCommand(SetROI);
+            CMD_SolveModel = new DelegateCommand(SolveModel);
 
-            CMD_SaveApply = new RelayCommand(SaveApply);
-            CMD_SaveAsCSV = new RelayCommand(SaveAsCSV);
+            CMD_SaveApply = new DelegateCommand(SaveApply);
+            CMD_SaveAsCSV = new DelegateCommand(SaveAsCSV);
         }
 
         /// <summary>

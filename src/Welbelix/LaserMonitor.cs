@@ -1,6 +1,5 @@
 using Aurora.Api;
 using System.Collections.Generic;
-using TalnoTec.Lase;
 
 
 namespace TalnoTec.Welbelix

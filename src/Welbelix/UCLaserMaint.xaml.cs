@@ -1,4 +1,3 @@
-using TalnoTec.Common;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,6 +1,6 @@
 using Aurora.Api.Manager;
 using Aurora.View;
-using LaserDeviceNL202;
+using static TalnoTec.Welbelix.LaserDeviceNL202;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
