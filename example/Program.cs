@@ -1,0 +1,48 @@
+// The start: does the host's part for one device of the plug-in, as the machine-control program would. It builds the
+// host's environment, creates the device named on the command line with its config read from a JSON file, registers
+// and activates it, drives it once, prints what comes back, and deactivates it.
+//   dotnet run --project example -- DEVICE CONFIG.json
+using System;
+using System.IO;
+using Aurora;
+using Aurora.Api;
+using Aurora.Api.Manager;
+using Newtonsoft.Json;
+
+namespace Example
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            if (args.Length < 2)
+            {
+                Console.Error.WriteLine("usage: Example DEVICE CONFIG.json");
+                return 2;
+            }
+            var env = new AuroraEnvironment();
+            var manager = (DeviceManager)env.DeviceManager;
+            string json = File.ReadAllText(args[1]);
+            T Config<T>() => JsonConvert.DeserializeObject<T>(json, DeviceManager.JsonSettings);
+
+            Device device;
+            IDeviceConfig config;
+            Action drive;
+            switch (args[0])
+            {
+                default:
+                    Console.Error.WriteLine("unknown device: " + args[0]);
+                    return 2;
+            }
+
+            manager.Add(device, config);
+            int ret = device.Activate();
+            Console.WriteLine($"activate {args[0]}: {ret}");
+            if (ret != 0) return 1;
+            drive();
+            device.Deactivate();
+            Console.WriteLine("deactivated");
+            return 0;
+        }
+    }
+}
