@@ -21,6 +21,8 @@ namespace TalnoTec
         public UCLaserDevice()
         {
             this.InitializeComponent();
+            // The host sets the DataContext (a UCLaserDeviceViewModel); visibility starts and stops its timer.
+            IsVisibleChanged += (s, e) => (DataContext as UCLaserDeviceViewModel)?.CMD_VisibleChanged.Execute(e.NewValue);
         }
     }
 
@@ -158,7 +160,23 @@ namespace TalnoTec
             {
                 try
                 {
-
+                    bInitComm = laser.GetInitCommunication();
+                    bEmission = laser.GetEmissionStatus();
+                    bPilotLaser = laser.GetPilotLaserStatus();
+                    bLaserReady = laser.GetLaserReady();
+                    bLaserWarning = laser.GetWariningStatus();
+                    bLaserError = laser.GetLaserError();
+                    bStartLaser = laser.GetStartLaserSetBitStatus();
+                    bLaserOn = laser.GetLaserStartSetBitStatus();
+                    bPilotLaserOn = laser.GetPilotLaserSetBitStatus();
+                    bResetLaserOn = laser.GetLaserResetSetBitStatus();
+                    string mode = laser.GetControlMode();
+                    bGetModeLocal = mode == "LOCAL";
+                    bGetModeRemote = mode == "REMOTE";
+                    bSetModeRemote = laser.GetControlModeSetStatus();
+                    bSetModeLocal = !bSetModeRemote;
+                    strPowerCenter = laser.GetPowerCenter();
+                    strPowerRing = laser.GetPowerRing();
                 }
                 catch (Exception ex)
                 {

@@ -252,9 +252,9 @@ namespace TalnoTec.Trupulse.Views
                 {
                     try
                     {
-                        // The rate, burst length and duty factor are each narrowed to ushort
-                        // before sending. Values outside 0..65535 wrap rather than fail.
-                        _laserCore.SetPulseRate((ushort)_PulseRate);
+                        // The rate and burst length are sent as 32-bit values; the duty factor
+                        // is narrowed to ushort before sending.
+                        _laserCore.SetPulseRate((uint)_PulseRate);
                         Log($"Applied: PulseRate={_PulseRate} ");
                     }
                     catch (Exception ex) { Log($"Apply PulseRate error: {ex.Message}"); }
@@ -270,7 +270,7 @@ namespace TalnoTec.Trupulse.Views
                 {
                     try
                     {
-                        _laserCore.SetPulseBurstLength((ushort)_PulseBurstLength);
+                        _laserCore.SetPulseBurstLength((uint)_PulseBurstLength);
                         Log($"Applied: _PulseBurstLength={_PulseBurstLength} ");
                     }
                     catch (Exception ex) { Log($"Apply _PulseBurstLength error: {ex.Message}"); }
