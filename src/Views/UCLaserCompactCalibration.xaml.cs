@@ -7,6 +7,7 @@ namespace TalnoTec.Views
     {
         public UCLaserCompactCalibration() {
             InitializeComponent();
+            IsVisibleChanged += (s, e) => (DataContext as UCLaserCompactCalibrationViewModel)?.CMD_VisibleChanged.Execute(e.NewValue);
         }
 
         private void SelectionItemChanged(object sender, SelectionChangedEventArgs e) {

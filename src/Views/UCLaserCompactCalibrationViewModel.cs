@@ -87,6 +87,7 @@ namespace TalnoTec.Views {
         }
 
         private List<string> laserIDs = new List<string> { "LASER1", "LASER2" };
+        private const string powerMeterID = "PM30";
         private bool _isLaser1;
         /// <summary>
         /// Picks LASER2 when true and LASER1 when false. The monitor timer is paused around the
@@ -245,10 +246,8 @@ namespace TalnoTec.Views {
             set {
                 IsModelSolved = false;
                 if (_isTwoSegment != value) {
-                    // The check runs before the field changes, so it sees the old segment mode. It
-                    // therefore evaluates the mode being switched away from.
-                    CheckTwoSegmentIsValid();
                     SetProperty(ref _isTwoSegment, value);
+                    CheckTwoSegmentIsValid();
                 }
             }
         }
@@ -398,6 +397,8 @@ namespace TalnoTec.Views {
 
         public UCLaserCompactCalibrationViewModel() {
             _aurora = System.Windows.Application.Current.AuroraEnv();
+            _laser = _aurora.DeviceManager.GetDevice(laserIDs[0]) as LaserCompact;
+            _pm30 = _aurora.DeviceManager.GetDevice(powerMeterID) as PowerMeter;
 
             // Both subscriptions read _laser and _pm30 only when a message arrives, so those
             // fields must be set before the first event.
@@ -957,16 +958,16 @@ namespace TalnoTec.Views {
                     Calib.IsSelected = true;
                     switch (Calib.Id) {
                         case "LUT":
+                            CalibModelList[0].IsEnabledRadio = false;
                             CalibModelList[1].IsEnabledRadio = false;
-                            CalibModelList[2].IsEnabledRadio = false;
                             break;
                         case "Lin1Seg":
-                            CalibModelList[0].IsEnabledRadio = true;
-                            CalibModelList[2].IsEnabledRadio = false;
+                            CalibModelList[2].IsEnabledRadio = true;
+                            CalibModelList[1].IsEnabledRadio = false;
                             break;
                         case "Lin2Seg":
-                            CalibModelList[0].IsEnabledRadio = true;
-                            CalibModelList[1].IsEnabledRadio = false;
+                            CalibModelList[2].IsEnabledRadio = true;
+                            CalibModelList[0].IsEnabledRadio = false;
                             break;
                     }
                     break;

@@ -13,6 +13,8 @@ namespace TalnoTec.Views
         public UCLaserCompactControl()
         {
             InitializeComponent();
+            // The DataContext comes from the host or the device panel; visibility starts and stops its timer.
+            IsVisibleChanged += (s, e) => (DataContext as UCLaserCompactControlViewModel)?.CMD_VisibleChanged.Execute(e.NewValue);
         }
     }
 }

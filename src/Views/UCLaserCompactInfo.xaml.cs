@@ -16,6 +16,8 @@ namespace TalnoTec.Views
         public UCLaserCompactInfo()
         {
             InitializeComponent();
+            // The DataContext comes from the host or the device panel; visibility starts and stops its timer.
+            IsVisibleChanged += (s, e) => (DataContext as UCLaserCompactInfoViewModel)?.CMD_VisibleChanged.Execute(e.NewValue);
         }
     }
 

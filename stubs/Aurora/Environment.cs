@@ -42,8 +42,9 @@ namespace Aurora
     {
         public static IAuroraEnvironment AuroraEnv(this Application app) => AuroraEnvironment.Current;
 
-        /// <summary>The host's localized text for a key; this stand-in has no string tables, so the fallback.</summary>
-        public static string FindStrToken(this Application app, string key, bool useFallback, string fallback) => useFallback ? fallback : key;
+        /// <summary>The host's localized text for a key; this stand-in has no string tables, so every key is missing and
+        /// the key itself (or, when useKey is false, the fallback) is returned.</summary>
+        public static string FindStrToken(this Application app, string key, bool useKey, string fallback) => useKey ? key : fallback;
     }
 
     /// <summary>The host's event bus.</summary>
