@@ -30,6 +30,21 @@ namespace Example
             Action drive;
             switch (args[0])
             {
+                case "LaserSatsumaDisplay":
+                    var satsuma = new TalnoTec.Amplitude.LaserSatsumaDisplay(false) { DeviceId = "Satsuma" };
+                    var satsumaConfig = Config<TalnoTec.Amplitude.LaserSatsumaConfig>();
+                    device = satsuma;
+                    config = satsumaConfig;
+                    drive = () =>
+                    {
+                        satsuma.SetPulsePickerFrequency(2500);
+                        satsuma.SetGate(TalnoTec.Amplitude.eLaserGate.INTERNAL);
+                        System.Threading.Thread.Sleep(3 * satsumaConfig.ScanIntervalMS + 200);
+                        Console.WriteLine($"oscillator ready {satsuma.DiscreteInputs[0]}, key {satsuma.DiscreteInputs[2]}, " +
+                            $"gate coil {satsuma.GetGate()}, pulse picker set {satsuma.GetPulsePickerFrequency()} " +
+                            $"read {satsuma.InputRegisteres[10]}, comm error {satsuma.IsCommError}");
+                    };
+                    break;
                 default:
                     Console.Error.WriteLine("unknown device: " + args[0]);
                     return 2;

@@ -36,6 +36,7 @@ namespace AuroraDeviceCommon
                 _client = client;
                 _stream = client.GetStream();
                 _unit = conn.Slave;
+                IsActivated = true; // connected: a scan loop started by the subclass's DoActivate already sees it
                 return 0;
             }
             catch (Exception)

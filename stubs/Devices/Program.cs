@@ -13,6 +13,11 @@ namespace Devices
             IDisposable fake;
             switch (name)
             {
+                case "satsuma":
+                    var satsuma = new Satsuma(args.Length > 1 ? int.Parse(args[1]) : 0);
+                    Console.WriteLine("127.0.0.1:" + satsuma.Port);
+                    fake = satsuma;
+                    break;
                 default:
                     Console.Error.WriteLine("usage: Devices NAME [ARGS]; NAME is one of the fakes in stubs/Devices");
                     return 2;
