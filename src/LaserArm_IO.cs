@@ -81,14 +81,13 @@ namespace TalnoTec
             // thread nor the unit is touched.
             if (_IO._iOUnit.IsConnected())
             {
+                _IO._iOUnit.Close();
                 if (m_threadUpdateLaserStatus != null)
                 {
-                    // The polling loop exits by itself once the unit reports disconnected, so the
-                    // join usually times out first and Abort then ends the thread.
-                    m_threadUpdateLaserStatus.Join(500);
-                    m_threadUpdateLaserStatus.Abort();
+                    // The polling loop exits by itself once the unit reports disconnected, so
+                    // closing the unit first ends it within one 300 ms pass.
+                    m_threadUpdateLaserStatus.Join();
                 }
-                _IO._iOUnit.Close();
             }
         }
         /// <summary>

@@ -75,15 +75,13 @@ namespace TalnoTec
             // the poller is left alone.
             if (_IO._iOUnit.IsConnected() == true)
             {
+                // Closes the shared I/O unit itself, so other users of the same board lose it too.
+                // The poller's loop ends on the closed unit within one 300 ms pass.
+                _IO._iOUnit.Close();
                 if (m_threadUpdateLaserStatus != null)
                 {
-                    // Gives the poller up to 500 ms to leave its 300 ms sleep and finish a pass
-                    // before it is aborted.
-                    m_threadUpdateLaserStatus.Join(500);
-                    m_threadUpdateLaserStatus.Abort();
+                    m_threadUpdateLaserStatus.Join();
                 }
-                // Closes the shared I/O unit itself, so other users of the same board lose it too.
-                _IO._iOUnit.Close();
             }
         }
 
@@ -108,10 +106,9 @@ namespace TalnoTec
             Thread.Sleep(500);
             bool bVal = false;
             // After start, the LASER_PRT input must read true. If it reads false or the read
-            // fails, the whole sequence is rolled back. A false input with a successful read still
-            // returns 0.
-            res = GetLaserDIStatus(IOModuleInfo.eADIAddress.LASER_PRT, out bVal) ? 0 : -4000000;
-            if (res != 0 || bVal == false)
+            // fails, the whole sequence is rolled back and -4000000 is returned.
+            res = GetLaserDIStatus(IOModuleInfo.eADIAddress.LASER_PRT, out bVal) && bVal ? 0 : -4000000;
+            if (res != 0)
                 LaserOff();
 
             return res;

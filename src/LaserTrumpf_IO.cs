@@ -79,14 +79,13 @@ namespace TalnoTec
             }
             if (_IO._iOUnit.IsConnected())
             {
+                _IO._iOUnit.Close();
                 if (m_threadUpdateLaserStatus != null)
                 {
-                    // The polling loop only ends on disconnect, so the join usually times out and
-                    // Abort ends it.
-                    m_threadUpdateLaserStatus.Join(500);
-                    m_threadUpdateLaserStatus.Abort();
+                    // The polling loop only ends on disconnect, so the unit is closed first and
+                    // the loop then ends within one 300 ms pass.
+                    m_threadUpdateLaserStatus.Join();
                 }
-                _IO._iOUnit.Close();
             }
         }
         /// <summary>
