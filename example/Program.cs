@@ -30,6 +30,22 @@ namespace Example
             Action drive;
             switch (args[0])
             {
+                case "HyperRapidLaser":
+                {
+                    var laser = new TalnoTec.Coherent.HyperRapidLaser("HYPERRAPID1", 1, false);
+                    device = laser;
+                    config = Config<TalnoTec.Coherent.HyperRapidLaser.Config>();
+                    drive = () =>
+                    {
+                        Console.WriteLine($"start: {laser.SetLaserOn(true)}, state {laser.GetLaserState()}");
+                        laser.UpdateMonitoringValue();
+                        Console.WriteLine($"on {laser.IsLaserOn()}, key switch {laser.IsKeySwitchOn()}, head hours {laser.GetHeadOperatingHours()}");
+                        Console.WriteLine($"shutter open: {laser.SetInternalShutterOpen(true)} -> {laser.IsInternalShutterOpened()}");
+                        Console.WriteLine($"power 42.5 %: {laser.SetOutputAomPercentage(42.5)} -> {laser.GetOutputAomPercentage()}");
+                        Console.WriteLine($"stop: {laser.SetLaserOn(false)}, state {laser.GetLaserState()}");
+                    };
+                    break;
+                }
                 default:
                     Console.Error.WriteLine("unknown device: " + args[0]);
                     return 2;

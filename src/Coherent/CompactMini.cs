@@ -294,6 +294,7 @@ namespace TalnoTec.Coherent
                     // around the number. An empty reply always counts as a mismatch.
                     if ((SN.Length > 0) && (SN.Contains(_rawConfig.SerialNumber)))
                     {
+                        m_Register.m_stStatus_Regster.SerialNumber = _rawConfig.SerialNumber;
                         bInitRes = LaserInit();
                     }
                     else

@@ -165,6 +165,7 @@ namespace TalnoTec.Coherent
 
 
             HyperRapidLaser laser = (_Device as HyperRapidLaser);
+            laser.UpdateMonitoringValue();
             IsConnection = _Device.IsActivated;
             if (IsConnection == true) LaserConnect = "Connected";
             else LaserConnect = "Disconnected";

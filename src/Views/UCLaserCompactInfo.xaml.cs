@@ -179,6 +179,7 @@ namespace TalnoTec.Views
             IsActivated = _laser.IsActivated;
             if (IsActivated)
             {
+                _laser.Update();
                 #region Laser Status
                 var stStatusReg = _laser.GetLaserStatusInfo();
 

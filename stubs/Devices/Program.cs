@@ -13,6 +13,16 @@ namespace Devices
             IDisposable fake;
             switch (name)
             {
+                case "compact":
+                    var compact = new CompactFake(args.Length > 1 ? args[1] : "CM-0001");
+                    Console.WriteLine(compact.SlavePath);
+                    fake = compact;
+                    break;
+                case "hyperrapid":
+                    var hyperRapid = new HyperRapidFake();
+                    Console.WriteLine(hyperRapid.SlavePath);
+                    fake = hyperRapid;
+                    break;
                 default:
                     Console.Error.WriteLine("usage: Devices NAME [ARGS]; NAME is one of the fakes in stubs/Devices");
                     return 2;
