@@ -30,6 +30,45 @@ namespace Example
             Action drive;
             switch (args[0])
             {
+                case "Laser":
+                {
+                    // Laser.DoActivate names WPF's Application (for the IO-board types): it fails on Linux for every type.
+                    if (!OperatingSystem.IsWindows())
+                    {
+                        Console.WriteLine("Laser cannot activate on Linux: its DoActivate names WPF's Application");
+                        return 1;
+                    }
+                    var laser = new TalnoTec.Laser("Laser", false);
+                    device = laser;
+                    config = Config<TalnoTec.LaserConfig>();
+                    drive = () =>
+                    {
+                        Console.WriteLine($"laser on: {laser.LaserOn()}");
+                        Console.WriteLine($"status: emission {laser.GetEmissionStatus()}, ready {laser.GetLaserReady()}, error {laser.GetLaserError()}, warning {laser.GetWariningStatus()}, power {laser.GetPowerCenter()}");
+                        Console.WriteLine($"laser off: {laser.LaserOff()}, emission {laser.GetEmissionStatus()}");
+                    };
+                    break;
+                }
+                case "LaserCompact":
+                    Console.WriteLine("LaserCompact cannot activate on Linux: its DoActivate names WPF's Application");
+                    return 1;
+                case "LaserRapidLX":
+                {
+                    var rapidLX = new TalnoTec.Coherent.LaserRapidLX("RapidLX", false);
+                    device = rapidLX;
+                    config = Config<IDeviceConfig>(); // LaserRapidLXConfig is internal: the file names it by "$type"
+                    drive = () =>
+                    {
+                        Console.WriteLine($"emission on: {rapidLX.SetEmission(true)}");
+                        Console.WriteLine($"power 12.5: {rapidLX.SetPower(12.5)}, rep rate 200: {rapidLX.SetRepRate(200)}, burst 3: {rapidLX.SetBurst(3)}");
+                        rapidLX.UpdateStatus();
+                        Console.WriteLine($"status: state {rapidLX.State}, power {rapidLX.Power}, rep rate {rapidLX.RepRate}, burst {rapidLX.Burst}, fault {rapidLX.Fault}, warning {rapidLX.Warning}, flow {rapidLX.Flow}");
+                        Console.WriteLine($"emission off: {rapidLX.SetEmission(false)}");
+                        rapidLX.UpdateStatus();
+                        Console.WriteLine($"status: state {rapidLX.State}");
+                    };
+                    break;
+                }
                 default:
                     Console.Error.WriteLine("unknown device: " + args[0]);
                     return 2;

@@ -91,12 +91,12 @@ namespace TalnoTec
 
 		public int LaserOn()
 		{
-			return 1;
+			return SetEmission(true);
 		}
 
 		public int LaserOff()
 		{
-			return 1;
+			return SetEmission(false);
 		}
 
 		public int PilotLaserOn()
@@ -114,24 +114,31 @@ namespace TalnoTec
 			return false;
 		}
 
+		/// <summary>
+		/// The status getters read the ?ALL report first; fault and warning are codes, 0 = none.
+		/// </summary>
 		public bool GetEmissionStatus()
 		{
-			return false;
+			UpdateStatus();
+			return State;
 		}
 
 		public bool GetLaserReady()
 		{
-			return false;
+			UpdateStatus();
+			return Int32.TryParse(Fault, out int code) && code == 0;
 		}
 
 		public bool GetLaserError()
 		{
-			return false;
+			UpdateStatus();
+			return Int32.TryParse(Fault, out int code) && code != 0;
 		}
 
 		public bool GetWariningStatus()
 		{
-			return false;
+			UpdateStatus();
+			return Int32.TryParse(Warning, out int code) && code != 0;
 		}
 
 		public bool GetPilotLaserStatus()
@@ -146,7 +153,8 @@ namespace TalnoTec
 
 		public string GetPowerCenter()
 		{
-			return "";
+			UpdateStatus();
+			return Power.ToString();
 		}
 
 		public string GetPowerRing()
@@ -327,7 +335,7 @@ namespace TalnoTec
 				case "\nWF":
 					if(double.TryParse(strvalue, out tmpDbl))
 					{
-						Temp= tmpDbl;
+						Flow= tmpDbl;
 					}
 					break;
 				case "\nSH":

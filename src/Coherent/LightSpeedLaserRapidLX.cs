@@ -189,6 +189,7 @@ namespace TalnoTec.Coherent
 
         public LaserRapidLX(string deviceId, bool isSimul) : base()
         {
+            DeviceId = deviceId;
             IsSimul = isSimul;
             _LaserRapidLX = new LaserRapidLXTcp(deviceId, isSimul);
         }
@@ -359,7 +360,7 @@ namespace TalnoTec.Coherent
                         Warning = Value;
                         break;
                     case "\nWF":
-                        if (double.TryParse(Value, out var out_temp)) Temp = out_temp;
+                        if (double.TryParse(Value, out var out_flow)) Flow = out_flow;
                         break;
                     case "\nSH":
                         if (double.TryParse(Value, out var out_seedertime)) SeederTime = out_seedertime;

@@ -13,6 +13,11 @@ namespace Devices
             IDisposable fake;
             switch (name)
             {
+                case "rapidlx":
+                    var rapidLX = new RapidLX(args.Length > 1 ? int.Parse(args[1]) : 0);
+                    Console.WriteLine($"rapidlx: 127.0.0.1:{rapidLX.Port}");
+                    fake = rapidLX;
+                    break;
                 default:
                     Console.Error.WriteLine("usage: Devices NAME [ARGS]; NAME is one of the fakes in stubs/Devices");
                     return 2;
