@@ -803,7 +803,7 @@ namespace TalnoTec
         public int CwPulseOn() { return SetControlSignal(false, false, true) ? 0 : -2000; }
         public int CwPulseOff() { return SetControlSignal(false, false, false) ? 0 : -2000; }
         public bool GetInitCommunication() => true;
-        public bool GetEmissionStatus() { return IsEmissionReady; }
+        public bool GetEmissionStatus() { return LaserIsOn; }
 
 
         public bool GetLaserReady()
@@ -849,7 +849,7 @@ namespace TalnoTec
             }
         }
         public bool GetLaserError() { return AlarmReasons.Count > 0; }
-        public bool GetWariningStatus() { return false; }
+        public bool GetWariningStatus() { return LaserEmissionWarning; }
         public bool GetPilotLaserStatus()
         {
             return PilotLaserEnable;
@@ -881,7 +881,7 @@ namespace TalnoTec
 
         public int SetData(int nTarget, int value) => 0;
         public string GetData(int nTarget) => string.Empty;
-        public double GetOperatingHours() => 0d;
+        public double GetOperatingHours() => Exec(eFunctionCommand.QueryOperatingHours).DataU32BE(0);
 
 
         /// <summary>

@@ -13,6 +13,11 @@ namespace Devices
             IDisposable fake;
             switch (name)
             {
+                case "trupulse":
+                    var trupulse = new TruPulseFake(args.Length > 1 ? int.Parse(args[1]) : 0);
+                    Console.WriteLine($"trupulse on 127.0.0.1:{trupulse.Port}, enable/pilot lines on 127.0.0.1:{trupulse.LinesPort}");
+                    fake = trupulse;
+                    break;
                 default:
                     Console.Error.WriteLine("usage: Devices NAME [ARGS]; NAME is one of the fakes in stubs/Devices");
                     return 2;
