@@ -30,34 +30,6 @@ namespace Example
             Action drive;
             switch (args[0])
             {
-                case "LaserSatsumaDisplay":
-                    var satsuma = new TalnoTec.Amplitude.LaserSatsumaDisplay(false) { DeviceId = "Satsuma" };
-                    var satsumaConfig = Config<TalnoTec.Amplitude.LaserSatsumaConfig>();
-                    device = satsuma;
-                    config = satsumaConfig;
-                    drive = () =>
-                    {
-                        satsuma.SetPulsePickerFrequency(2500);
-                        satsuma.SetGate(TalnoTec.Amplitude.eLaserGate.INTERNAL);
-                        System.Threading.Thread.Sleep(3 * satsumaConfig.ScanIntervalMS + 200);
-                        Console.WriteLine($"oscillator ready {satsuma.DiscreteInputs[0]}, key {satsuma.DiscreteInputs[2]}, " +
-                            $"gate coil {satsuma.GetGate()}, pulse picker set {satsuma.GetPulsePickerFrequency()} " +
-                            $"read {satsuma.InputRegisteres[10]}, comm error {satsuma.IsCommError}");
-                    };
-                    break;
-                case "HyperRapidLaser":
-                {
-                    var laser = new TalnoTec.Coherent.HyperRapidLaser("HYPERRAPID1", 1, false);
-                    device = laser;
-                    config = Config<TalnoTec.Coherent.HyperRapidLaser.Config>();
-                    drive = () =>
-                    {
-                        Console.WriteLine($"start: {laser.SetLaserOn(true)}, state {laser.GetLaserState()}");
-                        laser.UpdateMonitoringValue();
-                        Console.WriteLine($"on {laser.IsLaserOn()}, key switch {laser.IsKeySwitchOn()}, head hours {laser.GetHeadOperatingHours()}");
-                        Console.WriteLine($"shutter open: {laser.SetInternalShutterOpen(true)} -> {laser.IsInternalShutterOpened()}");
-                        Console.WriteLine($"power 42.5 %: {laser.SetOutputAomPercentage(42.5)} -> {laser.GetOutputAomPercentage()}");
-                        Console.WriteLine($"stop: {laser.SetLaserOn(false)}, state {laser.GetLaserState()}");
                 case "Laser":
                 {
                     // Laser.DoActivate names WPF's Application (for the IO-board types): it fails on Linux for every type.
@@ -95,6 +67,71 @@ namespace Example
                         rapidLX.UpdateStatus();
                         Console.WriteLine($"status: state {rapidLX.State}");
                     };
+                    break;
+                }
+                case "LaserSatsumaDisplay":
+                    var satsuma = new TalnoTec.Amplitude.LaserSatsumaDisplay(false) { DeviceId = "Satsuma" };
+                    var satsumaConfig = Config<TalnoTec.Amplitude.LaserSatsumaConfig>();
+                    device = satsuma;
+                    config = satsumaConfig;
+                    drive = () =>
+                    {
+                        satsuma.SetPulsePickerFrequency(2500);
+                        satsuma.SetGate(TalnoTec.Amplitude.eLaserGate.INTERNAL);
+                        System.Threading.Thread.Sleep(3 * satsumaConfig.ScanIntervalMS + 200);
+                        Console.WriteLine($"oscillator ready {satsuma.DiscreteInputs[0]}, key {satsuma.DiscreteInputs[2]}, " +
+                            $"gate coil {satsuma.GetGate()}, pulse picker set {satsuma.GetPulsePickerFrequency()} " +
+                            $"read {satsuma.InputRegisteres[10]}, comm error {satsuma.IsCommError}");
+                    };
+                    break;
+                case "HyperRapidLaser":
+                {
+                    var laser = new TalnoTec.Coherent.HyperRapidLaser("HYPERRAPID1", 1, false);
+                    device = laser;
+                    config = Config<TalnoTec.Coherent.HyperRapidLaser.Config>();
+                    drive = () =>
+                    {
+                        Console.WriteLine($"start: {laser.SetLaserOn(true)}, state {laser.GetLaserState()}");
+                        laser.UpdateMonitoringValue();
+                        Console.WriteLine($"on {laser.IsLaserOn()}, key switch {laser.IsKeySwitchOn()}, head hours {laser.GetHeadOperatingHours()}");
+                        Console.WriteLine($"shutter open: {laser.SetInternalShutterOpen(true)} -> {laser.IsInternalShutterOpened()}");
+                        Console.WriteLine($"power 42.5 %: {laser.SetOutputAomPercentage(42.5)} -> {laser.GetOutputAomPercentage()}");
+                        Console.WriteLine($"stop: {laser.SetLaserOn(false)}, state {laser.GetLaserState()}");
+                    };
+                    break;
+                }
+                case "TruPulse":
+                {
+                    // The machine's part for a TruPulse Laser: once the driver exists (updateCore), it gets the laser
+                    // enable, disable and pilot lines; here the fake's lines port (its port + 1: "enable 1" -> "ok").
+                    var laser = new TalnoTec.Laser("TruPulse", false);
+                    var cfg = Config<TalnoTec.LaserConfig>();
+                    Func<string, Func<bool, int>> line = name => on =>
+                    {
+                        using (var c = new System.Net.Sockets.TcpClient(cfg.SocketConfig.Address.IpAddress, cfg.SocketConfig.Address.PortNumber + 1))
+                        {
+                            new StreamWriter(c.GetStream()) { AutoFlush = true }.Write($"{name} {(on ? 1 : 0)}\n");
+                            string reply = new StreamReader(c.GetStream()).ReadLine();
+                            Console.WriteLine($"line {name} {(on ? 1 : 0)}: {reply}");
+                            return reply == "ok" ? 0 : -1;
+                        }
+                    };
+                    laser.updateCore += (s, e) => { laser.ExtLaserEnable = line("enable"); laser.ExtLaserDisable = line("disable"); laser.ExtPilotOnOff = line("pilot"); };
+                    device = laser;
+                    config = cfg;
+                    drive = () =>
+                    {
+                        Console.WriteLine($"laser on: {laser.LaserOn()}");
+                        System.Threading.Thread.Sleep(1000);
+                        Console.WriteLine($"ready {laser.GetLaserReady()}, emission {laser.GetEmissionStatus()}, error {laser.GetLaserError()}");
+                        Console.WriteLine($"operating hours: {((TalnoTec.TruPulse)laser.getCore()).GetOperatingHours()}");
+                        Console.WriteLine($"laser off: {laser.LaserOff()}");
+                    };
+                    if (!OperatingSystem.IsWindows())
+                    {
+                        Console.WriteLine("Laser.DoActivate names WPF's Application.Current, so a Laser does not activate on this system");
+                        return 1;
+                    }
                     break;
                 }
                 default:
