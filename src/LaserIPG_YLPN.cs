@@ -43,9 +43,7 @@ namespace TalnoTec
         public int Open(LaserConfig Config)
         {
             if (_IsSimul == true) return 0;
-            // This call resolves to this same method, not to a base overload taking LaserConfig,
-            // so outside simulation it recurses without end.
-            return Open(Config);
+            return base.Open(Config.SerialConfig);
         }
 
         public void DisConnect()
@@ -107,12 +105,12 @@ namespace TalnoTec
         }
 
         /// <summary>
-        /// Every status getter below is a constant stub for this serial variant. Real state comes
-        /// from UpdateStatus, IsEmissionReady and HasAlarm.
+        /// Ready, error and warning read the status word (UpdateStatus); the getters this serial
+        /// variant has no source for stay constant.
         /// </summary>
         public bool GetInitCommunication()
         {
-            return false;
+            return !IsCommError;
         }
 
         public bool GetEmissionStatus()
@@ -121,15 +119,18 @@ namespace TalnoTec
         }
         public bool GetLaserReady()
         {
-            return false;
+            UpdateStatus();
+            return IsEmissionReady;
         }
         public bool GetLaserError()
         {
-            return false;
+            UpdateStatus();
+            return HasAlarm;
         }
         public bool GetWariningStatus()
         {
-            return false;
+            UpdateStatus();
+            return (_Status & (1 << (int)eDeviceStatusBit.WaringExists)) != 0;
         }
         public bool GetPilotLaserStatus()
         {
@@ -141,7 +142,7 @@ namespace TalnoTec
         }
         public string GetPowerCenter()
         {
-            return "";
+            return GetPower().ToString();
         }
         public string GetPowerRing()
         {

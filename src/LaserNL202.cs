@@ -107,7 +107,7 @@ namespace TalnoTec
             if (_IsSimul)
                 return 0;
 
-            var conf = Config.ConnConfig as SerialConnConfig;
+            var conf = Config.SerialConfig;
 
             if (!IsConnected())
                 if (conf.PortNum >= 0 && conf.PortNum <= MAX_PORT_NUMBER)
@@ -126,12 +126,39 @@ namespace TalnoTec
         {
             return IsConnected();
         }
+        /// <summary>
+        /// nTarget is a SendParam index; returns 0, or FAIL when the index has no command.
+        /// </summary>
         public int SetData(int nTarget, int value)
         {
-            return 0;
+            return SetLaserParam(nTarget, value) ? 0 : FAIL;
         }
+        /// <summary>
+        /// nTarget is a ReadParam index: reads it from the laser and returns the cached value, or ""
+        /// when the index is out of range.
+        /// </summary>
         public string GetData(int nTarget)
         {
+            if (!GetLaserParam(nTarget))
+                return "";
+            switch ((ReadParam)nTarget)
+            {
+                case ReadParam.NL202_Get_State: return GetState().ToString();
+                case ReadParam.NL202_Get_FaultCode: return _NL202Status.FaultCode.ToString();
+                case ReadParam.NL202_Get_FaultMsg: return _NL202Status.FaultMsg;
+                case ReadParam.NL202_Get_PumpLevel: return GetPumpLevel().ToString();
+                case ReadParam.NL202_Get_Wavelenth: return GetWaveLength().ToString();
+                case ReadParam.NL202_Get_EnergyLevel: return GetEnergyLevel().ToString();
+                case ReadParam.NL202_Get_TTec1: return GetTemperature(0).ToString();
+                case ReadParam.NL202_Get_BurstMode: return GetBurstMode().ToString();
+                case ReadParam.NL202_Get_QSWAdjDelay: return GetQSWadjDelay().ToString();
+                case ReadParam.NL202_Get_BurstLenth: return GetBurstCount().ToString();
+                case ReadParam.NL202_Get_SyncMode: return GetSyncMode().ToString();
+                case ReadParam.NL202_Get_SH1Temp: return GetTemperature(1).ToString();
+                case ReadParam.NL202_Get_AttnTrans: return GetAttTrans().ToString();
+                case ReadParam.NL202_Get_RepetitionRate: return GetRepetitionRate().ToString();
+                case ReadParam.NL202_Get_ShotCnt: return GetShotCnt().ToString();
+            }
             return "";
         }
         /// <summary>
@@ -155,21 +182,30 @@ namespace TalnoTec
         {
             return 1;
         }
+        /// <summary>
+        /// The status getters read State (0 Idle, 1 Running, 2 Error, 3 NotInitialized) and, for
+        /// the error, FaultCode from the laser.
+        /// </summary>
         public bool GetInitCommunication()
         {
-            return false;
+            GetLaserParam(ReadParam.NL202_Get_State);
+            return IsConnected() && GetState() != 3;
         }
         public bool GetEmissionStatus()
         {
-            return false;
+            GetLaserParam(ReadParam.NL202_Get_State);
+            return GetState() == 1;
         }
         public bool GetLaserReady()
         {
-            return false;
+            GetLaserParam(ReadParam.NL202_Get_State);
+            return GetState() == 0 || GetState() == 1;
         }
         public bool GetLaserError()
         {
-            return false;
+            GetLaserParam(ReadParam.NL202_Get_State);
+            GetLaserParam(ReadParam.NL202_Get_FaultCode);
+            return GetState() == 2 || _NL202Status.FaultCode != 0;
         }
         public bool GetWariningStatus()
         {

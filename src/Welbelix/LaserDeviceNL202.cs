@@ -123,7 +123,7 @@ namespace TalnoTec.Welbelix
             {
                 int nMode;
                 // Returns 0 both when the port opens and when it is already open; a port number
-                // outside 0 to 16 also returns 0, so it is reported as connected.
+                // outside 0 to 16 returns FAIL.
                 nMode = _deviceNL202.RS232_OpenComport();
 
                 if (nMode == 0)
@@ -452,8 +452,8 @@ namespace TalnoTec.Welbelix
             int nValue = 0;
 
             int nLength = 0;
-            // The buffer holds 32 bytes, but the read is given 4095 as its size, and the
-            // terminator write below uses index nLength.
+            // The buffer holds 32 bytes, but the read is given 4095 as its size; a longer reply
+            // is cut to the buffer.
             Byte[] szRecv = new Byte[32];
 
             _mutexLaser.WaitOne();
@@ -469,9 +469,10 @@ namespace TalnoTec.Welbelix
 
             if (nLength > 0)
             {
-                // When nLength reaches 32 this index is outside the array and throws, leaving the
-                // mutex held.
-                szRecv[nLength] = 0;
+                if (nLength < szRecv.Length)
+                    szRecv[nLength] = 0;
+                else
+                    nLength = szRecv.Length;
                 szValue = Encoding.ASCII.GetString(szRecv, 0, nLength);
 
                 switch (nIndex)

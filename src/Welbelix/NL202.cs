@@ -88,7 +88,7 @@ namespace TalnoTec.Welbelix
 				if (config.PortNum < 0 || config.PortNum > MAX_PORT_NUMBER)
 				{
 					// invalid port number entered
-					return 0;
+					return FAIL;
 				}
 
 				return base.Open(config);

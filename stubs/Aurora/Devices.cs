@@ -218,12 +218,13 @@ namespace Aurora.Api.Devices
                 {
                     ReadTimeout = config.ReadTimeout,
                     WriteTimeout = config.ReadTimeout,
-                    DtrEnable = config.DtrEnable,
-                    RtsEnable = config.RtsEnable,
                     NewLine = config.NewLine ?? "\r",
                     Encoding = Encoding.ASCII,
                 };
                 _port.Open();
+                // The modem lines once open: a port without them (a pseudo-terminal) works all the same.
+                try { if (config.DtrEnable) _port.DtrEnable = true; if (config.RtsEnable) _port.RtsEnable = true; }
+                catch (System.IO.IOException ex) { Log.W(ex.Message, "Open"); }
                 return 0;
             }
             catch (Exception ex)

@@ -13,6 +13,14 @@ namespace Devices
             IDisposable fake;
             switch (name)
             {
+                case "nl202":
+                    fake = new NL202Fake();
+                    Console.WriteLine(((SerialLineFake)fake).PortPath);
+                    break;
+                case "ylpn":
+                    fake = new YlpnFake();
+                    Console.WriteLine(((SerialLineFake)fake).PortPath);
+                    break;
                 default:
                     Console.Error.WriteLine("usage: Devices NAME [ARGS]; NAME is one of the fakes in stubs/Devices");
                     return 2;

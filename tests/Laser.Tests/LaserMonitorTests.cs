@@ -1,0 +1,49 @@
+using System.Diagnostics;
+using System.Threading;
+using Aurora;
+using Aurora.Api;
+using Aurora.Api.Devices;
+using Aurora.Api.Manager;
+using Devices;
+using TalnoTec.Welbelix;
+using Xunit;
+
+namespace Laser.Tests
+{
+    /// <summary>The NL202 status sequence as the host builds and runs it, against the fake NL202.</summary>
+    public class LaserMonitorTests
+    {
+        [Fact]
+        public void RefreshesTheCacheFromTheLaserAndEndsWhenStopped()
+        {
+            using (var fake = new NL202Fake())
+            {
+                var config = LaserConfig.GetDeviceConfig(eLaserDeviceType.NL202);
+                ((SerialConnConfig)config.ConnConfig).PortName = fake.PortPath;
+                ((SerialConnConfig)config.ConnConfig).ReadTimeout = 300;
+                var laser = new NL202Laser("NL202", eLaserDeviceType.NL202, false);
+                var manager = (DeviceManager)new AuroraEnvironment().DeviceManager;
+                manager.Add(laser, config);
+                fake.Fault(7, "Overheat");
+
+                ISequence sequence = LaserMonitor.Builder("NL202").Build(manager);
+                sequence.Start();
+                Assert.Equal(0, laser.Activate());
+                var watch = Stopwatch.StartNew();
+                while (laser.GetRepetitionRate() != fake.RepetitionRate && watch.ElapsedMilliseconds < 6000) Thread.Sleep(50);
+
+                int code = 0;
+                string message = null;
+                laser.GetLastError(ref code, ref message);
+                Assert.Equal((2, 7, "Overheat"), (laser.GetState(), code, message));
+                Assert.Equal((50, 100, 30.5, 150.0, 1000), (laser.GetPumpLevel(), laser.GetQSWadjDelay(), laser.GetTemperature(0), laser.GetTemperature(1), laser.GetRepetitionRate()));
+
+                watch.Restart();
+                sequence.Stop();
+                Assert.False(sequence.IsRunning);
+                Assert.True(watch.ElapsedMilliseconds < 2000);
+                laser.Deactivate();
+            }
+        }
+    }
+}

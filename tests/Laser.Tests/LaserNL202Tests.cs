@@ -1,0 +1,71 @@
+using Devices;
+using TalnoTec;
+using Xunit;
+
+namespace Laser.Tests
+{
+    /// <summary>The NL202 driver as Laser.DoActivate creates and opens it, against the fake NL202.</summary>
+    public class LaserNL202Tests
+    {
+        private static LaserConfig Config(string port)
+        {
+            var config = new LaserConfig { Type = eLaserType.NL202 };
+            config.SerialConfig.PortName = port;
+            config.SerialConfig.ReadTimeout = 300;
+            return config;
+        }
+
+        [Fact]
+        public void OpensRunsReadsStatusAndSetsAParameter()
+        {
+            using (var fake = new NL202Fake())
+            {
+                var laser = new LaserNL202("NL202", false);
+                Assert.Equal(0, laser.Open(Config(fake.PortPath)));
+                Assert.True(laser.GetInitCommunication());
+                Assert.False(laser.GetEmissionStatus());
+
+                laser.LaserOn();
+                Assert.True(laser.GetEmissionStatus());
+                Assert.Equal("Running", fake.State);
+                Assert.True(laser.GetLaserReady());
+                Assert.False(laser.GetLaserError());
+
+                Assert.Equal(0, laser.SetData((int)LaserNL202.SendParam.NL202_Set_PumpLevel, 70));
+                Assert.Equal("70", laser.GetData((int)LaserNL202.ReadParam.NL202_Get_PumpLevel));
+
+                laser.LaserOff();
+                Assert.False(laser.GetEmissionStatus());
+                laser.DisConnect();
+                Assert.False(laser.GetConnected());
+            }
+        }
+
+        [Fact]
+        public void BadPortFailsOpenAndAFaultReadsAsError()
+        {
+            using (var fake = new NL202Fake())
+            {
+                var laser = new LaserNL202("NL202", false);
+                var config = Config("/dev/no-such-port");
+                Assert.NotEqual(0, laser.Open(config));
+                config.SerialConfig.PortName = fake.PortPath;
+                config.SerialConfig.PortNum = 17;
+                Assert.NotEqual(0, laser.Open(config));
+                Assert.False(laser.GetConnected());
+
+                config.SerialConfig.PortNum = 1;
+                Assert.Equal(0, laser.Open(config));
+                fake.Fault(42, "Interlock open");
+                Assert.True(laser.GetLaserError());
+                Assert.False(laser.GetLaserReady());
+                Assert.Equal("Interlock open", laser.GetData((int)LaserNL202.ReadParam.NL202_Get_FaultMsg));
+                laser.LaserOn();
+                Assert.False(laser.GetEmissionStatus());
+                Assert.NotEqual(0, laser.SetData((int)LaserNL202.SendParam.NL202_Set_MaxCnt, 1));
+                Assert.Equal("", laser.GetData((int)LaserNL202.ReadParam.NL202_Get_MaxCnt));
+                laser.DisConnect();
+            }
+        }
+    }
+}
