@@ -30,6 +30,26 @@ namespace Example
             Action drive;
             switch (args[0])
             {
+                case "NL202Laser":
+                {
+                    // Port: the fake's printed path as ConnConfig.PortName in the JSON (example/nl202.json).
+                    var nl202 = new TalnoTec.Welbelix.NL202Laser("NL202", TalnoTec.Welbelix.eLaserDeviceType.NL202, false);
+                    device = nl202;
+                    config = Config<TalnoTec.Welbelix.LaserConfig>();
+                    drive = () =>
+                    {
+                        var monitor = TalnoTec.Welbelix.LaserMonitor.Builder(nl202.DeviceId).Build(manager);
+                        monitor.Start();
+                        Console.WriteLine($"run: {nl202.RunLaser()}");
+                        for (int i = 0; i < 100 && nl202.GetState() != 1; i++) System.Threading.Thread.Sleep(100);
+                        Console.WriteLine($"state {nl202.GetState()}, pump level {nl202.GetPumpLevel()}, wavelength {nl202.GetWaveLength()}, " +
+                            $"rate {nl202.GetRepetitionRate()} Hz, TTec1 {nl202.GetTemperature(0)}, SH1 {nl202.GetTemperature(1)}, shots {nl202.GetShotCnt()}");
+                        Console.WriteLine($"stop: {nl202.StopLaser()}");
+                        monitor.Stop();
+                        Console.WriteLine($"sequence running: {monitor.IsRunning}");
+                    };
+                    break;
+                }
                 default:
                     Console.Error.WriteLine("unknown device: " + args[0]);
                     return 2;

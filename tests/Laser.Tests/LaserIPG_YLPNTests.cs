@@ -7,13 +7,7 @@ namespace Laser.Tests
     /// <summary>The IPG YLP-N driver as Laser.DoActivate creates and opens it, against the fake YLP-N.</summary>
     public class LaserIPG_YLPNTests
     {
-        private static LaserConfig Config(string port)
-        {
-            var config = new LaserConfig { Type = eLaserType.IPG_YLPN };
-            config.SerialConfig.PortName = port;
-            config.SerialConfig.ReadTimeout = 300;
-            return config;
-        }
+        private static LaserConfig Config(string port) => LaserNL202Tests.Config(port, eLaserType.IPG_YLPN);
 
         [Fact]
         public void OpensSwitchesReadsStatusAndSetsPower()

@@ -2,8 +2,6 @@ using System.Diagnostics;
 using System.Threading;
 using Aurora;
 using Aurora.Api;
-using Aurora.Api.Devices;
-using Aurora.Api.Manager;
 using Devices;
 using TalnoTec.Welbelix;
 using Xunit;
@@ -18,15 +16,10 @@ namespace Laser.Tests
         {
             using (var fake = new NL202Fake())
             {
-                var config = LaserConfig.GetDeviceConfig(eLaserDeviceType.NL202);
-                ((SerialConnConfig)config.ConnConfig).PortName = fake.PortPath;
-                ((SerialConnConfig)config.ConnConfig).ReadTimeout = 300;
-                var laser = new NL202Laser("NL202", eLaserDeviceType.NL202, false);
-                var manager = (DeviceManager)new AuroraEnvironment().DeviceManager;
-                manager.Add(laser, config);
+                var laser = NL202LaserTests.Register(fake.PortPath, out _);
                 fake.Fault(7, "Overheat");
 
-                ISequence sequence = LaserMonitor.Builder("NL202").Build(manager);
+                ISequence sequence = LaserMonitor.Builder("NL202").Build(AuroraEnvironment.Current.DeviceManager);
                 sequence.Start();
                 Assert.Equal(0, laser.Activate());
                 var watch = Stopwatch.StartNew();

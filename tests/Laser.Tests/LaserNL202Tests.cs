@@ -7,9 +7,10 @@ namespace Laser.Tests
     /// <summary>The NL202 driver as Laser.DoActivate creates and opens it, against the fake NL202.</summary>
     public class LaserNL202Tests
     {
-        private static LaserConfig Config(string port)
+        /// <summary>A serial laser's config as the host passes it, on the given port.</summary>
+        internal static LaserConfig Config(string port, eLaserType type = eLaserType.NL202)
         {
-            var config = new LaserConfig { Type = eLaserType.NL202 };
+            var config = new LaserConfig { Type = type };
             config.SerialConfig.PortName = port;
             config.SerialConfig.ReadTimeout = 300;
             return config;

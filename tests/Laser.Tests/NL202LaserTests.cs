@@ -12,7 +12,8 @@ namespace Laser.Tests
     /// <summary>The NL202 device activated by the host from its LaserConfig, against the fake NL202.</summary>
     public class NL202LaserTests
     {
-        private static NL202Laser Register(string port, out LaserConfig config)
+        /// <summary>The device and its config registered in a new host environment, on the given port.</summary>
+        internal static NL202Laser Register(string port, out LaserConfig config)
         {
             config = LaserConfig.GetDeviceConfig(eLaserDeviceType.NL202);
             ((SerialConnConfig)config.ConnConfig).PortName = port;
