@@ -38,6 +38,14 @@ namespace Devices
                     Console.WriteLine($"trupulse on 127.0.0.1:{trupulse.Port}, enable/pilot lines on 127.0.0.1:{trupulse.LinesPort}");
                     fake = trupulse;
                     break;
+                case "nl202":
+                    fake = new NL202Fake();
+                    Console.WriteLine(((SerialLineFake)fake).PortPath);
+                    break;
+                case "ylpn":
+                    fake = new YlpnFake();
+                    Console.WriteLine(((SerialLineFake)fake).PortPath);
+                    break;
                 default:
                     Console.Error.WriteLine("usage: Devices NAME [ARGS]; NAME is one of the fakes in stubs/Devices");
                     return 2;
