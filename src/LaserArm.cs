@@ -532,8 +532,8 @@ namespace TalnoTec
 			System.Net.IPEndPoint ep = new System.Net.IPEndPoint(System.Net.IPAddress.Parse(config.Address.IpAddress), config.Address.PortNumber);
 
 			byte[] bytes = Encoding.Default.GetBytes(message);
-			udp.Send(bytes, bytes.Length, ep);
 			nCommStatus = eCommStatus.COMM_STATUS_WAIT_RECEIVE_DATA;
+			udp.Send(bytes, bytes.Length, ep);
 			return 1;
 		}
 
@@ -560,7 +560,7 @@ namespace TalnoTec
 			Thread.Sleep(100);
 
 
-
+			IsConnect = true;
 			m_threadCoherent = new Thread(new ThreadStart(ThreadCoherent));
 			m_threadCoherent.Start();
 
@@ -568,7 +568,6 @@ namespace TalnoTec
 			m_threadCoherentSeq.Start();
 
 
-			IsConnect = true;
 			return 0;
 		}
 
@@ -602,18 +601,18 @@ namespace TalnoTec
 				if (m_threadCoherent != null)
 				{
 					m_threadCoherent.Join(500);
-					// Threads are aborted after a short join, because both loops run forever and
-					// have no exit flag.
-					m_threadCoherent.Abort();
+					// Both loops run while IsConnect is set: clearing it after a short join ends them.
+					IsConnect = false;
+					m_threadCoherent.Join();
 				}
 
 				if (m_threadCoherentSeq != null)
 				{
-					m_threadCoherentSeq.Join(500);
-					m_threadCoherentSeq.Abort();
+					m_threadCoherentSeq.Join();
 				}
 
 				udp.Close();
+				udp = null;
 			}
 			catch
 			{
@@ -638,7 +637,7 @@ namespace TalnoTec
 			//
 			DateTime prevTime = DateTime.Now;
 
-			while (true)
+			while (IsConnect)
 			{
 				try
 				{
@@ -745,7 +744,7 @@ namespace TalnoTec
 
 			DateTime prevTime = DateTime.Now;
 
-			while (true)
+			while (IsConnect)
 			{
 				Thread.Sleep(100);
 

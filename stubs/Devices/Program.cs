@@ -13,6 +13,7 @@ namespace Devices
             IDisposable fake;
             switch (name)
             {
+                case "arm": fake = new ArmLaser(args[1], int.Parse(args[2]), args.Length > 3 ? args[3] : null); break;
                 default:
                     Console.Error.WriteLine("usage: Devices NAME [ARGS]; NAME is one of the fakes in stubs/Devices");
                     return 2;
