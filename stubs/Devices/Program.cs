@@ -46,6 +46,8 @@ namespace Devices
                     fake = new YlpnFake();
                     Console.WriteLine(((SerialLineFake)fake).PortPath);
                     break;
+                    break;
+                case "arm": fake = new ArmLaser(args[1], int.Parse(args[2]), args.Length > 3 ? args[3] : null); break;
                 default:
                     Console.Error.WriteLine("usage: Devices NAME [ARGS]; NAME is one of the fakes in stubs/Devices");
                     return 2;
