@@ -6,12 +6,11 @@ namespace TalnoTec
 {
     public partial class UCCoherentHyperRapidResourceMonitoring : UserControl
     {
-        /// <summary>
-        /// Code-behind only loads the XAML, so the panel shows an empty grid and binds to nothing.
-        /// </summary>
         public UCCoherentHyperRapidResourceMonitoring()
         {
             InitializeComponent();
+            // The host sets the DataContext; visibility reaches the base view model's VisibleChanged.
+            IsVisibleChanged += (s, e) => (DataContext as Coherent.UCCoherentHyperRapidResourceMonitoringViewModel)?.CMD_VisibleChanged.Execute(e.NewValue);
         }
     }
 }

@@ -22,6 +22,8 @@ namespace TalnoTec.Amplitude
 
             m_ViewModel = new UCLaserControllerViewModel(auroraEnv, deviceId, recipeId);
             this.DataContext = m_ViewModel;
+            // Visibility pauses and resumes the view model's monitoring timer.
+            IsVisibleChanged += (s, e) => m_ViewModel.CMD_VisibleChanged.Execute(e.NewValue);
         }
         
         /// <summary>

@@ -56,6 +56,7 @@ namespace TalnoTec.Amplitude
         private double m_dPreamp1_Temp = 0;
         private ushort m_dPreamp1_PowerLD = 0;
         private double m_usAmplifier_Value = 0;
+        private double m_dAmplifier_Temp = 0;
         private double m_dAmplifier_PowerLD = 0;
 
         #endregion
@@ -228,13 +229,10 @@ namespace TalnoTec.Amplitude
             set => this.SetProperty(ref m_usAmplifier_Value, value);
         }
 
-        /// <summary>
-        /// PreAmp Temp = Amplifier Temp
-        /// </summary>
         public double Amplifier_Temp
         {
-            get => m_dPreamp1_Temp;
-            set => this.SetProperty(ref m_dPreamp1_Temp, value);
+            get => m_dAmplifier_Temp;
+            set => this.SetProperty(ref m_dAmplifier_Temp, value);
         }
 
         public double Amplifier_PowerLD
@@ -304,6 +302,7 @@ namespace TalnoTec.Amplitude
 
         protected void OnPropertyChanged(string propertyName)
         {
+            NotifyPropertyChanged(propertyName);
         }
 
         /// <summary>
@@ -317,7 +316,7 @@ namespace TalnoTec.Amplitude
 
         private void SetAmplifier(object obj)
         {
-
+            m_LaserDevice.HoldingRegisteres_For_Write[(int)LaserSatsumaDisplay.e_HOLDING_REGISTER.e_AMPLIFIER_LD_SET_CURRENT] = (short)Amplifier_Write;
         }
 
         private void EnterKey(object obj)
@@ -329,9 +328,11 @@ namespace TalnoTec.Amplitude
         {
             if (LaserStatus == "Laser On")
             {
+                m_LaserDevice.CoilInputs_For_Write[(int)LaserSatsumaDisplay.e_COIL_INPUT.e_LASER_ON_STANDBY] = 0;
                 LaserStatus = "Laser Off";
             }
             else {
+                m_LaserDevice.CoilInputs_For_Write[(int)LaserSatsumaDisplay.e_COIL_INPUT.e_LASER_ON_STANDBY] = 1;
                 LaserStatus = "Laser On";
             }
             
@@ -403,8 +404,6 @@ namespace TalnoTec.Amplitude
             Preamp1_PowerLD = m_LaserDevice.InputRegisteres[6];
 
             Amplifier_Value = (double)(m_LaserDevice.InputRegisteres[7] / 1000.0);
-            // This writes the same field as Preamp1_Temp, so after each tick both properties show
-            // register 9 and the register 5 reading is overwritten.
             Amplifier_Temp = (double)(m_LaserDevice.InputRegisteres[9]);
             Amplifier_PowerLD = (double)(m_LaserDevice.InputRegisteres[8] / 1000.0);
         }

@@ -289,14 +289,12 @@ namespace TalnoTec.Amplitude
                 }
                 OnPropertyChanged("SelectedTrigger");
 
-                // The gate readback is the other way round: false means INTERNAL and true means
-                // EXTERNAL.
                 if (!m_LaserDevice.GetGate())
                 {
-                    m_eSelectedGate = eLaserGate.INTERNAL;
+                    m_eSelectedGate = eLaserGate.EXTERNAL;
                 }
                 else {
-                    m_eSelectedGate = eLaserGate.EXTERNAL;
+                    m_eSelectedGate = eLaserGate.INTERNAL;
                 }
                 OnPropertyChanged("SelectedGate");
 
@@ -312,15 +310,13 @@ namespace TalnoTec.Amplitude
 
                 // The device works in hundredths of a percent, so 4500 reads back as 45.
                 m_WriteTransmissionPercent = (ushort)(m_LaserDevice.GetTransmissionPercent() / 100);
-                OnPropertyChanged("WriteTransmissionPercent");
+                OnPropertyChanged("WritTransmissionPercent");
             }
         }
 
         protected void OnPropertyChanged(string propertyName)
         {
-            if (propertyName == "Trigger")
-            {
-            }
+            NotifyPropertyChanged(propertyName);
         }
 
         private void SetWidth(object obj)

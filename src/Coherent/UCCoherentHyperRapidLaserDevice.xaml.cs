@@ -10,12 +10,11 @@ namespace TalnoTec.Coherent
     /// </summary>
     public partial class UCCoherentHyperRapidLaserDevice : UserControl
     {
-        /// <summary>
-        /// An empty panel that only loads its XAML, an empty Grid.
-        /// </summary>
         public UCCoherentHyperRapidLaserDevice()
         {
             InitializeComponent();
+            // The host sets the DataContext; visibility reaches the base view model's VisibleChanged.
+            IsVisibleChanged += (s, e) => (DataContext as UCCoherentHyperRapidLaserDeviceViewModel)?.CMD_VisibleChanged.Execute(e.NewValue);
         }
     }
 }

@@ -235,9 +235,10 @@ namespace TalnoTec.Coherent
         }
         private void Connect(object obj)
         {
-            if (_Device.IsActivated == false) return;
+            if (_Device.IsActivated == true) return;
             AddLaserLog("Connect Click");
             HyperRapidLaser laser = (_Device as HyperRapidLaser);
+            laser.Activate();
         }
 
         private void SetShutter(object obj)

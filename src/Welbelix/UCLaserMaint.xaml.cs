@@ -16,6 +16,8 @@ namespace TalnoTec.Welbelix
             InitializeComponent();
 
             this.DataContext = vm;
+            // Becoming visible makes the view model re-read the laser.
+            IsVisibleChanged += (s, e) => vm.CMD_VisibleChanged.Execute(e.NewValue);
         }
     }
 }

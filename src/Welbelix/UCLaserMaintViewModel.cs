@@ -339,13 +339,13 @@ namespace TalnoTec.Welbelix
             UpdateControlInfo();
             // Activation and deactivation events arrive on another thread. Only those for this
             // laser's id are kept, and they are marshalled to the dispatcher before IsActivated is
-            // raised for the binding.
+            // raised for the binding and HandleActivationChange refreshes the read-backs.
             Aurora.ApplicationExt.AuroraEnv(Application.Current).EventObservable.AsObservable("AURORA_SYS_DEVICE_ACTIVATED")
                 .Merge(Aurora.ApplicationExt.AuroraEnv(Application.Current).EventObservable.AsObservable("AURORA_SYS_DEVICE_DEACTIVATED"))
                 .Select(msg => msg.Param as string)
                 .Where(x => x == _laser.DeviceId)
                 .ObserveOnDispatcher()
-                .Subscribe(x => NotifyPropertyChanged(nameof(IsActivated)));
+                .Subscribe(x => { NotifyPropertyChanged(nameof(IsActivated)); HandleActivationChange(_laser.IsActivated); });
                 
         }
 
