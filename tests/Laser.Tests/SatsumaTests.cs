@@ -30,9 +30,10 @@ namespace Laser.Tests
                 var laser = new LaserSatsumaDisplay(false) { DeviceId = "Satsuma" };
                 Assert.Equal(0, laser.Activate(Config(fake.Port)));
 
-                WaitFor(() => laser.DiscreteInputs[(int)LaserSatsumaDisplay.e_DISCRETE_INPUT.e_KEY]);
+                // The input registers come last in a scan, so once they are in, the rest of the first scan is too.
+                WaitFor(() => laser.InputRegisteres[(int)LaserSatsumaDisplay.e_INPUT_REGISTER.e_PREAMP1_LD_TEMP] == 2500);
+                Assert.True(laser.DiscreteInputs[(int)LaserSatsumaDisplay.e_DISCRETE_INPUT.e_KEY]);
                 Assert.Equal(1000, laser.GetPulsePickerFrequency());
-                Assert.Equal(2500, laser.InputRegisteres[(int)LaserSatsumaDisplay.e_INPUT_REGISTER.e_PREAMP1_LD_TEMP]);
 
                 laser.SetPulsePickerFrequency(2000);
                 laser.SetGate(eLaserGate.INTERNAL);
