@@ -5,9 +5,9 @@ using System;
 
 namespace Devices
 {
-    public sealed class CompactFake : PtyLineFake
+    public sealed class CompactFake : SerialLineFake
     {
-        public CompactFake(string serialNumber) : base("\r") { SerialNumber = serialNumber; }
+        public CompactFake(string serialNumber) : base('\r', "\r") { SerialNumber = serialNumber; }
 
         public string SerialNumber { get; set; }
         /// <summary>Set power in 0.1 % (0..1000).</summary>

@@ -7,11 +7,11 @@ using System.Globalization;
 
 namespace Devices
 {
-    public sealed class HyperRapidFake : PtyLineFake
+    public sealed class HyperRapidFake : SerialLineFake
     {
         private static readonly string[] Settable = { "S", "RL", "TATT", "PM" };
 
-        public HyperRapidFake() : base("\r\n") { }
+        public HyperRapidFake() : base('\r', "\r\n") { }
 
         /// <summary>The kept values by command name.</summary>
         public Dictionary<string, double> Values { get; } = new Dictionary<string, double>

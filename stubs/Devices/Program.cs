@@ -20,12 +20,12 @@ namespace Devices
                     break;
                 case "compact":
                     var compact = new CompactFake(args.Length > 1 ? args[1] : "CM-0001");
-                    Console.WriteLine(compact.SlavePath);
+                    Console.WriteLine(compact.PortPath);
                     fake = compact;
                     break;
                 case "hyperrapid":
                     var hyperRapid = new HyperRapidFake();
-                    Console.WriteLine(hyperRapid.SlavePath);
+                    Console.WriteLine(hyperRapid.PortPath);
                     fake = hyperRapid;
                     break;
                 case "rapidlx":

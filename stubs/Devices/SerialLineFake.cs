@@ -18,12 +18,14 @@ namespace Devices
         private const short POLLIN = 1;
         private readonly Pty _pty = new Pty();
         private readonly char _terminator;
+        private readonly string _replyEnd;
         private readonly Thread _thread;
         private volatile bool _stopped;
 
-        protected SerialLineFake(char terminator)
+        protected SerialLineFake(char terminator, string replyEnd = "")
         {
             _terminator = terminator;
+            _replyEnd = replyEnd;
             _thread = new Thread(Run) { IsBackground = true, Name = GetType().Name };
             _thread.Start();
         }
@@ -55,7 +57,7 @@ namespace Devices
                     catch (FormatException) { } // a line the laser cannot read is ignored
                     line.Clear();
                     if (reply == null) continue;
-                    _pty.Master.Write(Encoding.ASCII.GetBytes(reply));
+                    _pty.Master.Write(Encoding.ASCII.GetBytes(reply + _replyEnd));
                     _pty.Master.Flush();
                 }
             }

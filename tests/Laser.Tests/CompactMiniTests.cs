@@ -12,7 +12,7 @@ namespace Laser.Tests
         {
             var config = LaserCompactMiniConfig.GetDefaultConfig();
             config.SerialNumber = serialNumber;
-            ((SerialConnConfig)config.ConnConfig).PortName = fake.SlavePath;
+            ((SerialConnConfig)config.ConnConfig).PortName = fake.PortPath;
             return config;
         }
 

@@ -11,7 +11,7 @@ namespace Laser.Tests
         private static HyperRapidLaser.Config Config(HyperRapidFake fake)
         {
             var config = new HyperRapidLaser.Config();
-            ((SerialConnConfig)config.ConnConfig).PortName = fake.SlavePath;
+            ((SerialConnConfig)config.ConnConfig).PortName = fake.PortPath;
             return config;
         }
 
