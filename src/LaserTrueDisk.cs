@@ -62,6 +62,7 @@ namespace TalnoTec
         private bool _IsSimul;
         private eSeqStep nSequence;
         private System.Threading.Thread m_threadTrueDiskSeq = null;
+        private volatile bool m_bStopSeq = false;
 
         private List<NodeId> readNodeIdList = null;
         private List<NodeId> writeNodeIdList = null;
@@ -70,7 +71,7 @@ namespace TalnoTec
         protected readonly object readNodeLock = new object();
         protected readonly object writeNodeLock = new object();
 
-        public LaserTrueDisk(string deviceid, bool isSimul, SocketProtocol type, bool isCallBack = false) : base(deviceid, isSimul, type)
+        public LaserTrueDisk(string deviceid, bool isSimul, SocketProtocol type, bool isCallBack = true) : base(deviceid, isSimul, type)
         {
             this._IsSimul = isSimul;
             nLaserStatus = eLaserStatus.STATUS_NONE;
@@ -526,13 +527,14 @@ namespace TalnoTec
         public int Open(LaserConfig Config)
         {
             if (ConnectServer() != 1)
-                return 0;
+                return -4000000;
 
             // TrueDisk ConnectThread Start
+            m_bStopSeq = false;
             m_threadTrueDiskSeq = new System.Threading.Thread(this.TrueDiskThread_Seq);
             m_threadTrueDiskSeq.Start();
 
-            return 1;
+            return 0;
         }
 
         public void DisConnect()
@@ -555,8 +557,8 @@ namespace TalnoTec
 
                 if (m_threadTrueDiskSeq != null)
                 {
-                    m_threadTrueDiskSeq.Join(500);
-                    m_threadTrueDiskSeq.Abort();
+                    m_bStopSeq = true;
+                    m_threadTrueDiskSeq.Join();
                 }
 
                 try
@@ -704,24 +706,30 @@ namespace TalnoTec
 
         public int LaserOn()
         {
-            SetLaserOn(true);
+            if (nSequence != eSeqStep.SEQ_NONE) return 0;
+            nSequence = eSeqStep.SEQ_LASER_ON_START;
 
             return 1;
         }
         public int LaserOff()
         {
-            SetLaserOn(false);
+            if (nSequence != eSeqStep.SEQ_NONE) return 0;
+            nSequence = eSeqStep.SEQ_LASER_OFF_START;
 
             return 1;
         }
 
         public int PilotLaserOn()
         {
-            return SetData(9, 1);
+            if (nSequence != eSeqStep.SEQ_NONE) return 0;
+            nSequence = eSeqStep.SEQ_LASER_PILOT_LASER_ON_START;
+            return 1;
         }
         public int PilotLaserOff()
         {
-            return SetData(9, 0);
+            if (nSequence != eSeqStep.SEQ_NONE) return 0;
+            nSequence = eSeqStep.SEQ_LASER_PILOT_LASER_OFF_START;
+            return 1;
         }
 
         public bool GetInitCommunication()
@@ -731,17 +739,17 @@ namespace TalnoTec
 
         public bool GetEmissionStatus()
         {
-            return false;
+            return GetLaserIsOn();
         }
 
         public bool GetWariningStatus()
         {
-            return false;
+            return GetData(csReadNodeNo.LASER_WARNING_LAMP_IS_ON) == "1";
         }
 
         public bool GetPilotLaserStatus()
         {
-            return false;
+            return GetPilotLaserOn();
         }
         public string GetControlMode()
         {
@@ -750,7 +758,7 @@ namespace TalnoTec
 
         public string GetPowerCenter()
         {
-            return "";
+            return GetData(csReadNodeNo.POWER);
         }
         public string GetPowerRing()
         {
@@ -759,22 +767,22 @@ namespace TalnoTec
 
         public bool GetStartLaserSetBitStatus()
         {
-            return false;
+            return GetData(100 + csWriteNodeNo.LASER_ON) == "1";
         }
 
         public bool GetLaserStartSetBitStatus()
         {
-            return false;
+            return GetData(100 + csWriteNodeNo.REQUEST_LASER) == "1";
         }
 
         public bool GetPilotLaserSetBitStatus()
         {
-            return false;
+            return GetData(100 + csWriteNodeNo.PILOT_LASER_ON) == "1";
         }
 
         public bool GetLaserResetSetBitStatus()
         {
-            return false;
+            return GetData(100 + csWriteNodeNo.LASER_RESET) == "1";
         }
 
         public bool GetControlModeSetStatus()
@@ -1099,7 +1107,7 @@ namespace TalnoTec
         {
             int waitTimeSec = 10;
             DateTime LastTime = DateTime.Now;
-            while (true)
+            while (!m_bStopSeq)
             {
                 System.Threading.Thread.Sleep(20);
                 try

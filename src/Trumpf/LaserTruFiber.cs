@@ -30,6 +30,7 @@ namespace TalnoTec.Trumpf
 
         public bool AutoProgramStart { get; set; } = true;
         private Thread m_threadTruFiberSeq = null;
+        private volatile bool m_bStopSeq = false;
 
         private List<Opc.Ua.NodeId> readNodeIdList = null;
         private List<Opc.Ua.NodeId> writeNodeIdList = null;
@@ -614,6 +615,7 @@ namespace TalnoTec.Trumpf
         {
             if (1 == ConnectServer())
             {
+                m_bStopSeq = false;
                 m_threadTruFiberSeq = new Thread(new ThreadStart(TruFiberThread_Seq));
                 m_threadTruFiberSeq.Start();
                 return 0;
@@ -641,8 +643,8 @@ namespace TalnoTec.Trumpf
                 }
                 if (m_threadTruFiberSeq != null)
                 {
-                    m_threadTruFiberSeq.Join(500);
-                    m_threadTruFiberSeq.Abort();
+                    m_bStopSeq = true;
+                    m_threadTruFiberSeq.Join();
                 }
                 try
                 {
@@ -946,7 +948,7 @@ namespace TalnoTec.Trumpf
 
         public bool GetEmissionStatus()
         {
-            return GetLaserEmissionOn();
+            return GetLaserEmissionEnable();
         }
 
         public bool GetWariningStatus()
@@ -978,7 +980,7 @@ namespace TalnoTec.Trumpf
         {
             lock (readNodeLock)
             {
-                Opc.Ua.NodeId node = new Opc.Ua.NodeId(ReadNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_LASERON].strNodeName);
+                Opc.Ua.NodeId node = new Opc.Ua.NodeId(WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_LASERON].strNodeName);
                 return Convert.ToBoolean(ReadNodeValue(node).Value);
             }
         }
@@ -986,7 +988,7 @@ namespace TalnoTec.Trumpf
         {
             lock (readNodeLock)
             {
-                Opc.Ua.NodeId node = new Opc.Ua.NodeId(ReadNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER].strNodeName);
+                Opc.Ua.NodeId node = new Opc.Ua.NodeId(WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER].strNodeName);
                 return Convert.ToBoolean(ReadNodeValue(node).Value);
             }
         }
@@ -1000,7 +1002,7 @@ namespace TalnoTec.Trumpf
         {
             lock (readNodeLock)
             {
-                Opc.Ua.NodeId node = new Opc.Ua.NodeId(ReadNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_RESET].strNodeName);
+                Opc.Ua.NodeId node = new Opc.Ua.NodeId(WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_RESET].strNodeName);
                 return Convert.ToBoolean(ReadNodeValue(node).Value);
             }
         }
@@ -1474,7 +1476,7 @@ namespace TalnoTec.Trumpf
             int nLeadTime = 10;    //10sec;
             DateTime dtCheckTime = DateTime.Now;
 
-            while (true)
+            while (!m_bStopSeq)
             {
                 Thread.Sleep(20);
 
