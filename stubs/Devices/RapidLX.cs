@@ -10,11 +10,9 @@ using System.Threading;
 
 namespace Devices
 {
-    public sealed class RapidLX : IDisposable
+    public sealed class RapidLX : TcpFake
     {
-        private readonly TcpListener _listener;
         private readonly object _lock = new object();
-        private readonly List<TcpClient> _clients = new List<TcpClient>();
 
         /// <summary>STATE: 0 ready, 1 emission on, 2 fault.</summary>
         public int State { get; private set; }
@@ -27,14 +25,7 @@ namespace Devices
         public int WarningCode { get; private set; }
         public double WaterFlow { get; set; } = 2.5;
 
-        public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
-
-        public RapidLX(int port)
-        {
-            _listener = new TcpListener(IPAddress.Loopback, port);
-            _listener.Start();
-            new Thread(Accept) { IsBackground = true }.Start();
-        }
+        public RapidLX(int port) : base(port) { }
 
         /// <summary>The laser trips: emission stops until FACK=1 clears the fault.</summary>
         public void Trip(int code)
@@ -48,28 +39,7 @@ namespace Devices
             lock (_lock) WarningCode = code;
         }
 
-        /// <summary>Stops listening and drops the open connections.</summary>
-        public void Dispose()
-        {
-            _listener.Stop();
-            lock (_clients) _clients.ForEach(c => c.Close());
-        }
-
-        private void Accept()
-        {
-            try
-            {
-                while (true)
-                {
-                    var client = _listener.AcceptTcpClient();
-                    lock (_clients) _clients.Add(client);
-                    new Thread(() => Serve(client)) { IsBackground = true }.Start();
-                }
-            }
-            catch (Exception) { } // stopped
-        }
-
-        private void Serve(TcpClient client)
+        protected override void Serve(TcpClient client)
         {
             var buffer = new byte[1024];
             int n;

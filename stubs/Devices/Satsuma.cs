@@ -11,7 +11,7 @@ using System.Threading;
 
 namespace Devices
 {
-    public sealed class Satsuma : IDisposable
+    public sealed class Satsuma : TcpFake
     {
         public const byte Unit = 1;
         public readonly bool[] Coils = new bool[9];
@@ -19,13 +19,9 @@ namespace Devices
         public readonly ushort[] HoldingRegisters = new ushort[11];
         public readonly ushort[] InputRegisters = new ushort[19];
 
-        private readonly TcpListener _listener;
-        private readonly List<TcpClient> _clients = new List<TcpClient>();
         private readonly object _lock = new object();
 
-        public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
-
-        public Satsuma(int port)
+        public Satsuma(int port) : base(port)
         {
             // Oscillator and pre-amplifier diodes: current (mA), temperature (0.01 degC), power (mW).
             new ushort[] { 0, 1500, 2500, 800, 2000, 2500, 1200 }.CopyTo(InputRegisters, 0);
@@ -34,26 +30,9 @@ namespace Devices
             HoldingRegisters[3] = 1000;
             HoldingRegisters[7] = 10000;
             Update();
-            _listener = new TcpListener(IPAddress.Loopback, port);
-            _listener.Start();
-            new Thread(Accept) { IsBackground = true }.Start();
         }
 
-        private void Accept()
-        {
-            try
-            {
-                while (true)
-                {
-                    var client = _listener.AcceptTcpClient();
-                    lock (_clients) _clients.Add(client);
-                    new Thread(() => Serve(client)) { IsBackground = true }.Start();
-                }
-            }
-            catch (Exception) { }
-        }
-
-        private void Serve(TcpClient client)
+        protected override void Serve(TcpClient client)
         {
             try
             {
@@ -132,10 +111,5 @@ namespace Devices
             InputRegisters[12] = (ushort)(InputRegisters[8] * HoldingRegisters[7] / 10000 / 2);
         }
 
-        public void Dispose()
-        {
-            _listener.Stop();
-            lock (_clients) _clients.ForEach(c => c.Dispose());
-        }
     }
 }

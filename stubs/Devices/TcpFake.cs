@@ -1,0 +1,49 @@
+// Base of the fake lasers behind a TCP server on 127.0.0.1: it listens on the given port (0: any free one), serves each
+// connection on its own thread and drops them all when disposed.
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace Devices
+{
+    public abstract class TcpFake : IDisposable
+    {
+        private readonly TcpListener _listener;
+        private readonly List<TcpClient> _clients = new List<TcpClient>();
+
+        protected TcpFake(int port)
+        {
+            _listener = new TcpListener(IPAddress.Loopback, port);
+            _listener.Start();
+            new Thread(Accept) { IsBackground = true }.Start();
+        }
+
+        public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
+
+        /// <summary>Answers one connection until it closes.</summary>
+        protected abstract void Serve(TcpClient client);
+
+        private void Accept()
+        {
+            try
+            {
+                while (true)
+                {
+                    var client = _listener.AcceptTcpClient();
+                    lock (_clients) _clients.Add(client);
+                    new Thread(() => Serve(client)) { IsBackground = true }.Start();
+                }
+            }
+            catch (Exception) { } // stopped
+        }
+
+        /// <summary>Stops listening and drops the open connections.</summary>
+        public void Dispose()
+        {
+            _listener.Stop();
+            lock (_clients) _clients.ForEach(c => c.Close());
+        }
+    }
+}
