@@ -145,7 +145,7 @@ namespace Example
                         var monitor = TalnoTec.Welbelix.LaserMonitor.Builder(nl202.DeviceId).Build(manager);
                         monitor.Start();
                         Console.WriteLine($"run: {nl202.RunLaser()}");
-                        for (int i = 0; i < 100 && nl202.GetState() != 1; i++) System.Threading.Thread.Sleep(100);
+                        for (int i = 0; i < 100 && (nl202.GetState() != 1 || nl202.GetRepetitionRate() == 0); i++) System.Threading.Thread.Sleep(100);
                         Console.WriteLine($"state {nl202.GetState()}, pump level {nl202.GetPumpLevel()}, wavelength {nl202.GetWaveLength()}, " +
                             $"rate {nl202.GetRepetitionRate()} Hz, TTec1 {nl202.GetTemperature(0)}, SH1 {nl202.GetTemperature(1)}, shots {nl202.GetShotCnt()}");
                         Console.WriteLine($"stop: {nl202.StopLaser()}");
