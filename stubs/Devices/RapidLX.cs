@@ -10,9 +10,10 @@ using System.Threading;
 
 namespace Devices
 {
-    public sealed class RapidLX : TcpFake
+    public sealed class RapidLX : IDisposable
     {
         private readonly object _lock = new object();
+        private readonly TcpServer _server;
 
         /// <summary>STATE: 0 ready, 1 emission on, 2 fault.</summary>
         public int State { get; private set; }
@@ -25,7 +26,15 @@ namespace Devices
         public int WarningCode { get; private set; }
         public double WaterFlow { get; set; } = 2.5;
 
-        public RapidLX(int port) : base(port) { }
+        public RapidLX(int port)
+        {
+            _server = new TcpServer(port, Serve);
+        }
+
+        public int Port => _server.Port;
+
+        /// <summary>Stops listening and drops the open connections.</summary>
+        public void Dispose() => _server.Dispose();
 
         /// <summary>The laser trips: emission stops until FACK=1 clears the fault.</summary>
         public void Trip(int code)
@@ -39,7 +48,7 @@ namespace Devices
             lock (_lock) WarningCode = code;
         }
 
-        protected override void Serve(TcpClient client)
+        private void Serve(TcpClient client)
         {
             var buffer = new byte[1024];
             int n;

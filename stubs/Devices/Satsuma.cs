@@ -11,7 +11,7 @@ using System.Threading;
 
 namespace Devices
 {
-    public sealed class Satsuma : TcpFake
+    public sealed class Satsuma : IDisposable
     {
         public const byte Unit = 1;
         public readonly bool[] Coils = new bool[9];
@@ -20,8 +20,9 @@ namespace Devices
         public readonly ushort[] InputRegisters = new ushort[19];
 
         private readonly object _lock = new object();
+        private readonly TcpServer _server;
 
-        public Satsuma(int port) : base(port)
+        public Satsuma(int port)
         {
             // Oscillator and pre-amplifier diodes: current (mA), temperature (0.01 degC), power (mW).
             new ushort[] { 0, 1500, 2500, 800, 2000, 2500, 1200 }.CopyTo(InputRegisters, 0);
@@ -30,9 +31,14 @@ namespace Devices
             HoldingRegisters[3] = 1000;
             HoldingRegisters[7] = 10000;
             Update();
+            _server = new TcpServer(port, Serve);
         }
 
-        protected override void Serve(TcpClient client)
+        public int Port => _server.Port;
+
+        public void Dispose() => _server.Dispose();
+
+        private void Serve(TcpClient client)
         {
             try
             {

@@ -17,11 +17,9 @@ namespace Devices
     public sealed class TruPulseFake : IDisposable
     {
         private static readonly byte[] Ack = new byte[0], Nak = { 1 };
-        private readonly TcpListener _listener, _linesListener;
-        private readonly List<TcpClient> _clients = new List<TcpClient>();
+        private readonly TcpServer _server, _linesServer;
         private readonly object _lock = new object();
         private byte[] _saved;
-        private volatile bool _stop;
 
         public volatile bool LaserEnableLine, LaserDisableLine, PilotLine;
         public byte InterfaceMode = 1;
@@ -35,15 +33,15 @@ namespace Devices
         public ushort[] Voltages = { 240, 120 };                   // 0.1 V
         public string SerialNumber = "SN123", PartNumber = "PN-0042", Firmware = "FW 1.2.3", Description = "Fake pulsed fibre laser";
 
-        public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
-        public int LinesPort => ((IPEndPoint)_linesListener.LocalEndpoint).Port;
+        public int Port => _server.Port;
+        public int LinesPort => _linesServer.Port;
 
         /// <summary>Listens on 127.0.0.1:port (0 = any free port), and for the lines on port + 1 (any free port for 0).</summary>
         public TruPulseFake(int port = 0)
         {
             _saved = PulseGen();
-            _listener = Listen(port, Serve);
-            _linesListener = Listen(port == 0 ? 0 : port + 1, ServeLines);
+            _server = new TcpServer(port, c => Talk(c, Serve));
+            _linesServer = new TcpServer(port == 0 ? 0 : port + 1, c => Talk(c, ServeLines));
         }
 
         public int SetLaserEnable(bool on) { LaserEnableLine = on; return 0; }
@@ -53,21 +51,9 @@ namespace Devices
 
         private bool LaserIsOn => LaserEnableLine && !LaserDisableLine && !Shutdown && !Diagnosis && Alarms.Count == 0;
 
-        private TcpListener Listen(int port, Action<Stream> serve)
+        private static void Talk(TcpClient c, Action<Stream> serve)
         {
-            var l = new TcpListener(IPAddress.Loopback, port);
-            l.Start();
-            new Thread(() =>
-            {
-                while (!_stop)
-                {
-                    TcpClient c;
-                    try { c = l.AcceptTcpClient(); } catch (Exception) { return; }
-                    lock (_clients) _clients.Add(c);
-                    new Thread(() => { try { using (c) serve(c.GetStream()); } catch (IOException) { } catch (ObjectDisposedException) { } }) { IsBackground = true }.Start();
-                }
-            }) { IsBackground = true }.Start();
-            return l;
+            try { using (c) serve(c.GetStream()); } catch (IOException) { } catch (ObjectDisposedException) { }
         }
 
         private void ServeLines(Stream s)
@@ -197,10 +183,8 @@ namespace Devices
 
         public void Dispose()
         {
-            _stop = true;
-            _listener.Stop();
-            _linesListener.Stop();
-            lock (_clients) _clients.ForEach(c => c.Close());
+            _server.Dispose();
+            _linesServer.Dispose();
         }
     }
 }

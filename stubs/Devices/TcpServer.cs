@@ -1,5 +1,5 @@
-// Base of the fake lasers behind a TCP server on 127.0.0.1: it listens on the given port (0: any free one), serves each
-// connection on its own thread and drops them all when disposed.
+// The TCP server of the fake lasers on 127.0.0.1: it listens on the given port (0: any free one), hands each connection
+// to the fake on its own thread and drops them all when disposed.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -8,22 +8,22 @@ using System.Threading;
 
 namespace Devices
 {
-    public abstract class TcpFake : IDisposable
+    public sealed class TcpServer : IDisposable
     {
         private readonly TcpListener _listener;
         private readonly List<TcpClient> _clients = new List<TcpClient>();
+        private readonly Action<TcpClient> _serve;
 
-        protected TcpFake(int port)
+        /// <param name="serve">Answers one connection until it closes.</param>
+        public TcpServer(int port, Action<TcpClient> serve)
         {
+            _serve = serve;
             _listener = new TcpListener(IPAddress.Loopback, port);
             _listener.Start();
             new Thread(Accept) { IsBackground = true }.Start();
         }
 
         public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
-
-        /// <summary>Answers one connection until it closes.</summary>
-        protected abstract void Serve(TcpClient client);
 
         private void Accept()
         {
@@ -33,7 +33,7 @@ namespace Devices
                 {
                     var client = _listener.AcceptTcpClient();
                     lock (_clients) _clients.Add(client);
-                    new Thread(() => Serve(client)) { IsBackground = true }.Start();
+                    new Thread(() => _serve(client)) { IsBackground = true }.Start();
                 }
             }
             catch (Exception) { } // stopped
