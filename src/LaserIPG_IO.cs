@@ -203,14 +203,14 @@ namespace TalnoTec
         }
 
         /// <summary>
-        /// Returns the raw LASER_NORMAL input, so true here means that input is high.
+        /// Reports an error when the LASER_NORMAL input is low.
         /// </summary>
         public bool GetLaserError()
         {
             if (_IsSimul == true) return false;
             bool bVal = false;
             GetLaserDIStatus(IOModuleInfo.eADIAddress.LASER_NORMAL, out bVal);
-            return bVal;
+            return !bVal;
         }
 
         public bool GetWariningStatus()

@@ -171,8 +171,8 @@ namespace TalnoTec
                     bPilotLaserOn = laser.GetPilotLaserSetBitStatus();
                     bResetLaserOn = laser.GetLaserResetSetBitStatus();
                     string mode = laser.GetControlMode();
-                    bGetModeLocal = mode == "LOCAL";
-                    bGetModeRemote = mode == "REMOTE";
+                    bGetModeLocal = string.Equals(mode, "LOCAL", StringComparison.OrdinalIgnoreCase);
+                    bGetModeRemote = string.Equals(mode, "REMOTE", StringComparison.OrdinalIgnoreCase);
                     bSetModeRemote = laser.GetControlModeSetStatus();
                     bSetModeLocal = !bSetModeRemote;
                     strPowerCenter = laser.GetPowerCenter();

@@ -177,20 +177,24 @@ namespace TalnoTec.Coherent
                 {
                     case -1:
                         IsSystemActivated = false;
+                        IsSystemReady = false;
                         curSystemStatus = "Boot";
                         break;
                     case 0:
                         IsSystemActivated = false;
+                        IsSystemReady = true;
                         curSystemStatus = "Ready";
                         break;
                     case 1:
                         IsSystemActivated = true;
+                        IsSystemReady = false;
                         curSystemStatus = "On";
                         // While the laser is on, PM is forced to 2 on every tick if it differs.
                         // CurAmp below reports 2 as "Internal & Gated".
                         if (laser.GetPM() != 2) laser.SetPM(2);
                         break;
                     case 2:
+                        IsSystemReady = false;
                         curSystemStatus = "Fault";
                         break;
                 }

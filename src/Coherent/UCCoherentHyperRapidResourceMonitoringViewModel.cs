@@ -96,6 +96,7 @@ namespace TalnoTec.Coherent
             // querying an inactive device.
             if (_Device.IsActivated == false) return;
 
+            (_Device as HyperRapidLaser).UpdateMonitoringValue();
             UpdateElapsedTimes();
         }
     }

@@ -1022,6 +1022,7 @@ namespace TalnoTec.Views {
                     _pm30.Activate();
                     PowerMeterInfo = "Activated";
                 }
+                if (IsLaserPowerMeasuring == false) SetControlEnable();
             }
         }
 
@@ -1047,6 +1048,7 @@ namespace TalnoTec.Views {
                 _pm30.Activate();
                 PowerMeterInfo = "Activated";
             }
+            if (IsLaserPowerMeasuring == false) SetControlEnable();
         }
 
         /// <summary>
@@ -1285,6 +1287,7 @@ namespace TalnoTec.Views {
 
         private void UpdateActualLaserPower() {
             if (!_laser.IsNetworkError()) {
+                _laser.Update();
                 STRUCT_STATUS_REGISTER status = _laser.GetLaserStatusInfo();
                 // The scaling by 0.1 turns the status register's value into the percent used
                 // elsewhere.

@@ -82,6 +82,7 @@ namespace TalnoTec.Views
             if (!_laser.IsActivated)
                 return;
 
+            _laser.Update();
             var stStatusReg = _laser.GetLaserStatusInfo();
             LaserActualPower = stStatusReg.PowerValue * 0.1; // *0.1 --> 0.1% Unit
         }

@@ -64,6 +64,7 @@ namespace Laser.Tests
             Assert.True(laser.GetEmissionStatus());
             Assert.True(laser.GetLaserReady());
             Assert.True(laser.GetLaserStartSetBitStatus());
+            Assert.False(laser.GetLaserError());
             fake.Warning = true;
             Assert.True(laser.GetWariningStatus());
             SwitchOffAndDisconnect(laser);
@@ -76,6 +77,7 @@ namespace Laser.Tests
             var fake = new IpgIoLaser(_board._iOUnit) { Fault = true };
             Assert.Equal(0, laser.Open(Config(eLaserType.IPG_YLS)));
 
+            Assert.True(laser.GetLaserError());
             Assert.Equal(NG, laser.LaserOn());
             Assert.False(laser.GetLaserStartSetBitStatus());
             Assert.False(_board._iOUnit.GetOutput((int)IOModuleInfo.eADOAddress.RLS_MONITOR_ON_CMD));

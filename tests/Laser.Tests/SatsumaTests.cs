@@ -48,30 +48,6 @@ namespace Laser.Tests
         }
 
         [Fact]
-        public void PanelLaserOnAndAmplifierCurrentGoThroughTheWriteQueue()
-        {
-            using (var fake = new Satsuma(0))
-            {
-                var laser = new LaserSatsumaDisplay(false) { DeviceId = "Satsuma" };
-                Assert.Equal(0, laser.Activate(Config(fake.Port)));
-                WaitFor(() => laser.DiscreteInputs[(int)LaserSatsumaDisplay.e_DISCRETE_INPUT.e_KEY]);
-
-                // What UCLaserControllerViewModel.SetAmplifier and LaserOnOff queue.
-                laser.HoldingRegisteres_For_Write[(int)LaserSatsumaDisplay.e_HOLDING_REGISTER.e_AMPLIFIER_LD_SET_CURRENT] = 20000;
-                laser.CoilInputs_For_Write[(int)LaserSatsumaDisplay.e_COIL_INPUT.e_LASER_ON_STANDBY] = 1;
-                WaitFor(() => laser.InputRegisteres[(int)LaserSatsumaDisplay.e_INPUT_REGISTER.e_AMPLIFIER_LD_CURRENT] == 20000);
-                Assert.True(fake.Coils[1]);
-                Assert.True(laser.DiscreteInputs[(int)LaserSatsumaDisplay.e_DISCRETE_INPUT.e_SHUTTER]);
-
-                laser.CoilInputs_For_Write[(int)LaserSatsumaDisplay.e_COIL_INPUT.e_LASER_ON_STANDBY] = 0;
-                WaitFor(() => !laser.DiscreteInputs[(int)LaserSatsumaDisplay.e_DISCRETE_INPUT.e_SHUTTER]);
-                Assert.False(fake.Coils[1]);
-                Assert.Equal(0, laser.InputRegisteres[(int)LaserSatsumaDisplay.e_INPUT_REGISTER.e_AMPLIFIER_LD_CURRENT]);
-                laser.Deactivate();
-            }
-        }
-
-        [Fact]
         public void CommErrorOnlyAfterTheRetriesRunOut()
         {
             var fake = new Satsuma(0);

@@ -79,18 +79,12 @@ namespace Laser.Tests
         }
 
         [Fact]
-        public void DiagnosticsReadTemperaturesAndSerialNumber()
+        public void DiagnosticsReadTemperaturesSerialNumberAndOperatingHours()
         {
             Open(_fake.Port);
             Assert.Equal(25.3, _laser.GetLaserTemperatures()["Module1"]);
             Assert.Equal(31.2, _laser.GetLaserTemperatures()["Controller"]);
             Assert.Equal("SN123", _laser.GetSerialNumber());
-        }
-
-        [Fact]
-        public void OperatingHoursAreQueried()
-        {
-            Open(_fake.Port);
             _fake.OperatingHours = 70000;
             Assert.Equal(70000d, _laser.GetOperatingHours());
         }
