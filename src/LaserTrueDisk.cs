@@ -805,7 +805,7 @@ namespace TalnoTec
                     {
                         // application certificate to be auto generated, use a certificate.pfx to use a trusted cert.
                         ApplicationCertificate = new CertificateIdentifier(),
-                        AutoAcceptUntrustedCertificates = true
+                        AutoAcceptUntrustedCertificates = false
                     },
                     ClientConfiguration = new ClientConfiguration
                     {

@@ -1030,7 +1030,7 @@ namespace TalnoTec.Trumpf
                         SecurityConfiguration = new SecurityConfiguration
                         {
                             ApplicationCertificate = new CertificateIdentifier(),
-                            AutoAcceptUntrustedCertificates = true
+                            AutoAcceptUntrustedCertificates = false
                         },
                         ClientConfiguration = new ClientConfiguration
                         {

@@ -92,7 +92,7 @@ namespace TalnoTec.Trumpf
                     ApplicationCertificate = new CertificateIdentifier
                     {
                     },
-                    AutoAcceptUntrustedCertificates = true
+                    AutoAcceptUntrustedCertificates = false
                 },
                 TransportQuotas = new TransportQuotas
                 {
