@@ -119,9 +119,10 @@ namespace TalnoTec
             {
                 ts = DateTime.Now.Subtract(ReadyStartTime);
                 // 10 s becomes 10000 ms; at 10001 ms elapsed the call gives up with -4000000 and
-                // leaves the ready request on.
+                // withdraws the ready request.
                 if (ts.TotalMilliseconds > Threshold_sec * 1000)
                 {
+                    SetLaserDOCommand(PAIXIO.ePTDOAddress.DO_LASER_READY_REQ, false);
                     return -4000000;
                 }
                 GetLaserDIStatus(PAIXIO.ePTDIAddress.DI_LASER_READY_RES, out bVal);
@@ -137,12 +138,14 @@ namespace TalnoTec
             Threshold_sec = 10;
             bVal = false;
             // The same 10 s busy wait is used for the emission answer; on timeout both requests
-            // stay raised.
+            // are withdrawn.
             while (!bVal)
             {
                 ts = DateTime.Now.Subtract(ReadyStartTime);
                 if (ts.TotalMilliseconds > Threshold_sec * 1000)
                 {
+                    SetLaserDOCommand(PAIXIO.ePTDOAddress.DO_LASER_EMISSION_ON_REQ, false);
+                    SetLaserDOCommand(PAIXIO.ePTDOAddress.DO_LASER_READY_REQ, false);
                     return -4000000;
                 }
                 GetLaserDIStatus(PAIXIO.ePTDIAddress.DI_LASER_EMISSION_ON_RES, out bVal);
@@ -262,10 +265,8 @@ namespace TalnoTec
 
         public int SetData(int nTarget, int value)
         {
-            // nTarget is ignored and the SetProgBit result is discarded, so this always returns 0.
-            SetProgBit((value).ToString());
-
-            return 0;
+            // nTarget is ignored; the SetProgBit result is returned.
+            return SetProgBit((value).ToString());
         }
 
         public string GetData(int nTarget)
@@ -333,10 +334,11 @@ namespace TalnoTec
         public bool GetLaserError()
         {
             if (_IsSimul) return false; 
-                bool bValue;
-                // Error and warning both read the same warning input.
-                GetLaserDIStatus(PAIXIO.ePTDIAddress.DI_LASER_WARNING, out bValue);
-                return bValue;
+                bool bValue, bWarning;
+                // An error is the error input or the warning input.
+                GetLaserDIStatus(PAIXIO.ePTDIAddress.DI_LASER_ERROR, out bValue);
+                GetLaserDIStatus(PAIXIO.ePTDIAddress.DI_LASER_WARNING, out bWarning);
+                return bValue || bWarning;
         }
 
         /// <summary>

@@ -140,5 +140,17 @@ namespace Laser.Tests
             Assert.True(laser.GetWariningStatus());
             SwitchOffAndDisconnect(laser);
         }
+
+        [Fact]
+        public void TrumpfLaserErrorLineWithoutWarning()
+        {
+            var laser = new LaserTrumpf_IO("Laser", false, _board);
+            var fake = new TrumpfIoLaser(_board._iOUnit) { Fault = true };
+            Assert.Equal(0, laser.Open(Config(eLaserType.Trumpf_IO)));
+
+            Assert.True(laser.GetLaserError());
+            Assert.False(laser.GetWariningStatus());
+            laser.DisConnect();
+        }
     }
 }
