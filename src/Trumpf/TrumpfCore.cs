@@ -162,7 +162,7 @@ namespace TalnoTec.Trumpf
 
         public bool GetConnected()
         {
-            return _session.Connected;
+            return _session != null && _session.Connected;
         }
 
         public string GetControlMode()
@@ -245,7 +245,7 @@ namespace TalnoTec.Trumpf
             //프로그램 번호를 변경합니다.
             WriteValue valaseOff = new WriteValue()
             {
-                NodeId = new NodeId("programNo..."),
+                NodeId = new NodeId("ns=2;s=Activation.MPI-Slot01.Input.Word01.PROGRAM_No"),
                 AttributeId = Attributes.Value,
                 Value = new DataValue()
                 {
@@ -262,7 +262,7 @@ namespace TalnoTec.Trumpf
             _session.Write(null, writes, out StatusCodeCollection results, out DiagnosticInfoCollection diag);
             var stCodeResult = results[0];
 
-            return 0;
+            return StatusCode.IsBad(stCodeResult) ? -4000000 : 0;
         }
 
         public int LaserOn()

@@ -123,5 +123,28 @@ namespace Laser.Tests
                 }
             }
         }
+
+        [Fact]
+        public void TrumpfCoreLaserOffWritesTheProgramNumberOrFails()
+        {
+            const string url = "opc.tcp://172.29.3.1:4840", programNo = "ns=2;s=Activation.MPI-Slot01.Input.Word01.PROGRAM_No";
+            var core = new TrumpfCore();
+            Assert.False(core.GetConnected());
+            NodeStore store = NodeStore.Create(url);
+            try
+            {
+                Assert.Equal(0, core.Open(new LaserConfig()));
+                Assert.Equal(-4000000, core.LaserOff()); // the server has no such node
+                store.Declare(programNo, typeof(ushort), null);
+                Assert.Equal(0, core.LaserOff());
+                Assert.Equal((ushort)5, store.Get(programNo));
+                core.DisConnect();
+                Assert.False(core.GetConnected());
+            }
+            finally
+            {
+                NodeStore.Remove(url);
+            }
+        }
     }
 }
