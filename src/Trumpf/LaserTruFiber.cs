@@ -31,6 +31,7 @@ namespace TalnoTec.Trumpf
         public bool AutoProgramStart { get; set; } = true;
         private Thread m_threadTruFiberSeq = null;
         private volatile bool m_bStopSeq = false;
+        private DateTime dtCheckTime = DateTime.Now;
 
         private List<Opc.Ua.NodeId> readNodeIdList = null;
         private List<Opc.Ua.NodeId> writeNodeIdList = null;
@@ -760,7 +761,7 @@ namespace TalnoTec.Trumpf
                                 ret = string.Format("{0:D0}", (int)ReadNode[work].n32Ret);
                                 break;
                             case 5:
-                                ret = string.Format("{0:D0}", (int)ReadNode[work].n64Ret);
+                                ret = string.Format("{0:D0}", ReadNode[work].n64Ret);
                                 break;
                             case 7:
                                 ret = (ReadNode[work].nRet == 1) ? "1" : "0";
@@ -1108,7 +1109,7 @@ namespace TalnoTec.Trumpf
             Log.D("Laser TruFiber Reconnecting", "ReconnectServer");
             _session.KeepAlive -= KeepAliveSessionFunc;
             DisConnect();
-            ConnectServer();
+            Open(null);
             _isReconnecting = false;
         }
 
@@ -1474,7 +1475,6 @@ namespace TalnoTec.Trumpf
         public void TruFiberThread_Seq()
         {
             int nLeadTime = 10;    //10sec;
-            DateTime dtCheckTime = DateTime.Now;
 
             while (!m_bStopSeq)
             {
@@ -1886,7 +1886,10 @@ namespace TalnoTec.Trumpf
                     }
                 }
                 catch
-                { }
+                {
+                    nLaserStatus = eLaserStatus.STATUS_LASER_ERROR;
+                    nSequence = eSeqStep.SEQ_NONE;
+                }
             }
         }
 
@@ -2262,6 +2265,7 @@ namespace TalnoTec.Trumpf
 
         public void SetProgEnd()
         {
+            dtCheckTime = DateTime.Now;
             nSequence = eSeqStep.SEQ_LASER_ON_CHANGE_PROG_INFO;
         }
 

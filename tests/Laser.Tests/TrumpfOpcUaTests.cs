@@ -93,6 +93,33 @@ namespace Laser.Tests
             }
         }
 
+        // The sequence runs again after a reconnect; a program end long after the last step waits its own 10 s.
+        [Fact]
+        public void TruFiberSequenceAfterReconnectAndProgramEnd()
+        {
+            using (var fake = new TrumpfOpcUaLaser(TrumpfOpcUaLaser.Model.TruFiber, "1", 1000))
+            {
+                var laser = new LaserTruFiber("Laser", false, "1", SocketProtocol.NonStop) { strServerAddress = fake.Url };
+                Assert.Equal(0, laser.Open(new LaserConfig { Type = eLaserType.TruFiber }));
+                try
+                {
+                    laser.ReconnectServer();
+                    Assert.Equal(1, laser.LaserOn());
+                    Assert.True(Until(() => laser.nLaserStatus == eLaserStatus.STATUS_LASER_READY));
+
+                    Thread.Sleep(10500);
+                    laser.SetProgEnd();
+                    Thread.Sleep(500);
+                    Assert.Equal(eLaserStatus.STATUS_LASER_READY, laser.nLaserStatus);
+                    Assert.False(laser.GetLaserResetSetBitStatus());
+                }
+                finally
+                {
+                    laser.DisConnect();
+                }
+            }
+        }
+
         [Fact]
         public void MissingServersNodesAndFaultsSurfaceAsErrors()
         {
