@@ -640,7 +640,7 @@ namespace TalnoTec
                                 ret = String.Format("{0:D0}", (int)ReadNode[num].n32Ret);
                                 break;
                             case (byte)NODETYPE.UNS64:
-                                ret = String.Format("{0:D0}", (int)ReadNode[num].n64Ret);
+                                ret = String.Format("{0:D0}", ReadNode[num].n64Ret);
                                 break;
                             case (byte)NODETYPE.BOOL:
                                 ret = ReadNode[num].nRet == 1 ? "1" : "0";
@@ -1441,6 +1441,8 @@ namespace TalnoTec
                 }
                 catch
                 {
+                    nLaserStatus = eLaserStatus.STATUS_LASER_ERROR;
+                    nSequence = eSeqStep.SEQ_NONE;
                 }
             }
         }
