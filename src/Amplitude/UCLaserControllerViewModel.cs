@@ -255,8 +255,8 @@ namespace TalnoTec.Amplitude
             Aurora = aurora;
             m_DeviceManager = aurora.DeviceManager;
             m_RecipeManager = aurora.RecipeManager;
-            // The as-cast gives null for an unknown id or for a device of another type. Only
-            // DevConfig and the event filter test for that.
+            // The as-cast gives null for an unknown id or for a device of another type. The
+            // monitoring tick and the handlers then leave the device alone.
             m_LaserDevice = m_DeviceManager[deviceId] as LaserSatsumaDisplay;
             m_RecipeId = recipeId;
             m_LaserRecipe = aurora.RecipeManager[recipeId];
@@ -290,12 +290,12 @@ namespace TalnoTec.Amplitude
         private void HandleActivationChange(bool value)
         {
             if (!value)
-                m_LaserDevice.Deactivate();
+                m_LaserDevice?.Deactivate();
             else
-                m_LaserDevice.Activate();
+                m_LaserDevice?.Activate();
             // Read back so the field holds the state the device actually reached, even if the call
             // did not take effect.
-            isActivated = m_LaserDevice.IsActivated;
+            isActivated = m_LaserDevice?.IsActivated == true;
         }
 
         #region Private Methods
@@ -311,12 +311,13 @@ namespace TalnoTec.Amplitude
         /// <param name="obj"></param>
         private void SaveConfigs(object obj)
         {
+            if (m_LaserDevice == null) return;
             this.m_DeviceManager.SaveDeviceConfig(m_LaserDevice.DeviceId);
         }
 
         private void SetAmplifier(object obj)
         {
-            m_LaserDevice.HoldingRegisteres_For_Write[(int)LaserSatsumaDisplay.e_HOLDING_REGISTER.e_AMPLIFIER_LD_SET_CURRENT] = (short)Amplifier_Write;
+            m_LaserDevice?.HoldingRegisteres_For_Write[(int)LaserSatsumaDisplay.e_HOLDING_REGISTER.e_AMPLIFIER_LD_SET_CURRENT] = (short)Amplifier_Write;
         }
 
         private void EnterKey(object obj)
@@ -326,6 +327,7 @@ namespace TalnoTec.Amplitude
 
         private void LaserOnOff(object obj)
         {
+            if (m_LaserDevice == null) return;
             if (LaserStatus == "Laser On")
             {
                 m_LaserDevice.CoilInputs_For_Write[(int)LaserSatsumaDisplay.e_COIL_INPUT.e_LASER_ON_STANDBY] = 0;
@@ -343,7 +345,7 @@ namespace TalnoTec.Amplitude
             // The window opens only for an activated device, because its view model reads the
             // current settings from the device when it is created. Each call opens another window,
             // and only the last one is kept in the field.
-            if (m_LaserDevice.IsActivated)
+            if (m_LaserDevice?.IsActivated == true)
             {
                 m_WinLaserSettingView = new WinLaserSettingView(Aurora, m_LaserDevice.DeviceId);
                 m_WinLaserSettingView.Show();
@@ -368,9 +370,9 @@ namespace TalnoTec.Amplitude
 
         private void OnMonitoring(object sender, EventArgs e)
         {
-            // Nothing is read while the device is inactive, so the properties keep their last
-            // values.
-            if (!m_LaserDevice.IsActivated)
+            // Nothing is read while the device is missing or inactive, so the properties keep
+            // their last values.
+            if (m_LaserDevice?.IsActivated != true)
             {
                 return;
             }
