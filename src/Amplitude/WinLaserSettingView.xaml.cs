@@ -17,6 +17,7 @@ namespace TalnoTec.Amplitude
             // construction if the device is active.
             m_ViewModel = new WinLaserSettingViewModel(auroraEnv,  deviceId);
             DataContext = m_ViewModel;
+            Closed += (s, e) => m_ViewModel.Dispose();
         }
     }
 }

@@ -14,12 +14,14 @@ namespace TalnoTec.Amplitude
     /// Settings editor for one laser. Numeric fields are sent only when their Set command runs.
     /// Most combo boxes write to the device as soon as the selection changes.
     /// </summary>
-    public class WinLaserSettingViewModel : NotifyPropertyChangedBase
+    public class WinLaserSettingViewModel : NotifyPropertyChangedBase, IDisposable
     {
         private readonly static Logger LOG = new Logger("WinLaserSettingViewModel");
         private IAuroraEnvironment m_AuroraEnv;
 
         private bool IsActivated = false;
+
+        private readonly IDisposable m_DeviceEventSubscription;
 
         public LaserSatsumaDisplay LaserDevice
         {
@@ -30,7 +32,7 @@ namespace TalnoTec.Amplitude
         }
         /// <summary>
         /// Null for an unknown id or for a device of another type. The setters and handlers below
-        /// call it directly.
+        /// then leave the device alone.
         /// </summary>
         private readonly LaserSatsumaDisplay m_LaserDevice = null;
 
@@ -116,7 +118,7 @@ namespace TalnoTec.Amplitude
             {
                 // This writes to the device on every assignment, even when the value is unchanged.
                 m_eSelectedPulsePickerTrigger = value;
-                m_LaserDevice.SetPulsePickerTrigger(value);
+                m_LaserDevice?.SetPulsePickerTrigger(value);
             }
         }
 
@@ -128,7 +130,7 @@ namespace TalnoTec.Amplitude
             set
             {
                 m_eSelectedPulsePickerAlignment = value;
-                m_LaserDevice.SetPulsePickerAlignment(value);
+                m_LaserDevice?.SetPulsePickerAlignment(value);
             }
         }
 
@@ -145,7 +147,7 @@ namespace TalnoTec.Amplitude
                 if (m_eSelectedTrigger != value)
                 {
                     m_eSelectedTrigger = value;
-                    m_LaserDevice.SetTrigger(value);
+                    m_LaserDevice?.SetTrigger(value);
                 }
             }
         }
@@ -158,7 +160,7 @@ namespace TalnoTec.Amplitude
             set
             {
                 m_eSelectedGate = value;
-                m_LaserDevice.SetGate(value);
+                m_LaserDevice?.SetGate(value);
             }
         }
 
@@ -170,7 +172,7 @@ namespace TalnoTec.Amplitude
             set
             {
                 m_eSelectedAlignment = value;
-                m_LaserDevice.SetAlignment(value);
+                m_LaserDevice?.SetAlignment(value);
             }
         }
 
@@ -208,6 +210,7 @@ namespace TalnoTec.Amplitude
             CMD_SetWidth = new DelegateCommand(SetWidth);
             CMD_SetDelay = new DelegateCommand(SetDelay);
             CMD_SetFrequency = new DelegateCommand(SetFrequency);
+            CMD_SetFrequencyMin = new DelegateCommand(SetFrequencyMin);
             CMD_SetBurstMode = new DelegateCommand(SetBurstMode);
 
             Init_PulsePickerTriggerList();
@@ -219,8 +222,8 @@ namespace TalnoTec.Amplitude
             Init_PowerTransmissionList();
 
             // Events for other devices are dropped. Handling runs on the dispatcher because it
-            // updates bound state.
-            aurora.EventObservable.AsObservable("AURORA_SYS_DEVICE_ACTIVATED")
+            // updates bound state. The window ends the subscription when it closes.
+            m_DeviceEventSubscription = aurora.EventObservable.AsObservable("AURORA_SYS_DEVICE_ACTIVATED")
                 .Merge(aurora.EventObservable.AsObservable("AURORA_SYS_DEVICE_DEACTIVATED"))
                 .Select(msg => msg.Param as string)
                 .Where(x => x == m_LaserDevice?.DeviceId)
@@ -238,8 +241,8 @@ namespace TalnoTec.Amplitude
         private void OnDeviceActiveChanged()
         {
             // An inactive device leaves every field at its previous or default value.
-            IsActivated = m_LaserDevice.IsActivated;
-            if (m_LaserDevice.IsActivated)
+            IsActivated = m_LaserDevice?.IsActivated == true;
+            if (IsActivated)
             {
                 // Backing fields are assigned directly so that loading does not run the setters,
                 // which would write each value straight back to the device.
@@ -319,46 +322,48 @@ namespace TalnoTec.Amplitude
             NotifyPropertyChanged(propertyName);
         }
 
+        public void Dispose() => m_DeviceEventSubscription.Dispose();
+
         private void SetWidth(object obj)
         {
-            m_LaserDevice.SetWidth(WriteWidth);
+            m_LaserDevice?.SetWidth(WriteWidth);
         }
 
         private void SetDelay(object obj)
         {
-            m_LaserDevice.SetDelay(WriteDelay);
+            m_LaserDevice?.SetDelay(WriteDelay);
         }
 
         private void SetFrequency(object obj)
         {
-            m_LaserDevice.SetFrequency(WriteFrequency);
+            m_LaserDevice?.SetFrequency(WriteFrequency);
         }
 
         private void SetPulsePickerFrequency(object obj)
         {
-            m_LaserDevice.SetPulsePickerFrequency(WritePulsePickerFrequency);
+            m_LaserDevice?.SetPulsePickerFrequency(WritePulsePickerFrequency);
         }
 
         private void SetTransmissionPercent(object obj)
         {
             // Percent is converted to hundredths, so 45 becomes 4500. Products above 65535 wrap in
             // the ushort cast, so 700 is sent as 4464.
-            m_LaserDevice.SetTransmissionPercent((ushort)(WritTransmissionPercent * 100));
+            m_LaserDevice?.SetTransmissionPercent((ushort)(WritTransmissionPercent * 100));
         }
 
         private void SetPulsePickerFrequencyMin(object obj)
         {
-            m_LaserDevice.SetPulsePickerFrequencyMin(WritePulsePickerFrequencyMin);
+            m_LaserDevice?.SetPulsePickerFrequencyMin(WritePulsePickerFrequencyMin);
         }
 
         private void SetFrequencyMin(object obj)
         {
-            m_LaserDevice.SetPulsePickerFrequency(WriteFrequency);
+            m_LaserDevice?.SetPulsePickerFrequencyMin(WriteFrequencyMin);
         }
 
         private void SetBurstMode(object obj)
         {
-            m_LaserDevice.SetBurstMode(WriteBurstMode);
+            m_LaserDevice?.SetBurstMode(WriteBurstMode);
         }
 
 
