@@ -259,27 +259,27 @@ namespace TalnoTec.Amplitude
 
             for (int i = 0; i < (int)e_COIL_INPUT.e_MAX; i++)
             {
-                // Only queued coils are sent. Each one is cleared after the write, even when the
-                // write failed, so a failed value is not retried.
-                if (CoilInputs_For_Write[i] == (int)-1)
+                // Only queued coils are sent. Each one is taken and cleared in one step before the
+                // write, so a value queued meanwhile waits for the next scan, and a failed value is
+                // not retried.
+                int nValue = Interlocked.Exchange(ref CoilInputs_For_Write[i], -1);
+                if (nValue == (int)-1)
                     continue;
 
                 // A queued 1 writes true and any other value writes false.
-                nRet |= WriteBit((ushort)i, (CoilInputs_For_Write[i] == 1) ? true : false);
-
-                CoilInputs_For_Write[i] = -1;
+                nRet |= WriteBit((ushort)i, (nValue == 1) ? true : false);
             }
 
 
             for (int i = 0; i < (int)e_HOLDING_REGISTER.e_MAX; i++)
             {
-                if (HoldingRegisteres_For_Write[i] == (short)-1)
+                short sValue = Interlocked.Exchange(ref HoldingRegisteres_For_Write[i], (short)-1);
+                if (sValue == (short)-1)
                     continue;
 
-                    // The short is sent as its bit pattern. Each slot is cleared whether or not
-                    // this write succeeded.
-                    nRet |= WriteWord((ushort)i, HoldingRegisteres_For_Write[i]);
-                HoldingRegisteres_For_Write[i] = -1;
+                    // The short is sent as its bit pattern. Each slot was cleared above, whether or
+                    // not this write succeeds.
+                    nRet |= WriteWord((ushort)i, sValue);
             }
 
             return nRet; 
