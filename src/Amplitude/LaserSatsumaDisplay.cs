@@ -159,6 +159,10 @@ namespace TalnoTec.Amplitude
             int nRet = base.DoActivate(config);
             if (nRet == 0)
             {
+                // A new connection starts without the comm error and failed scans of an earlier
+                // one, which would end the loop at once.
+                IsCommError = false;
+                RetryCount = 0;
                 RunMonitor(cfg.ScanIntervalMS);
             } else {
                 IsCommError = true;

@@ -48,10 +48,11 @@ namespace Laser.Tests
         }
 
         [Fact]
-        public void CommErrorOnlyAfterTheRetriesRunOut()
+        public void CommErrorOnlyAfterTheRetriesRunOutAndUntilTheNextActivation()
         {
             var fake = new Satsuma(0);
-            var config = Config(fake.Port);
+            int port = fake.Port;
+            var config = Config(port);
             var laser = new LaserSatsumaDisplay(false) { DeviceId = "Satsuma" };
             Assert.Equal(0, laser.Activate(config));
             WaitFor(() => laser.DiscreteInputs[0]);
@@ -65,6 +66,15 @@ namespace Laser.Tests
             Assert.True(unreachable.Activate(config) < 0);
             Assert.True(unreachable.IsCommError);
             Assert.False(unreachable.IsActivated);
+
+            // Once the laser answers, the next activation scans again.
+            using (new Satsuma(port))
+            {
+                Assert.Equal(0, unreachable.Activate(config));
+                WaitFor(() => unreachable.DiscreteInputs[0]);
+                Assert.False(unreachable.IsCommError);
+                unreachable.Deactivate();
+            }
         }
     }
 }
