@@ -1,5 +1,6 @@
 using Aurora.Api.Devices;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -248,7 +249,7 @@ namespace TalnoTec
 			}
 			byte[] recv;
 			// The value is sent with one decimal, so 12.34 goes out as "RL=12.3" and 12.35 rounds.
-			return SendAndRecieve(string.Format("RL={0:0.0}", dPower), out recv, 2000);
+			return SendAndRecieve(string.Format(CultureInfo.InvariantCulture, "RL={0:0.0}", dPower), out recv, 2000);
 		}
 
 		public int SetTrigger(int iTrigger)
@@ -333,37 +334,37 @@ namespace TalnoTec
 					Warning= strvalue;
 					break;
 				case "\nWF":
-					if(double.TryParse(strvalue, out tmpDbl))
+					if(double.TryParse(strvalue, NumberStyles.Float, CultureInfo.InvariantCulture, out tmpDbl))
 					{
 						Flow= tmpDbl;
 					}
 					break;
 				case "\nSH":
-					if(double.TryParse(strvalue, out tmpDbl))
+					if(double.TryParse(strvalue, NumberStyles.Float, CultureInfo.InvariantCulture, out tmpDbl))
 					{
 						SeederTime= tmpDbl;
 					}
 					break;
 				case "\nHH":
-					if(double.TryParse(strvalue, out tmpDbl))
+					if(double.TryParse(strvalue, NumberStyles.Float, CultureInfo.InvariantCulture, out tmpDbl))
 					{
 						HeadTime= tmpDbl;
 					}
 					break;
 				case "\nRL":
-					if(double.TryParse(strvalue, out tmpDbl))
+					if(double.TryParse(strvalue, NumberStyles.Float, CultureInfo.InvariantCulture, out tmpDbl))
 					{
 						Power= tmpDbl;
 					}
 					break;
 				case "\nPD4P":
-					if(double.TryParse(strvalue, out tmpDbl))
+					if(double.TryParse(strvalue, NumberStyles.Float, CultureInfo.InvariantCulture, out tmpDbl))
 					{
 						MonitorSeed= tmpDbl;
 					}
 					break;
 				case "\nPOUT":
-					if(double.TryParse(strvalue, out tmpDbl))
+					if(double.TryParse(strvalue, NumberStyles.Float, CultureInfo.InvariantCulture, out tmpDbl))
 					{
 						MonitorPower = tmpDbl;
 					}

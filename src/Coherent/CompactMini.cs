@@ -279,6 +279,8 @@ namespace TalnoTec.Coherent
                 int iRes = Open(_connConfig);
                 if (iRes == (int)ErrorConst.None)
                 {
+                    // A failure from before this connect must not fail the new init sequence.
+                    IsNetworkError = false;
                     string SN = Laser_CMD_Send(CMD_GetSerialNumber);
 
                     // On first use with no stored serial number, the unit's reported number is
@@ -383,8 +385,8 @@ namespace TalnoTec.Coherent
         {
             string sRetern = strCMD + Convert.ToChar(asciiCR);
 
-            // On a read failure IsNetworkError stays set until a later successful ConnectAndInit
-            // clears it, so LaserInit reports failure if any command in its sequence failed.
+            // On a read failure IsNetworkError stays set until ConnectAndInit opens the port
+            // again, so LaserInit reports failure if any command in its sequence failed.
             if (!ReadExisting(sRetern, out var strRes, Convert.ToChar(asciiCR)))
             {
                 IsNetworkError = true;
@@ -498,9 +500,22 @@ namespace TalnoTec.Coherent
 
                 switch (stPowerModel._modelType)
                 {
-                    // LUT falls through to the segment-0 linear inverse instead of searching the
-                    // table. A _paramA[0] of 0 gives infinity or NaN rather than an exception.
+                    // LUT takes the watt of the table entry nearest in percent, the inverse of
+                    // the search in Watt2PowerLogic.
                     case eModelType.LUT:
+                        {
+                            double err_min = 10000.0;
+                            foreach (var item in _powerCalData)
+                            {
+                                if (Math.Abs(item.Item1 - powerPerc) < err_min)
+                                {
+                                    retWatt = item.Item2;
+                                    err_min = Math.Abs(item.Item1 - powerPerc);
+                                }
+                            }
+                            break;
+                        }
+                    // A _paramA[0] of 0 gives infinity or NaN rather than an exception.
                     case eModelType.Lin1Seg:
                         {
                             retWatt = (powerPerc - stPowerModel._paramB[0]) / stPowerModel._paramA[0];

@@ -3,6 +3,7 @@ using Aurora.Api.Devices;
 using AuroraIO;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Data;
 using System.Linq;
 
@@ -199,7 +200,7 @@ namespace TalnoTec.Coherent
             if (string.IsNullOrEmpty(strVal)) return -100;
 
             double tmp;
-            if (double.TryParse(strVal, out tmp))
+            if (double.TryParse(strVal, NumberStyles.Float, CultureInfo.InvariantCulture, out tmp))
             {
                 return tmp;
             }
@@ -253,7 +254,7 @@ namespace TalnoTec.Coherent
         string SendCMD(string strCMD, string strVal) => SendCMD(string.Format("{0}={1}", strCMD, strVal));
         string SendCMD(string strCMD, bool bVal) => SendCMD(strCMD, (bVal ? 1 : 0));
         string SendCMD(string strCMD, int iVal) => SendCMD(string.Format("{0}={1}", strCMD, iVal));
-        string SendCMD(string strCMD, double dVal) => SendCMD(string.Format("{0}={1:0.000}", strCMD, dVal));
+        string SendCMD(string strCMD, double dVal) => SendCMD(string.Format(CultureInfo.InvariantCulture, "{0}={1:0.000}", strCMD, dVal));
         /// <summary>
         /// Returns null when not activated, when the port is closed or when the command is empty.
         /// Otherwise CRLF is appended to match the configured NewLine.

@@ -1,6 +1,7 @@
 using Aurora.Api;
 using Aurora.Api.Devices;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using AuroraDeviceCommon.Utils;
@@ -110,7 +111,7 @@ namespace TalnoTec.Coherent
         {
             if (_IsCommError) return (int)ErrorConst.NetErrorSendCommand;
             // Power is sent with one decimal, for example 12.345 becomes "RL=12.3".
-            return (int)SendAndRecieve(string.Format("RL={0:0.0}", dPower), out var rev, 2000);
+            return (int)SendAndRecieve(string.Format(CultureInfo.InvariantCulture, "RL={0:0.0}", dPower), out var rev, 2000);
         }
 
         internal int SetTrigger(int iTrigger)
@@ -360,22 +361,22 @@ namespace TalnoTec.Coherent
                         Warning = Value;
                         break;
                     case "\nWF":
-                        if (double.TryParse(Value, out var out_flow)) Flow = out_flow;
+                        if (double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var out_flow)) Flow = out_flow;
                         break;
                     case "\nSH":
-                        if (double.TryParse(Value, out var out_seedertime)) SeederTime = out_seedertime;
+                        if (double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var out_seedertime)) SeederTime = out_seedertime;
                         break;
                     case "\nHH":
-                        if (double.TryParse(Value, out var out_headtime)) HeadTime = out_headtime;
+                        if (double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var out_headtime)) HeadTime = out_headtime;
                         break;
                     case "\nRL":
-                        if (double.TryParse(Value, out var out_RL)) Power = out_RL;
+                        if (double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var out_RL)) Power = out_RL;
                         break;
                     case "\nPD4P":
-                        if (double.TryParse(Value, out var out_ps)) MonitorSeed = out_ps;
+                        if (double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var out_ps)) MonitorSeed = out_ps;
                         break;
                     case "\nPOUT":
-                        if (double.TryParse(Value, out var out_pm)) MonitorPower = out_pm;
+                        if (double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var out_pm)) MonitorPower = out_pm;
                         break;
                     case "\nRRAMPSET":
                         if (int.TryParse(Value, out var out_rep)) RepRate = out_rep;

@@ -161,14 +161,15 @@ namespace TalnoTec.Coherent
 
 
 
+            IsConnection = _Device.IsActivated;
+            if (IsConnection == true) LaserConnect = "Connected";
+            else LaserConnect = "Disconnected";
+
             if (_Device.IsActivated == false) return;
 
 
             HyperRapidLaser laser = (_Device as HyperRapidLaser);
             laser.UpdateMonitoringValue();
-            IsConnection = _Device.IsActivated;
-            if (IsConnection == true) LaserConnect = "Connected";
-            else LaserConnect = "Disconnected";
 
 
                 // States outside -1 to 2 leave IsSystemActivated and the status text unchanged.

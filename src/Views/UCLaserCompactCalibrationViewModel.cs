@@ -585,6 +585,10 @@ namespace TalnoTec.Views {
                 observableValuesNew.Clear();
                 observableValuesPreProcessing.Clear();
                 observableValuesEstimatedModel.Clear();
+                // New data: the fit of the old data is no longer offered or saved.
+                IsModelSolved = false;
+                Array.Clear(_estModelParamA);
+                Array.Clear(_estModelParamB);
                 if (IsXAxisWatt) {
                     PlotAxesSwitch(null);
                 }
@@ -703,9 +707,9 @@ namespace TalnoTec.Views {
         }
 
         /// <summary>
-        /// Sets CanEstimation from the processed training data. That data is in swapped axes, so Y
-        /// holds power percent. Two-segment fitting needs the first point to be at or below 25 %,
-        /// so the lower segment has points. In one-segment mode CanEstimation is only ever set
+        /// Sets CanEstimation from the processed training data. Its points hold power percent in Y
+        /// while the axes are watt-on-X, and in X after a switch back. Two-segment fitting needs
+        /// the first point to be at or below 25 %, so the lower segment has points. In one-segment mode CanEstimation is only ever set
         /// true, and only once an ROI exists.
         /// </summary>
         private void CheckTwoSegmentIsValid() {
@@ -714,7 +718,7 @@ namespace TalnoTec.Views {
                 return;
             }
             if (IsTwoSegment == true) {
-                if (observableValuesPreProcessing[0].Y > _warningPercFor2ndSegmentMethod) {
+                if ((IsXAxisWatt ? observableValuesPreProcessing[0].Y : observableValuesPreProcessing[0].X) > _warningPercFor2ndSegmentMethod) {
                     Log.W("ROI for 2nd Segment method is too small", nameof(CheckTwoSegmentIsValid));
                     CanEstimation = false;
                 }
@@ -760,7 +764,7 @@ namespace TalnoTec.Views {
         /// example, a slope of 0.5 and an intercept of 2 gives 40 W at 22 %.
         /// </summary>
         private void SolveModel(object obj) {
-            if (observableValuesPreProcessing.Count == 0) {
+            if (observableValuesPreProcessing.Count < 2) {
                 Log.E("No Train Data", nameof(SolveModel));
                 CanEstimation = false;
                 return;
@@ -820,6 +824,10 @@ namespace TalnoTec.Views {
                     .Cast<double>()
                     .ToArray();
                 Log.I($"Total size: {observableValuesPreProcessing.Count}, x1: {x1.Length}, x2: {x2.Length}", nameof(SolveModel));
+                if (x1.Length < 2 || x2.Length < 2) {
+                    Log.E("Each segment needs 2 Train Data at least", nameof(SolveModel));
+                    return;
+                }
                 (double A, double B) line1 = Fit.Line(x1, y1);
                 (double A, double B) line2 = Fit.Line(x2, y2);
                 Model1Result = $"Y [%] = {line1.B:f3} * X + {line1.A:f3}";
@@ -1157,6 +1165,9 @@ namespace TalnoTec.Views {
             observableValuesNew.Clear();
             observableValuesPreProcessing.Clear();
             observableValuesEstimatedModel.Clear();
+            IsModelSolved = false;
+            Array.Clear(_estModelParamA);
+            Array.Clear(_estModelParamB);
             if (IsXAxisWatt) {
                 PlotAxesSwitch(null);
             }

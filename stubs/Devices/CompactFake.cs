@@ -20,6 +20,8 @@ namespace Devices
         public int Errors { get; set; }
         public bool FatalError { get; set; }
         public int Temperature { get; set; } = 25;
+        /// <summary>The laser answers nothing while set (e.g. its cable is pulled).</summary>
+        public bool Silent { get; set; }
 
         private int ModeRegister => (CurrentExternal ? 2 : 0) | (ControlExternal ? 4 : 0) | (Vt100On ? 16 : 0);
 
@@ -36,6 +38,7 @@ namespace Devices
 
         protected override string Answer(string line)
         {
+            if (Silent) return null;
             switch (line)
             {
                 case "Rdn": return SerialNumber;

@@ -48,6 +48,23 @@ namespace Laser.Tests
         }
 
         [Fact]
+        public void AReconnectAfterAFailedCommandInitialisesAgain()
+        {
+            using (var fake = new CompactFake("CM-4711"))
+            {
+                var laser = new CompactMini("LASER1", false);
+                Assert.Equal(0, laser.Connect(Config(fake, "4711")));
+                fake.Silent = true;
+                Assert.False(laser.SetOutputPower(30));
+                Assert.True(laser.IsNetworkError);
+                fake.Silent = false;
+                Assert.Equal(0, laser.Reconnect());
+                Assert.False(laser.IsNetworkError);
+                laser.Disconnect();
+            }
+        }
+
+        [Fact]
         public void SetPowerIsCheckedByReadBack()
         {
             using (var fake = new CompactFake("CM-4711"))
@@ -113,6 +130,11 @@ namespace Laser.Tests
                 Assert.Equal(80, laser.Watt2Power(30));
                 Assert.Equal(30, laser.Power2Watt(80), 6);
                 Assert.Equal(10, laser.Power2Watt(21), 6);
+
+                config.ModelType = (int)eModelType.LUT;
+                config.ModelParamA0 = 0; config.ModelParamB0 = 0;
+                laser.LoadLaserCalibrationData();
+                Assert.Equal(10.4, laser.Power2Watt(52.04), 6);
                 laser.Disconnect();
             }
         }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Aurora.Api.Devices;
 using Devices;
 using TalnoTec.Coherent;
@@ -41,6 +42,31 @@ namespace Laser.Tests
                 Assert.Equal((int)HyperRapidLaser._tagLaserState.LASER_STATE_READY, laser.GetLaserState());
                 Assert.Equal(0, laser.Deactivate());
                 Assert.Null(laser.ClearSystemFault());
+            }
+        }
+
+        [Fact]
+        public void ValuesKeepTheirPointOnACommaDecimalMachine()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (var fake = new HyperRapidFake())
+                {
+                    var laser = new HyperRapidLaser("HYPERRAPID1", 1, false);
+                    laser.Activate(Config(fake));
+                    Assert.True(laser.SetOutputAomPercentage(42.5));
+                    Assert.Equal(42.5, fake.Values["RL"]);
+                    Assert.Equal(42.5, laser.GetOutputAomPercentage());
+                    laser.UpdateMonitoringValue();
+                    Assert.Equal(1234.5, laser.GetHeadOperatingHours());
+                    laser.Deactivate();
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
         }
 

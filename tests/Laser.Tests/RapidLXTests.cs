@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using Aurora;
@@ -58,6 +59,36 @@ namespace Laser.Tests
                 Assert.False(laser.State);
                 laser.Deactivate();
                 Assert.False(laser.IsConnected());
+            }
+        }
+
+        [Fact]
+        public void PowerAndReadingsKeepTheirPointOnACommaDecimalMachine()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (var fake = new RapidLX(0))
+                {
+                    var laser = ActivatedDevice(fake.Port, out int ret);
+                    Assert.Equal(0, laser.SetPower(12.5));
+                    Assert.Equal(12.5, fake.Power);
+                    laser.UpdateStatus();
+                    Assert.Equal((12.5, 2.5), (laser.Power, laser.Flow));
+                    laser.Deactivate();
+
+                    var driver = (LaserRapid)OpenedDriver(fake.Port);
+                    Assert.Equal(0, driver.SetPower(7.5));
+                    Assert.Equal(7.5, fake.Power);
+                    driver.UpdateStatus();
+                    Assert.Equal((7.5, 2.5), (driver.Power, driver.Flow));
+                    driver.DisConnect();
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
         }
 
