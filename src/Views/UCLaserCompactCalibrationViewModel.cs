@@ -709,8 +709,8 @@ namespace TalnoTec.Views {
         /// <summary>
         /// Sets CanEstimation from the processed training data. Its points hold power percent in Y
         /// while the axes are watt-on-X, and in X after a switch back. Two-segment fitting needs
-        /// the first point to be at or below 25 %, so the lower segment has points. In one-segment mode CanEstimation is only ever set
-        /// true, and only once an ROI exists.
+        /// the first point to be at or below 25 %, so the lower segment has points. In one-segment
+        /// mode CanEstimation is only ever set true, and only once an ROI exists.
         /// </summary>
         private void CheckTwoSegmentIsValid() {
             if (observableValuesPreProcessing == null || observableValuesPreProcessing.Count == 0) {
