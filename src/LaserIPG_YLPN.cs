@@ -4,6 +4,7 @@ using Microsoft.Win32;
 using System;
 using System.Collections;
 using System.Data;
+using System.Globalization;
 using System.Windows;
 
 namespace TalnoTec
@@ -53,19 +54,17 @@ namespace TalnoTec
         }
 
         /// <summary>
-        /// The result of SetEmissionEnable is ignored and 1 is always returned. Callers cannot tell
-        /// whether it succeeded.
+        /// Returns the result of SetEmissionEnable: 0, -17000 when not connected, or -2000 when the
+        /// write fails.
         /// </summary>
         public int LaserOn()
         {
-            this.SetEmissionEnable(true);
-            return 1;
+            return this.SetEmissionEnable(true);
         }
 
         public int LaserOff()
         {
-            this.SetEmissionEnable(false);
-            return 1;
+            return this.SetEmissionEnable(false);
         }
         /// <summary>
         /// Sends the guide-beam command without the simulation or connection checks that the other
@@ -73,13 +72,11 @@ namespace TalnoTec
         /// </summary>
         public int PilotLaserOn()
         {
-            this.SetGuideLaser(true);
-            return 1;
+            return this.SetGuideLaser(true) ? 0 : -2000;
         }
         public int PilotLaserOff()
         {
-            this.SetGuideLaser(false);
-            return 1;
+            return this.SetGuideLaser(false) ? 0 : -2000;
         }
         public bool GetConnected()
         {
@@ -177,9 +174,10 @@ namespace TalnoTec
         {
             if (_IsSimul == true || IsCommError)
                 return;
-            // A failed read leaves _Status at 0, which clears both flags and does not keep the
-            // previous values.
-            GetDeviceStatus(out _Status);
+            // A failed read keeps the previous status word and flags.
+            int status;
+            if (!GetDeviceStatus(out status)) return;
+            _Status = status;
 
             // BitArray over a single int gives 32 bits, least significant bit first, so the enum
             // values map directly to bit positions.
@@ -258,10 +256,8 @@ namespace TalnoTec
         /// <remarks>(34)</remarks>
         public double GetPowerInWatt()
         {
-            // The communication check comes before the simulation check here. A simulated,
-            // unconnected instance therefore returns -1, unlike GetPower.
-            if (IsCommError == true) return -1;
             if (_IsSimul == true) return _OperatingPower;
+            if (IsCommError == true) return -1;
 
             float value;
             if (GetOperatingPowerInWatt(out value))
@@ -418,7 +414,7 @@ namespace TalnoTec
             retValue = 0;
             string retStr;
             if (!SendNReceive(cmd, out retStr)) return false;
-            if (!float.TryParse(retStr, out retValue)) return false;
+            if (!float.TryParse(retStr, NumberStyles.Float, CultureInfo.InvariantCulture, out retValue)) return false;
 
             return true;
         }
@@ -439,15 +435,15 @@ namespace TalnoTec
         }
         /// <summary>
         /// The first field must equal the requested code. When a reply carries only the code, the
-        /// result is true with a null payload, and the typed TryParse callers then fail. Only the
-        /// second field is returned, so "18;1.0;2.0" yields just "1.0".
+        /// result is true with a null payload, and the typed TryParse callers then fail. Everything
+        /// after the code is returned, so "18;1.0;2.0" yields "1.0;2.0".
         /// </summary>
         private bool ParseCommand(string receive, out string returnStr, eReadCommand cmdCode)
         {
             returnStr = null;
             if (string.IsNullOrEmpty(receive)) return false;
 
-            string[] spld = receive.Split(';');
+            string[] spld = receive.Split(new[] { ';' }, 2);
             int retCode;
             // Rejects replies whose leading field is not an integer, which also covers error or
             // garbage lines.
@@ -485,21 +481,21 @@ namespace TalnoTec
         }
         /// <summary>
         /// One or two decimals use fixed formats: 32 with 50f gives "$32;50.0\r". Any other
-        /// precision uses the default float format. All of these follow the current culture's
-        /// decimal separator.
+        /// precision uses the default float format. All of these use a dot as the decimal
+        /// separator, whatever the current culture.
         /// </summary>
         private string GetCommand(int cmdCode, float value, int digitsAfterPoint = 1)
         {
             if (digitsAfterPoint == 1)
             {
-                return string.Format("${0};{1:0.0}\r", cmdCode, value);
+                return string.Format(CultureInfo.InvariantCulture, "${0};{1:0.0}\r", cmdCode, value);
             }
             else if (digitsAfterPoint == 2)
             {
-                return string.Format("${0};{1:0.00}\r", cmdCode, value);
+                return string.Format(CultureInfo.InvariantCulture, "${0};{1:0.00}\r", cmdCode, value);
             }
             
-            return string.Format("${0};{1}\r", cmdCode, value);
+            return string.Format(CultureInfo.InvariantCulture, "${0};{1}\r", cmdCode, value);
         }
         private string GetCommand(int cmdCode, int value)
         {
@@ -617,8 +613,7 @@ namespace TalnoTec
         /// <remarks>(18) PRRRange</remarks>
         internal bool GetPRRRange(out float min, out float max)
         {
-            // The payload is expected to be "min;max". Because ParseCommand keeps only the second
-            // field of the whole reply, this split normally sees one field and fails.
+            // The payload is expected to be "min;max".
             min = 0; max = 0;
             string retVal;
             if (!SendNReceive(eReadCommand.PRRRange, out retVal))
@@ -626,8 +621,8 @@ namespace TalnoTec
 
             string[] spld = retVal.Split(';');
             if (spld.Length < 2) return false;
-            if (!float.TryParse(spld[0], out min)) return false;
-            if (!float.TryParse(spld[1], out max)) return false;
+            if (!float.TryParse(spld[0], NumberStyles.Float, CultureInfo.InvariantCulture, out min)) return false;
+            if (!float.TryParse(spld[1], NumberStyles.Float, CultureInfo.InvariantCulture, out max)) return false;
 
             return true;
         }
@@ -700,8 +695,8 @@ namespace TalnoTec
 
             string[] spld = retVal.Split(';');
             if (spld.Length < 2) return false;
-            if (!float.TryParse(spld[0], out min)) return false;
-            if (!float.TryParse(spld[1], out max)) return false;
+            if (!float.TryParse(spld[0], NumberStyles.Float, CultureInfo.InvariantCulture, out min)) return false;
+            if (!float.TryParse(spld[1], NumberStyles.Float, CultureInfo.InvariantCulture, out max)) return false;
 
             return true;
         }

@@ -1,6 +1,6 @@
 // Fake IPG YLP-N fiber laser (stand-in for the device) on a pseudo-terminal: "$code;[value]\r" lines; a query is
 // answered "code;value\r", a setting is taken silently. It keeps emission (enable and on), guide laser, power (%),
-// pulse repetition rate, temperature and its status word: bits 0-5 alarms, 6 emission ready, 7 warning.
+// pulse repetition rate and its range, temperature and its status word: bits 0-5 alarms, 6 emission ready, 7 warning.
 using System.Globalization;
 
 namespace Devices
@@ -18,6 +18,11 @@ namespace Devices
         public double Power { get; private set; }
         public double RepetitionRate { get; private set; } = 50;
         public double Temperature { get; private set; } = 24.5;
+        public double MinRepetitionRate { get; } = 20.5;
+        public double MaxRepetitionRate { get; } = 80;
+
+        /// <summary>A cut line: the laser hears nothing and answers nothing.</summary>
+        public bool Silent { get; set; }
 
         /// <summary>Raises a status bit; an alarm (bits 0-5) stops emission and clears emission ready.</summary>
         public void Raise(int bit)
@@ -34,13 +39,14 @@ namespace Devices
         protected override string Answer(string line)
         {
             string[] part = line.TrimStart('$').Split(';');
-            if (!line.StartsWith("$") || !int.TryParse(part[0], out int code)) return null;
+            if (Silent || !line.StartsWith("$") || !int.TryParse(part[0], out int code)) return null;
             string arg = part.Length > 1 ? part[1] : "";
             bool ready = (Status & ReadyBit) != 0;
             switch (code)
             {
                 case 4: return Reply(code, Status);
                 case 5: return Reply(code, Temperature);
+                case 18: return Reply(code, string.Format(CultureInfo.InvariantCulture, "{0};{1}", MinRepetitionRate, MaxRepetitionRate));
                 case 29: return Reply(code, RepetitionRate);
                 case 34: return Reply(code, Power);
                 case 28: RepetitionRate = double.Parse(arg, CultureInfo.InvariantCulture); break;
