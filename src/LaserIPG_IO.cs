@@ -59,8 +59,9 @@ namespace TalnoTec
                 // Short pause after activation before the poller starts reading the board.
                 Thread.Sleep(100);
                 m_threadUpdateLaserStatus = new Thread(new ThreadStart(UpdateLaserStatus));
-                // The poller is not a background thread, so it keeps the process alive until
-                // GetConnected turns false or DisConnect aborts it.
+                // The poller is a background thread, so it does not keep the process alive; it
+                // ends when GetConnected turns false.
+                m_threadUpdateLaserStatus.IsBackground = true;
                 m_threadUpdateLaserStatus.Start();
                 return res;
             }
@@ -99,10 +100,8 @@ namespace TalnoTec
             res = SetLaserDOCommand(IOModuleInfo.eADOAddress.LTL_LASERFINALON, true) ? 0 : -4000000;
             if (res != 0) return res;
             Thread.Sleep(500);
-            // This result is not checked before the sleep; it is overwritten by the
-            // protection-input read below.
             res = SetLaserDOCommand(IOModuleInfo.eADOAddress.LASER_START, true) ? 0 : -4000000;
-
+            if (res != 0) return res;
             Thread.Sleep(500);
             bool bVal = false;
             // After start, the LASER_PRT input must read true. If it reads false or the read
