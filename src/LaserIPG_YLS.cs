@@ -111,9 +111,9 @@ namespace TalnoTec
         public bool IsEmissionReady { get; set; }
         public bool HasAlarm { get; set; }
         /// <summary>
-        /// IsCommError returns the connected state as it stands.
+        /// A communication error means the link is not connected.
         /// </summary>
-        internal bool IsCommError => IsConnected();
+        internal bool IsCommError => !IsConnected();
 
         private Dictionary<string, bool> LaserDataMap { get; set; }
         private Dictionary<string, bool> LaserAlarmMap1 { get; set; }
@@ -301,8 +301,8 @@ namespace TalnoTec
                 m_threadUpdateLaserStatus.Start();
             }
 
-            // This returns 0 even when Connect fails, so callers should check GetConnected.
-            return 0;
+            // A failed Connect is returned to the caller.
+            return res;
         }
 
         public void DisConnect()
@@ -314,10 +314,9 @@ namespace TalnoTec
             {
                 if (m_threadUpdateLaserStatus != null)
                 {
-                    // The status thread gets up to 500 ms to finish before it is aborted and the
-                    // socket is closed.
-                    m_threadUpdateLaserStatus.Join(500);
-                    m_threadUpdateLaserStatus.Abort();
+                    // The status thread ends by itself after one pass of about 300 ms; it is
+                    // waited for before the socket is closed.
+                    m_threadUpdateLaserStatus.Join();
                 }
 
                 Close();
@@ -602,24 +601,25 @@ namespace TalnoTec
         private byte[] StructToBytes(STRUCT_COMMAND_REQUEST obj)
         {
             // The frame size is the payload length plus 10 bytes of fixed fields: 2 command, 2
-            // reserve, 4 size and 2 checksum. A 4-byte payload gives a 14-byte frame.
+            // reserve, 4 size and 2 checksum. A 4-byte payload gives a 14-byte frame. The fields
+            // are written in that order, little-endian, with the payload bytes after the size.
             int nSize = Convert.ToInt32(obj.nDataSize + 10);
-            IntPtr buff = Marshal.AllocHGlobal(nSize);
-            Marshal.StructureToPtr(obj, buff, false);
             byte[] returnArray = new byte[nSize];
-            Marshal.Copy(buff, returnArray, 0, nSize);
-            Marshal.FreeHGlobal(buff);
+            BitConverter.GetBytes(obj.nCommandCode).CopyTo(returnArray, 0);
+            BitConverter.GetBytes(obj.nReserve).CopyTo(returnArray, 2);
+            BitConverter.GetBytes(obj.nDataSize).CopyTo(returnArray, 4);
+            obj.nData?.CopyTo(returnArray, 8);
+            BitConverter.GetBytes(obj.nCheckSum).CopyTo(returnArray, nSize - 2);
             return returnArray;
         }
 
         private STRUCT_COMMAND_RESPONSE BytesToStruct(byte[] data)
         {
-            IntPtr buff = Marshal.AllocHGlobal(data.Length);
-
             // Replies shorter than the 10 fixed bytes give a default response. This check runs
-            // after the unmanaged buffer is allocated.
+            // before the unmanaged buffer is allocated.
             if (data.Length < 10) return default(STRUCT_COMMAND_RESPONSE);
 
+            IntPtr buff = Marshal.AllocHGlobal(data.Length);
             Marshal.Copy(data, 0, buff, data.Length);
             STRUCT_COMMAND_RESPONSE_NODATA obj = (STRUCT_COMMAND_RESPONSE_NODATA)Marshal.PtrToStructure(buff, typeof(STRUCT_COMMAND_RESPONSE_NODATA));
             Marshal.FreeHGlobal(buff);
