@@ -137,8 +137,8 @@ namespace TalnoTec
                     var (raw, alarmCodes) = QueryStatusLinesAndAlarms();
                     Thread.Sleep(100);
                     UpdateAlarmCodes(alarmCodes);
-                    // A failure here returns all zeros and is not thrown. Zero clears every High
-                    // bit, so the six flags below are all reported true.
+                    // A failure here is logged and thrown, so the flags below keep the values of
+                    // the last good poll.
                     var (HighRaw, LowRaw, ActiveAnalogRaw, SimmerAnalogRaw) = QueryStatusHwInterface();
 
 
@@ -513,7 +513,7 @@ namespace TalnoTec
             catch (Exception ex)
             {
                 Log.E("QueryStatusLinesAndAlarms : " + ex.Message, "QueryStatusHwInterface");
-                return (0, 0, 0, 0);
+                throw;
             }
 
         }

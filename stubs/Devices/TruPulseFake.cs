@@ -29,6 +29,7 @@ namespace Devices
         public uint WaveformCount = 32, PulseRate = 20000, BurstLength = 1, ExternalTriggerHz, OperatingHours = 1234;
         private readonly List<ushort> Alarms = new List<ushort>();
         public bool Diagnosis, Shutdown;
+        public byte Unanswered;                                     // a command whose replies are lost on the way (0: none)
         public ushort[] Temperatures = { 253, 261, 248, 312 };     // 0.1 °C: module 1, module 2, combiner, controller
         public ushort[] Voltages = { 240, 120 };                   // 0.1 V
         public string SerialNumber = "SN123", PartNumber = "PN-0042", Firmware = "FW 1.2.3", Description = "Fake pulsed fibre laser";
@@ -84,6 +85,7 @@ namespace Devices
                     byte[] f = rx.GetRange(0, rx[1] + 4).ToArray();
                     rx.RemoveRange(0, f.Length);
                     byte cmd = f.Length >= 6 ? f[3] : (byte)0;
+                    if (cmd != 0 && cmd == Unanswered) continue;
                     byte[] args = f.Skip(4).Take(f.Length - 6).ToArray();
                     byte rv = Check(f, args.Length - ArgLength(cmd));
                     byte[] data = rv == 0 ? Answer(cmd, args) : Ack;

@@ -56,6 +56,17 @@ namespace Laser.Tests
         }
 
         [Fact]
+        public void ALostHardwareInterfaceReplyKeepsTheLastStatus()
+        {
+            Open(_fake.Port);
+            _fake.SetLaserEnable(true);
+            Assert.True(Until(_laser.GetLaserReady));
+
+            _fake.Unanswered = 0x54;
+            Assert.False(Until(() => _laser.Alarm || _laser.SystemAlarm || !_laser.GetLaserReady()));
+        }
+
+        [Fact]
         public void LaserOnAndOffGoThroughTheLines()
         {
             Open(_fake.Port);
