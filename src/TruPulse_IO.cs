@@ -100,17 +100,16 @@ namespace TalnoTec
                 // polling loop exits on its own once GetConnected is false.
                 if (_IO._iOUnit.IsConnected())
                 {
+                    // Closing the unit makes GetConnected false, which ends the polling loop.
+                    _IO._iOUnit.Close();
+
                     if (m_threadUpdateLaserStatus != null)
                     {
-                        // Waits up to 500 ms for the loop to finish, then aborts the thread
-                        // whether or not it has ended.
-                        m_threadUpdateLaserStatus.Join(500);
-                        m_threadUpdateLaserStatus.Abort();
+                        // Waits up to 500 ms for the loop to finish and aborts the thread only if
+                        // it has not ended.
+                        if (!m_threadUpdateLaserStatus.Join(500))
+                            m_threadUpdateLaserStatus.Abort();
                     }
-
-                    // Closing the unit makes GetConnected false, which also ends any polling loop
-                    // still running.
-                    _IO._iOUnit.Close();
                 }
             }
         }
@@ -132,20 +131,20 @@ namespace TalnoTec
 
             System.Threading.Thread.Sleep(500);
 
-            // A failed Enable write is not returned here; iRet is overwritten by the ON input read
-            // below.
             iRet = SetLaserDOCommand(IOModuleInfo.eADOAddress.ADO_Laser_Enable, true) ? 0 : ERROR_DEV;
+            if (iRet != 0) return iRet;
+
             System.Threading.Thread.Sleep(500);
 
             bool bStatus = false;
             // After about 1.5 s the ON input must read high; otherwise the whole sequence is
             // rolled back through LaserOff.
-            iRet = GetLaserDIStatus(IOModuleInfo.eADIAddress.ADI_Laser_ON, out bStatus) ? 0 : ERROR_DEV;
+            iRet = GetLaserDIStatus(IOModuleInfo.eADIAddress.ADI_Laser_ON, out bStatus) && bStatus ? 0 : ERROR_DEV;
             if (iRet != 0 || bStatus == false)
                 LaserOff();
 
-            // Returns 0 when the input was read but was low, even though the laser was switched
-            // off again; the result of LaserOff is not returned.
+            // Returns the error when the input could not be read or was low, after the laser was
+            // switched off again; the result of LaserOff is not returned.
             return iRet;
         }
 
