@@ -306,8 +306,9 @@ namespace TalnoTec.Trupulse.Views
         {
             // 레이저 인스턴스 획득
             _laser = env.DeviceManager[deviceId] as Laser;
-            // The "as" cast leaves _laserCore null when the core is not a TruPulse. A command run
-            // in that state throws inside its try and is logged as an error.
+            // The "as" cast leaves _laserCore null when the core is not a TruPulse. A read command
+            // cannot run in that state; any other command throws inside its try and is logged as
+            // an error.
             _laserCore = _laser.getCore() as TruPulse;
 
             // 코어가 교체(연결) 될 때마다 변수를 다시 할당
@@ -320,23 +321,24 @@ namespace TalnoTec.Trupulse.Views
             Action<GetParamShort> fnGetParamShort = delegate (GetParamShort getFunc) { fnGetParameterShort(getFunc); };
             Action<GetParamDouble> fnGetParamDouble = delegate (GetParamDouble getFunc) { fnGetParameterD(getFunc); };
             Action<GetParamString> fnGetParamString = delegate (GetParamString getFunc) { fnGetParameterS(getFunc); };
+            Func<object, bool> hasCore = obj => _laserCore != null;
 
             // 커맨드 바인딩
             CMD_RestartPulseGenerator = new DelegateCommand(OnResetPulseGenerator);
             CMD_LogClear = new DelegateCommand(obj => LogText = "");
             CMD_GetStatusLines = new DelegateCommand(OnGetStatusLines);
-            CMD_GetBurstLength = new DelegateCommand(obj => fnGetParamInt(_laserCore.GetPulseBurstLength));
-            CMD_GetPumpDutyFactor = new DelegateCommand(obj => fnGetParamShort(_laserCore.GetPumpDutyFactor));
+            CMD_GetBurstLength = new DelegateCommand(obj => fnGetParamInt(_laserCore.GetPulseBurstLength), hasCore);
+            CMD_GetPumpDutyFactor = new DelegateCommand(obj => fnGetParamShort(_laserCore.GetPumpDutyFactor), hasCore);
             CMD_GetAnalogSig = new DelegateCommand(OnGetAnalogSig);
             
-            CMD_GetInterfaceMode = new DelegateCommand(obj => { fnGetParamByte(_laserCore.GetInterfaceMode); });
+            CMD_GetInterfaceMode = new DelegateCommand(obj => { fnGetParamByte(_laserCore.GetInterfaceMode); }, hasCore);
             CMD_GetTemperatures = new DelegateCommand(OnGetTemperatures);
             CMD_GetCurrents = new DelegateCommand(OnGetCurrents);
-            CMD_GetOperatingHours = new DelegateCommand(obj => { fnGetParamDouble(_laserCore.GetOperatingHours); });
-            CMD_GetFirmware = new DelegateCommand(obj => { fnGetParamString(_laserCore.GetFirmwareDetails); });
+            CMD_GetOperatingHours = new DelegateCommand(obj => { fnGetParamDouble(_laserCore.GetOperatingHours); }, hasCore);
+            CMD_GetFirmware = new DelegateCommand(obj => { fnGetParamString(_laserCore.GetFirmwareDetails); }, hasCore);
             // The external trigger rate is read through the uint path, the same one used for burst
             // length.
-            CMD_GetExternalTriggerRate = new DelegateCommand(obj => { fnGetParamInt(_laserCore.GetExternalTriggerRateHz); });
+            CMD_GetExternalTriggerRate = new DelegateCommand(obj => { fnGetParamInt(_laserCore.GetExternalTriggerRateHz); }, hasCore);
         }
         private void OnGetAnalogSig(object obj)
         {
@@ -359,16 +361,16 @@ namespace TalnoTec.Trupulse.Views
             }
             catch (Exception ex) { Log($"RestartPG error: {ex.Message}"); }
         }
-        /// <summary>
-        /// This handler has no try block. An exception from AlarmReasons propagates to the command
-        /// invoker instead of being logged.
-        /// </summary>
         private void OnGetStatusLines(object obj)
         {
-            foreach (var Status in _laserCore.AlarmReasons)
+            try
             {
-                Log($"AlarmReason={Status}");
+                foreach (var Status in _laserCore.AlarmReasons)
+                {
+                    Log($"AlarmReason={Status}");
+                }
             }
+            catch (Exception ex) { Log($"StatusLines error: {ex.Message}"); }
         }
 
         // 온도 읽기
