@@ -172,7 +172,9 @@ namespace TalnoTec
                     Debug.WriteLine($"StatusLoop: {ex.Message}");
                 }
 
-                Thread.Sleep(400);
+                // DisConnect interrupts this wait when the loop is slow to stop.
+                try { Thread.Sleep(400); }
+                catch (ThreadInterruptedException) { }
             }
         }
         /// <summary>

@@ -67,6 +67,19 @@ namespace Laser.Tests
         }
 
         [Fact]
+        public void DisConnectWhileTheLaserIsSilentEndsTheStatusLoop()
+        {
+            Open(_fake.Port);
+            _fake.Unanswered = 0x50;
+            Thread.Sleep(600);
+            _laser.GetPulseRate();      // waits for the status loop's unanswered query to time out
+            Thread.Sleep(450);          // the loop is in its next query, so DisConnect's wait times out
+            _laser.DisConnect();
+            Thread.Sleep(1000);         // the interrupted loop ends (without killing the test process)
+            Assert.False(_laser.GetConnected());
+        }
+
+        [Fact]
         public void LaserOnAndOffGoThroughTheLines()
         {
             Open(_fake.Port);
