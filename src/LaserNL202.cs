@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO.Ports;
 using System.Text;
 using System.Threading;
@@ -366,9 +367,8 @@ namespace TalnoTec
                 case SendParam.NL202_Set_SH1Temp:
                     return "/?EXE/SetSH1Temp/" + (int)dValue + "\r\n";
                 case SendParam.NL202_Set_AttnTrans:
-                    // F2 uses the current culture, so a culture with a decimal comma would send
-                    // "0,50" instead of "0.50".
-                    return "/?EXE/SetAttnTrans/" + dValue.ToString("F2") + "\r\n";
+                    // Sent with a decimal point, whatever the current culture.
+                    return "/?EXE/SetAttnTrans/" + dValue.ToString("F2", CultureInfo.InvariantCulture) + "\r\n";
                 case SendParam.NL202_Set_RepetitionRate:
                     return "/?EXE/SetRepetitionRate/" + (int)dValue + "\r\n";
                 default:
@@ -657,17 +657,17 @@ namespace TalnoTec
                 return false;
         }
         /// <summary>
-        /// Holds the mutex for exactly one send. The result of RS232_SendString is discarded, so
-        /// this always returns true when not simulating.
+        /// Holds the mutex for exactly one send. Returns false when the write fails or the value
+        /// has no command string.
         /// </summary>
         public bool SetLaserParam(SendParam nIndex, double dValue)
         {
             if (_IsSimul)
                 return true;
             _mutexLaser.WaitOne();
-            RS232_SendString(nIndex, dValue);
+            var nRet = RS232_SendString(nIndex, dValue);
             _mutexLaser.ReleaseMutex();
-            return true;
+            return nRet == 0;
         }
 
         /// <summary>
@@ -684,7 +684,8 @@ namespace TalnoTec
         }
         /// <summary>
         /// Sends one query and parses the reply into _NL202Status while holding the mutex. It
-        /// returns true even when nothing was read, and the cached value then stays unchanged.
+        /// returns true even when nothing was read, and false when the reply is too short or does
+        /// not parse; the cached value then stays unchanged.
         /// </summary>
         public bool GetLaserParam(ReadParam nIndex)
         {
@@ -697,130 +698,142 @@ namespace TalnoTec
             // The 4095 passed below is ignored.
             var sp = new byte[BUF_MAX];
             _mutexLaser.WaitOne();
-            
-            // Waits 100 ms before sending and 50 ms before reading, which gives the device time to
-            // reply. A slower reply reads as n <= 0.
-            System.Threading.Thread.Sleep(100);
-            RS232_SendString(nIndex);
-            System.Threading.Thread.Sleep(50);
-            
-            n = RS232_ReadBytes(ref sp, 4095);
-            if (n > 0)
+            try
             {
-                // Null-terminates inside the buffer if there is room. Otherwise n is clamped to
-                // the buffer length.
-                if (n < sp.Length)
-                    sp[n] = 0;
-                else
-                    n = sp.Length;
-                s = Encoding.UTF8.GetString(sp, 0, n);
-                switch (nIndex)
-                {
-                    case ReadParam.NL202_Get_State:
-                        // Each reply type strips a fixed-length prefix and suffix around the
-                        // value. The offsets differ per variable, for example (4, n-7) for State
-                        // and (2, n-4) for numbers. A reply shorter than the trimmed length throws
-                        // ArgumentOutOfRangeException while the mutex is held.
-                        tempStr = s.Substring(4, n - 7);
-                        if (tempStr == "Idle")
-                            _NL202Status.State = (int)ReadParam.NL202_Get_State;
-                        else if (tempStr == "Running")
-                            _NL202Status.State = 1;
-                        else if (tempStr == "Error")
-                            _NL202Status.State = 2;
-                        else if (tempStr == "NotInitialized")
-                            _NL202Status.State = 3;
-                        break;
-                    case ReadParam.NL202_Get_FaultCode:
-                        tempStr = s.Substring(2, n - 4);
-                        nVal = System.Convert.ToInt32(tempStr);
-                        _NL202Status.FaultCode = nVal;
-                        break;
-                    case ReadParam.NL202_Get_FaultMsg:
-                        tempStr = s.Substring(2, n - 4);
-                        _NL202Status.FaultMsg = tempStr;
-                        break;
-                    case ReadParam.NL202_Get_PumpLevel:
-                        tempStr = s.Substring(2, n - 4);
-                        nVal = System.Convert.ToInt32(tempStr);
-                        _NL202Status.PumpLevel = (double)nVal;
-                        break;
-                    case ReadParam.NL202_Get_Wavelenth:
-                        tempStr = s.Substring(2, n - 6);
-                        int tempVal = System.Convert.ToInt32(tempStr);
-                        // Readings other than 532 or 1064 store 0, the 1064nm selector, because
-                        // nVal starts at 0.
-                        if (tempVal == 532)
-                            nVal = 1;
-                        else if (tempVal == 1064)
-                            nVal = 0;
-                        _NL202Status.WaveLength = nVal;
-                        break;
-                    case ReadParam.NL202_Get_EnergyLevel:
-                        tempStr = s.Substring(3, n - 5);
-                        if (tempStr == "OFF")
-                            _NL202Status.EnergyLevel = 0;
-                        else if (tempStr == "Adjustment")
-                            _NL202Status.EnergyLevel = 1;
-                        else if (tempStr == "Maximum")
-                            _NL202Status.EnergyLevel = 2;
+                // Waits 100 ms before sending and 50 ms before reading, which gives the device time to
+                // reply. A slower reply reads as n <= 0.
+                System.Threading.Thread.Sleep(100);
+                RS232_SendString(nIndex);
+                System.Threading.Thread.Sleep(50);
 
-                        break;
-                    case ReadParam.NL202_Get_TTec1:
-                        tempStr = s.Substring(2, n - 4);
-                        val = System.Convert.ToDouble(tempStr);
-                        _NL202Status.Temperature_TTec1 = val;
-                        break;
-                    case ReadParam.NL202_Get_BurstMode:
-                        tempStr = s.Substring(3, n - 5);
-                        if (tempStr == "OFF")
-                            _NL202Status.BurstMode = 0;
-                        else if (tempStr == "ON")
-                            _NL202Status.BurstMode = 1;
-                        break;
-                    case ReadParam.NL202_Get_QSWAdjDelay:
-                        tempStr = s.Substring(2, n - 4);
-                        nVal = System.Convert.ToInt32(tempStr);
-                        _NL202Status.QSWAdjustDelay = nVal;
-                        break;
-                    case ReadParam.NL202_Get_BurstLenth:
-                        tempStr = s.Substring(2, n - 4);
-                        nVal = System.Convert.ToInt32(tempStr);
-                        // Converts the device's 1-based burst length back to the caller's 0-based
-                        // count.
-                        _NL202Status.BurstCount = nVal - 1;
-                        break;
-                    case ReadParam.NL202_Get_SyncMode:
-                        tempStr = s.Substring(3, n - 5);
-                        if (tempStr == "Internal")
-                            _NL202Status.SyncMode = 0;
-                        else if (tempStr == "External")
-                            _NL202Status.SyncMode = 1;
-                        break;
-                    case ReadParam.NL202_Get_SH1Temp:
-                        tempStr = s.Substring(2, n - 4);
-                        val = System.Convert.ToDouble(tempStr);
-                        _NL202Status.Temperature_SH1 = val;
-                        break;
-                    case ReadParam.NL202_Get_AttnTrans:
-                        tempStr = s.Substring(2, n - 4);
-                        val = System.Convert.ToDouble(tempStr);
-                        _NL202Status.AttenTrans = val;
-                        break;
-                    case ReadParam.NL202_Get_RepetitionRate:
-                        tempStr = s.Substring(2, n - 4);
-                        val = System.Convert.ToDouble(tempStr);
-                        // The rate is parsed as a double and truncated, so 9.9 is stored as 9.
-                        _NL202Status.RepetitionRate = (int)val;
-                        break;
-                    case ReadParam.NL202_Get_ShotCnt:
-                        tempStr = s.Substring(2, n - 4);
-                        nVal = System.Convert.ToInt32(tempStr);
-                        _NL202Status.ShotCount = nVal;
-                        break;
+                n = RS232_ReadBytes(ref sp, 4095);
+                if (n > 0)
+                {
+                    // Null-terminates inside the buffer if there is room. Otherwise n is clamped to
+                    // the buffer length.
+                    if (n < sp.Length)
+                        sp[n] = 0;
+                    else
+                        n = sp.Length;
+                    s = Encoding.UTF8.GetString(sp, 0, n);
+                    switch (nIndex)
+                    {
+                        case ReadParam.NL202_Get_State:
+                            // Each reply type strips a fixed-length prefix and suffix around the
+                            // value. The offsets differ per variable, for example (4, n-7) for State
+                            // and (2, n-4) for numbers. A reply shorter than the trimmed length throws
+                            // ArgumentOutOfRangeException, caught below.
+                            tempStr = s.Substring(4, n - 7);
+                            if (tempStr == "Idle")
+                                _NL202Status.State = (int)ReadParam.NL202_Get_State;
+                            else if (tempStr == "Running")
+                                _NL202Status.State = 1;
+                            else if (tempStr == "Error")
+                                _NL202Status.State = 2;
+                            else if (tempStr == "NotInitialized")
+                                _NL202Status.State = 3;
+                            break;
+                        case ReadParam.NL202_Get_FaultCode:
+                            tempStr = s.Substring(2, n - 4);
+                            nVal = System.Convert.ToInt32(tempStr);
+                            _NL202Status.FaultCode = nVal;
+                            break;
+                        case ReadParam.NL202_Get_FaultMsg:
+                            tempStr = s.Substring(2, n - 4);
+                            _NL202Status.FaultMsg = tempStr;
+                            break;
+                        case ReadParam.NL202_Get_PumpLevel:
+                            tempStr = s.Substring(2, n - 4);
+                            val = System.Convert.ToDouble(tempStr, CultureInfo.InvariantCulture);
+                            _NL202Status.PumpLevel = val;
+                            break;
+                        case ReadParam.NL202_Get_Wavelenth:
+                            tempStr = s.Substring(2, n - 6);
+                            int tempVal = System.Convert.ToInt32(tempStr);
+                            // Readings other than 532 or 1064 store 0, the 1064nm selector, because
+                            // nVal starts at 0.
+                            if (tempVal == 532)
+                                nVal = 1;
+                            else if (tempVal == 1064)
+                                nVal = 0;
+                            _NL202Status.WaveLength = nVal;
+                            break;
+                        case ReadParam.NL202_Get_EnergyLevel:
+                            tempStr = s.Substring(3, n - 5);
+                            if (tempStr == "OFF")
+                                _NL202Status.EnergyLevel = 0;
+                            else if (tempStr == "Adjustment")
+                                _NL202Status.EnergyLevel = 1;
+                            else if (tempStr == "Maximum")
+                                _NL202Status.EnergyLevel = 2;
+
+                            break;
+                        case ReadParam.NL202_Get_TTec1:
+                            tempStr = s.Substring(2, n - 4);
+                            val = System.Convert.ToDouble(tempStr, CultureInfo.InvariantCulture);
+                            _NL202Status.Temperature_TTec1 = val;
+                            break;
+                        case ReadParam.NL202_Get_BurstMode:
+                            tempStr = s.Substring(3, n - 5);
+                            if (tempStr == "OFF")
+                                _NL202Status.BurstMode = 0;
+                            else if (tempStr == "ON")
+                                _NL202Status.BurstMode = 1;
+                            break;
+                        case ReadParam.NL202_Get_QSWAdjDelay:
+                            tempStr = s.Substring(2, n - 4);
+                            nVal = System.Convert.ToInt32(tempStr);
+                            _NL202Status.QSWAdjustDelay = nVal;
+                            break;
+                        case ReadParam.NL202_Get_BurstLenth:
+                            tempStr = s.Substring(2, n - 4);
+                            nVal = System.Convert.ToInt32(tempStr);
+                            // Converts the device's 1-based burst length back to the caller's 0-based
+                            // count.
+                            _NL202Status.BurstCount = nVal - 1;
+                            break;
+                        case ReadParam.NL202_Get_SyncMode:
+                            tempStr = s.Substring(3, n - 5);
+                            if (tempStr == "Internal")
+                                _NL202Status.SyncMode = 0;
+                            else if (tempStr == "External")
+                                _NL202Status.SyncMode = 1;
+                            break;
+                        case ReadParam.NL202_Get_SH1Temp:
+                            tempStr = s.Substring(2, n - 4);
+                            val = System.Convert.ToDouble(tempStr, CultureInfo.InvariantCulture);
+                            _NL202Status.Temperature_SH1 = val;
+                            break;
+                        case ReadParam.NL202_Get_AttnTrans:
+                            tempStr = s.Substring(2, n - 4);
+                            val = System.Convert.ToDouble(tempStr, CultureInfo.InvariantCulture);
+                            _NL202Status.AttenTrans = val;
+                            break;
+                        case ReadParam.NL202_Get_RepetitionRate:
+                            tempStr = s.Substring(2, n - 4);
+                            val = System.Convert.ToDouble(tempStr, CultureInfo.InvariantCulture);
+                            // The rate is parsed as a double and truncated, so 9.9 is stored as 9.
+                            _NL202Status.RepetitionRate = (int)val;
+                            break;
+                        case ReadParam.NL202_Get_ShotCnt:
+                            tempStr = s.Substring(2, n - 4);
+                            nVal = System.Convert.ToInt32(tempStr);
+                            _NL202Status.ShotCount = nVal;
+                            break;
+                    }
                 }
             }
-            _mutexLaser.ReleaseMutex();
+            catch (Exception ex)
+            {
+                // A reply too short for its prefix and tail, or with no number where one is
+                // expected, leaves the cached value as it was.
+                Log.E(LOG_TAG + " :: GetLaserParam " + nIndex.ToString() + " : " + ex.Message, "GetLaserParam");
+                return false;
+            }
+            finally
+            {
+                _mutexLaser.ReleaseMutex();
+            }
             return true;
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using System.Threading;
 using System.Windows.Threading;
@@ -225,8 +226,7 @@ namespace TalnoTec.Welbelix
             }
             else
             {
-                // Each send overwrites the flag and every send reports true, so the result never
-                // reflects a failed step.
+                // Each send overwrites the flag, so the result reflects only the last step, the Run.
                 bool _bSend = false;
 
                 _bSend = SetLaserParam(NL202.SendParam.NL202_Set_Stop, 0);
@@ -418,13 +418,12 @@ namespace TalnoTec.Welbelix
                 // thread.
                 _mutexLaser.WaitOne();
 
-                _deviceNL202.RS232_SendString(nIndex, dValue);
+                int nRet = _deviceNL202.RS232_SendString(nIndex, dValue);
 
                 _mutexLaser.ReleaseMutex();
 
-                // Returns true even when the write fails or the command string is empty, because
-                // the RS232_SendString result is discarded.
-                return true;
+                // False when the write fails or the value has no command string.
+                return nRet == 0;
             }
         }
 
@@ -441,8 +440,8 @@ namespace TalnoTec.Welbelix
         }
 
         /// <summary>
-        /// Sends a read query and parses the reply into the cached status; returns true in every
-        /// case, including when no reply arrives.
+        /// Sends a read query and parses the reply into the cached status; returns true also when
+        /// no reply arrives, and false when the reply is too short or does not parse.
         /// </summary>
         public bool GetLaserParam(NL202.ReadParam nIndex)
         {
@@ -457,138 +456,145 @@ namespace TalnoTec.Welbelix
             Byte[] szRecv = new Byte[32];
 
             _mutexLaser.WaitOne();
-            
-            // The pause before querying leaves time for any shot command that is still running to
-            // finish.
-            Thread.Sleep(100);  // Wait till Shot laser device done.
-
-            _deviceNL202.RS232_SendString(nIndex);
-            Thread.Sleep(50);
-
-            nLength = _deviceNL202.RS232_ReadBytes(ref szRecv, 4095);
-
-            if (nLength > 0)
+            try
             {
-                if (nLength < szRecv.Length)
-                    szRecv[nLength] = 0;
-                else
-                    nLength = szRecv.Length;
-                szValue = Encoding.ASCII.GetString(szRecv, 0, nLength);
+                // The pause before querying leaves time for any shot command that is still running to
+                // finish.
+                Thread.Sleep(100);  // Wait till Shot laser device done.
 
-                switch (nIndex)
+                _deviceNL202.RS232_SendString(nIndex);
+                Thread.Sleep(50);
+
+                nLength = _deviceNL202.RS232_ReadBytes(ref szRecv, 4095);
+
+                if (nLength > 0)
                 {
-                    case NL202.ReadParam.NL202_Get_State:
-                        // The reply is cut to a fixed 4-byte prefix and 3-byte tail; an unknown
-                        // word leaves State as it was.
-                        szValue2 = szValue.Substring(4, nLength - 7);
-                        if (szValue2 == "Idle")
-                            _NL202Status.State = (int)State.LASER_IDLE;
-                        else if (szValue2 == "Running")
-                            _NL202Status.State = (int)State.LASER_RUNNING;
-                        else if (szValue2 == "Error")
-                            _NL202Status.State = (int)State.LASER_ERROR;
-                        else if (szValue2 == "NotInitialized")
-                            _NL202Status.State = (int)State.LASER_NOTINITIALIZED;
-                        break;
-                    case NL202.ReadParam.NL202_Get_FaultCode:
-                        szValue2 = szValue.Substring(2, nLength - 4);
-                        // Convert throws on text that is not an integer, and the exception skips
-                        // ReleaseMutex.
-                        nValue = Convert.ToInt32(szValue2);
-                        _NL202Status.FaultCode = nValue;
-                        break;
-                    case NL202.ReadParam.NL202_Get_FaultMsg:
-                        szValue2 = szValue.Substring(2, nLength - 4);
-                        _NL202Status.FaultMsg = szValue2;
-                        break;
-                    case NL202.ReadParam.NL202_Get_PumpLevel:
-                        szValue2 = szValue.Substring(2, nLength - 4);
-                        // The reply is parsed as an integer, so a fractional pump level throws
-                        // instead of being rounded.
-                        nValue = Convert.ToInt32(szValue2);
-                        _NL202Status.PumpLevel = nValue;
-                        break;
-                    case NL202.ReadParam.NL202_Get_Wavelenth:
-                        // The two extra trimmed characters take off the "nm" unit, for example a
-                        // payload of "532nm" gives "532". This is mapped to the wavelength codes
-                        // used on send: 532 gives 1, 1064 gives 0, and any other value gives 0.
-                        szValue2 = szValue.Substring(2, nLength - 6);
-                        int nValue1 = Convert.ToInt32(szValue2);
-                        if (nValue1 == 532)
-                        {
-                            nValue = 1;
-                        }
-                        else if (nValue1 == 1064)
-                        {
-                            nValue = 0;
-                        }
-                        _NL202Status.WaveLength = nValue;
-                        break;
-                    case NL202.ReadParam.NL202_Get_EnergyLevel:
-                        szValue2 = szValue.Substring(3, nLength - 5);
-                        if (szValue2 == "OFF")
-                            _NL202Status.EnergyLevel = 0;
-                        else if (szValue2 == "Adjustment")
-                            _NL202Status.EnergyLevel = 1;
-                        else if (szValue2 == "Maximum")
-                            _NL202Status.EnergyLevel = 2;
-                        break;
-                    case NL202.ReadParam.NL202_Get_TTec1:
-                        szValue2 = szValue.Substring(2, nLength - 4);
-                        dValue = Convert.ToDouble(szValue2);
-                        _NL202Status.Temperature_TTec1 = dValue;
-                        break;
-                    case NL202.ReadParam.NL202_Get_BurstMode:
-                        szValue2 = szValue.Substring(3, nLength - 5);
-                        if (szValue2 == "OFF")
-                            _NL202Status.BurstMode = 0;
-                        else if (szValue2 == "ON")
-                            _NL202Status.BurstMode = 1;
-                        break;
-                    case NL202.ReadParam.NL202_Get_QSWAdjDelay:
-                        szValue2 = szValue.Substring(2, nLength - 4);
-                        nValue = Convert.ToInt32(szValue2);
-                        _NL202Status.QSWAdjustDelay = nValue;
-                        break;
-                    case NL202.ReadParam.NL202_Get_BurstLenth:
-                        szValue2 = szValue.Substring(2, nLength - 4);
-                        nValue = Convert.ToInt32(szValue2);
-                        // Undoes the +1 added when sending: a device length of 5 is cached as 4.
-                        _NL202Status.BurstCount = nValue - 1;
-                        break;
-                    case NL202.ReadParam.NL202_Get_SyncMode:
-                        szValue2 = szValue.Substring(3, nLength - 5);
-                        if (szValue2 == "Internal")
-                            _NL202Status.SyncMode = 0;
-                        else if (szValue2 == "External")
-                            _NL202Status.SyncMode = 1;
-                        break;
-                    case NL202.ReadParam.NL202_Get_SH1Temp:
-                        szValue2 = szValue.Substring(2, nLength - 4);
-                        dValue = Convert.ToDouble(szValue2);
-                        _NL202Status.Temperature_SH1 = dValue;
-                        break;
-                    case NL202.ReadParam.NL202_Get_AttnTrans:
-                        szValue2 = szValue.Substring(2, nLength - 4);
-                        dValue = Convert.ToDouble(szValue2);
-                        _NL202Status.AttenTrans = dValue;
-                        break;
-                    case NL202.ReadParam.NL202_Get_RepetitionRate:
-                        szValue2 = szValue.Substring(2, nLength - 4);
-                        dValue = Convert.ToDouble(szValue2);
-                        // Parsed as a double and then cut to an integer, so "100.0" is stored as
-                        // 100.
-                        _NL202Status.RepetitionRate = (int)dValue;
-                        break;
-                    case NL202.ReadParam.NL202_Get_ShotCnt:
-                        szValue2 = szValue.Substring(2, nLength - 4);
-                        nValue = Convert.ToInt32(szValue2);
-                        _NL202Status.ShotCount = nValue;
-                        break;
+                    if (nLength < szRecv.Length)
+                        szRecv[nLength] = 0;
+                    else
+                        nLength = szRecv.Length;
+                    szValue = Encoding.ASCII.GetString(szRecv, 0, nLength);
+
+                    switch (nIndex)
+                    {
+                        case NL202.ReadParam.NL202_Get_State:
+                            // The reply is cut to a fixed 4-byte prefix and 3-byte tail; an unknown
+                            // word leaves State as it was.
+                            szValue2 = szValue.Substring(4, nLength - 7);
+                            if (szValue2 == "Idle")
+                                _NL202Status.State = (int)State.LASER_IDLE;
+                            else if (szValue2 == "Running")
+                                _NL202Status.State = (int)State.LASER_RUNNING;
+                            else if (szValue2 == "Error")
+                                _NL202Status.State = (int)State.LASER_ERROR;
+                            else if (szValue2 == "NotInitialized")
+                                _NL202Status.State = (int)State.LASER_NOTINITIALIZED;
+                            break;
+                        case NL202.ReadParam.NL202_Get_FaultCode:
+                            szValue2 = szValue.Substring(2, nLength - 4);
+                            nValue = Convert.ToInt32(szValue2);
+                            _NL202Status.FaultCode = nValue;
+                            break;
+                        case NL202.ReadParam.NL202_Get_FaultMsg:
+                            szValue2 = szValue.Substring(2, nLength - 4);
+                            _NL202Status.FaultMsg = szValue2;
+                            break;
+                        case NL202.ReadParam.NL202_Get_PumpLevel:
+                            szValue2 = szValue.Substring(2, nLength - 4);
+                            dValue = Convert.ToDouble(szValue2, CultureInfo.InvariantCulture);
+                            _NL202Status.PumpLevel = dValue;
+                            break;
+                        case NL202.ReadParam.NL202_Get_Wavelenth:
+                            // The two extra trimmed characters take off the "nm" unit, for example a
+                            // payload of "532nm" gives "532". This is mapped to the wavelength codes
+                            // used on send: 532 gives 1, 1064 gives 0, and any other value gives 0.
+                            szValue2 = szValue.Substring(2, nLength - 6);
+                            int nValue1 = Convert.ToInt32(szValue2);
+                            if (nValue1 == 532)
+                            {
+                                nValue = 1;
+                            }
+                            else if (nValue1 == 1064)
+                            {
+                                nValue = 0;
+                            }
+                            _NL202Status.WaveLength = nValue;
+                            break;
+                        case NL202.ReadParam.NL202_Get_EnergyLevel:
+                            szValue2 = szValue.Substring(3, nLength - 5);
+                            if (szValue2 == "OFF")
+                                _NL202Status.EnergyLevel = 0;
+                            else if (szValue2 == "Adjustment")
+                                _NL202Status.EnergyLevel = 1;
+                            else if (szValue2 == "Maximum")
+                                _NL202Status.EnergyLevel = 2;
+                            break;
+                        case NL202.ReadParam.NL202_Get_TTec1:
+                            szValue2 = szValue.Substring(2, nLength - 4);
+                            dValue = Convert.ToDouble(szValue2, CultureInfo.InvariantCulture);
+                            _NL202Status.Temperature_TTec1 = dValue;
+                            break;
+                        case NL202.ReadParam.NL202_Get_BurstMode:
+                            szValue2 = szValue.Substring(3, nLength - 5);
+                            if (szValue2 == "OFF")
+                                _NL202Status.BurstMode = 0;
+                            else if (szValue2 == "ON")
+                                _NL202Status.BurstMode = 1;
+                            break;
+                        case NL202.ReadParam.NL202_Get_QSWAdjDelay:
+                            szValue2 = szValue.Substring(2, nLength - 4);
+                            nValue = Convert.ToInt32(szValue2);
+                            _NL202Status.QSWAdjustDelay = nValue;
+                            break;
+                        case NL202.ReadParam.NL202_Get_BurstLenth:
+                            szValue2 = szValue.Substring(2, nLength - 4);
+                            nValue = Convert.ToInt32(szValue2);
+                            // Undoes the +1 added when sending: a device length of 5 is cached as 4.
+                            _NL202Status.BurstCount = nValue - 1;
+                            break;
+                        case NL202.ReadParam.NL202_Get_SyncMode:
+                            szValue2 = szValue.Substring(3, nLength - 5);
+                            if (szValue2 == "Internal")
+                                _NL202Status.SyncMode = 0;
+                            else if (szValue2 == "External")
+                                _NL202Status.SyncMode = 1;
+                            break;
+                        case NL202.ReadParam.NL202_Get_SH1Temp:
+                            szValue2 = szValue.Substring(2, nLength - 4);
+                            dValue = Convert.ToDouble(szValue2, CultureInfo.InvariantCulture);
+                            _NL202Status.Temperature_SH1 = dValue;
+                            break;
+                        case NL202.ReadParam.NL202_Get_AttnTrans:
+                            szValue2 = szValue.Substring(2, nLength - 4);
+                            dValue = Convert.ToDouble(szValue2, CultureInfo.InvariantCulture);
+                            _NL202Status.AttenTrans = dValue;
+                            break;
+                        case NL202.ReadParam.NL202_Get_RepetitionRate:
+                            szValue2 = szValue.Substring(2, nLength - 4);
+                            dValue = Convert.ToDouble(szValue2, CultureInfo.InvariantCulture);
+                            // Parsed as a double and then cut to an integer, so "100.0" is stored as
+                            // 100.
+                            _NL202Status.RepetitionRate = (int)dValue;
+                            break;
+                        case NL202.ReadParam.NL202_Get_ShotCnt:
+                            szValue2 = szValue.Substring(2, nLength - 4);
+                            nValue = Convert.ToInt32(szValue2);
+                            _NL202Status.ShotCount = nValue;
+                            break;
+                    }
                 }
             }
-
-            _mutexLaser.ReleaseMutex();
+            catch (Exception ex)
+            {
+                // A reply too short for its prefix and tail, or with no number where one is
+                // expected, leaves the cached value as it was.
+                LOG.E(LOG_TAG + " :: GetLaserParam " + nIndex.ToString() + " : " + ex.Message, "GetLaserParam");
+                return false;
+            }
+            finally
+            {
+                _mutexLaser.ReleaseMutex();
+            }
 
             return true;
         }

@@ -36,38 +36,37 @@ namespace TalnoTec.Welbelix
         private const string CHECK_LASER_SHOTCNT = "Check Shot Count";
 
         /// <summary>
-        /// Static fields: building a second monitor replaces the device id used by every instance,
-        /// and Init then rebinds _laser.
+        /// Each built sequence has its own monitor, so two sequences poll their own lasers.
         /// </summary>
-        private static string DeviceId;
+        private string DeviceId;
 
-        private static NL202Laser _laser;
+        private NL202Laser _laser;
 
         public static SequenceBuilder Builder(string laserDeviceId)
         {
-            DeviceId = laserDeviceId;
+            var monitor = new LaserMonitor { DeviceId = laserDeviceId };
 
             // The meaning of the constructor's three arguments is defined by SequenceBuilder.
             var builder = new SequenceBuilder(1000, true, LogLevel.Info);
 
-            builder.AddAction(INIT, Init);
+            builder.AddAction(INIT, monitor.Init);
 
-            builder.AddDecision(CHECK_ACTIVE, CheckActive);
-            builder.AddDecision(CHECK_LASER_STATUS, CheckStatus);
-            builder.AddAction(CHECK_LASER_FAULT_CODE, CheckLaserFaultCode);
-            builder.AddAction(CHECK_LASER_PUMP_LEVEL, CheckLaserPumpLevel);
-            builder.AddAction(CHECK_LASER_FAULT_MSG, CheckLaserFaultMsg);
-            builder.AddAction(CHECK_LASER_WAVELENGTH, CheckLaserWaveLength);
-            builder.AddAction(CHECK_LASER_ENERGYLEVEL, CheckLaserEnergyLevel);
-            builder.AddAction(CHECK_LASER_TTEC1, CheckLaserTTEC1);
-            builder.AddAction(CHECK_LASER_BURSTMODE, CheckLaserBurstMode);
-            builder.AddAction(CHECK_LASER_QSWADJ_DELAY, CheckLaserQSWADJDelay);
-            builder.AddAction(CHECK_LASER_BURSTLENTH, CheckLaserBurstLength);
-            builder.AddAction(CHECK_LASER_SYNCMODE, CheckLaserSyncMode);
-            builder.AddAction(CHECK_LASER_SH1TEMP, CheckLaserSH1Temp);
-            builder.AddAction(CHECK_LASER_ATTNTRANS, CheckLaserAttnTrans);
-            builder.AddAction(CHECK_LASER_REPRATE, CheckLaserReprate);
-            builder.AddAction(CHECK_LASER_SHOTCNT, CheckLaserShotCnt);
+            builder.AddDecision(CHECK_ACTIVE, monitor.CheckActive);
+            builder.AddDecision(CHECK_LASER_STATUS, monitor.CheckStatus);
+            builder.AddAction(CHECK_LASER_FAULT_CODE, monitor.CheckLaserFaultCode);
+            builder.AddAction(CHECK_LASER_PUMP_LEVEL, monitor.CheckLaserPumpLevel);
+            builder.AddAction(CHECK_LASER_FAULT_MSG, monitor.CheckLaserFaultMsg);
+            builder.AddAction(CHECK_LASER_WAVELENGTH, monitor.CheckLaserWaveLength);
+            builder.AddAction(CHECK_LASER_ENERGYLEVEL, monitor.CheckLaserEnergyLevel);
+            builder.AddAction(CHECK_LASER_TTEC1, monitor.CheckLaserTTEC1);
+            builder.AddAction(CHECK_LASER_BURSTMODE, monitor.CheckLaserBurstMode);
+            builder.AddAction(CHECK_LASER_QSWADJ_DELAY, monitor.CheckLaserQSWADJDelay);
+            builder.AddAction(CHECK_LASER_BURSTLENTH, monitor.CheckLaserBurstLength);
+            builder.AddAction(CHECK_LASER_SYNCMODE, monitor.CheckLaserSyncMode);
+            builder.AddAction(CHECK_LASER_SH1TEMP, monitor.CheckLaserSH1Temp);
+            builder.AddAction(CHECK_LASER_ATTNTRANS, monitor.CheckLaserAttnTrans);
+            builder.AddAction(CHECK_LASER_REPRATE, monitor.CheckLaserReprate);
+            builder.AddAction(CHECK_LASER_SHOTCNT, monitor.CheckLaserShotCnt);
 
             // Init must run first, because every later step uses _laser, which only Init assigns.
             builder.Flows(builder.Init > builder[INIT] > builder[CHECK_ACTIVE]);
@@ -123,7 +122,7 @@ namespace TalnoTec.Welbelix
             return;
         }
 
-        private static SequenceActionResult Init(SequenceContext context, string id, SequenceActionResult param)
+        private SequenceActionResult Init(SequenceContext context, string id, SequenceActionResult param)
         {
             _laser = context.Devices[DeviceId] as NL202Laser;
             return SequenceAction.Ok();
@@ -133,7 +132,7 @@ namespace TalnoTec.Welbelix
         /// Blocks the sequence thread, checking every 50 ms, until the laser is activated or a stop
         /// is requested. "#FINAL#" is taken here to be the final node's id.
         /// </summary>
-        private static string CheckActive(SequenceContext context, string id, ICollection<string> branches, SequenceActionResult param)
+        private string CheckActive(SequenceContext context, string id, ICollection<string> branches, SequenceActionResult param)
         {
             while (!context.Stopped)
             {
@@ -151,7 +150,7 @@ namespace TalnoTec.Welbelix
         /// Refreshes STATE first, so GetState returns the fresh value. States 2 and 3 also read the
         /// fault code and message.
         /// </summary>
-        private static string CheckStatus(SequenceContext context, string id, ICollection<string> branches, SequenceActionResult param)
+        private string CheckStatus(SequenceContext context, string id, ICollection<string> branches, SequenceActionResult param)
         {
             _laser.GetLaserParam((int)eLaserParamIndex.STATE);
             var state = _laser.GetState();
@@ -164,85 +163,85 @@ namespace TalnoTec.Welbelix
             return CHECK_LASER_PUMP_LEVEL;
         }
 
-        private static SequenceActionResult CheckLaserFaultCode(SequenceContext context, string id, SequenceActionResult param)
+        private SequenceActionResult CheckLaserFaultCode(SequenceContext context, string id, SequenceActionResult param)
         {
             _laser.GetLaserParam((int)eLaserParamIndex.FAULT_CODE);
 
             return SequenceAction.Ok();
         }
-        private static SequenceActionResult CheckLaserPumpLevel(SequenceContext context, string id, SequenceActionResult param)
+        private SequenceActionResult CheckLaserPumpLevel(SequenceContext context, string id, SequenceActionResult param)
         {
             _laser.GetLaserParam((int)eLaserParamIndex.PUMP_LEVEL);
             return SequenceAction.Ok();
         }
 
-        private static SequenceActionResult CheckLaserFaultMsg(SequenceContext context, string id, SequenceActionResult param)
+        private SequenceActionResult CheckLaserFaultMsg(SequenceContext context, string id, SequenceActionResult param)
         {
             _laser.GetLaserParam((int)eLaserParamIndex.FAULT_MSG);
             return SequenceAction.Ok();
         }
 
-        private static SequenceActionResult CheckLaserWaveLength(SequenceContext context, string id, SequenceActionResult param)
+        private SequenceActionResult CheckLaserWaveLength(SequenceContext context, string id, SequenceActionResult param)
         {
             _laser.GetLaserParam((int)eLaserParamIndex.WAVELENGTH);
             return SequenceAction.Ok();
         }
 
-        private static SequenceActionResult CheckLaserEnergyLevel(SequenceContext context, string id, SequenceActionResult param)
+        private SequenceActionResult CheckLaserEnergyLevel(SequenceContext context, string id, SequenceActionResult param)
         {
             _laser.GetLaserParam((int)eLaserParamIndex.ENERGYLEVEL);
             return SequenceAction.Ok();
         }
 
-        private static SequenceActionResult CheckLaserTTEC1(SequenceContext context, string id, SequenceActionResult param)
+        private SequenceActionResult CheckLaserTTEC1(SequenceContext context, string id, SequenceActionResult param)
         {
             _laser.GetLaserParam((int)eLaserParamIndex.TTEC1);
             return SequenceAction.Ok();
         }
 
-        private static SequenceActionResult CheckLaserBurstMode(SequenceContext context, string id, SequenceActionResult param)
+        private SequenceActionResult CheckLaserBurstMode(SequenceContext context, string id, SequenceActionResult param)
         {
             _laser.GetLaserParam((int)eLaserParamIndex.BURSTMODE);
             return SequenceAction.Ok();
         }
 
-        private static SequenceActionResult CheckLaserQSWADJDelay(SequenceContext context, string id, SequenceActionResult param)
+        private SequenceActionResult CheckLaserQSWADJDelay(SequenceContext context, string id, SequenceActionResult param)
         {
             _laser.GetLaserParam((int)eLaserParamIndex.QSWADJ_DELAY);
             return SequenceAction.Ok();
         }
 
-        private static SequenceActionResult CheckLaserBurstLength(SequenceContext context, string id, SequenceActionResult param)
+        private SequenceActionResult CheckLaserBurstLength(SequenceContext context, string id, SequenceActionResult param)
         {
             _laser.GetLaserParam((int)eLaserParamIndex.BURSTLENTH);
             return SequenceAction.Ok();
         }
 
-        private static SequenceActionResult CheckLaserSyncMode(SequenceContext context, string id, SequenceActionResult param)
+        private SequenceActionResult CheckLaserSyncMode(SequenceContext context, string id, SequenceActionResult param)
         {
             _laser.GetLaserParam((int)eLaserParamIndex.SYNCMODE);
             return SequenceAction.Ok();
         }
 
-        private static SequenceActionResult CheckLaserSH1Temp(SequenceContext context, string id, SequenceActionResult param)
+        private SequenceActionResult CheckLaserSH1Temp(SequenceContext context, string id, SequenceActionResult param)
         {
             _laser.GetLaserParam((int)eLaserParamIndex.SH1TEMP);
             return SequenceAction.Ok();
         }
 
-        private static SequenceActionResult CheckLaserAttnTrans(SequenceContext context, string id, SequenceActionResult param)
+        private SequenceActionResult CheckLaserAttnTrans(SequenceContext context, string id, SequenceActionResult param)
         {
             _laser.GetLaserParam((int)eLaserParamIndex.ATT_TRANS);
             return SequenceAction.Ok();
         }
 
-        private static SequenceActionResult CheckLaserReprate(SequenceContext context, string id, SequenceActionResult param)
+        private SequenceActionResult CheckLaserReprate(SequenceContext context, string id, SequenceActionResult param)
         {
             _laser.GetLaserParam((int)eLaserParamIndex.REPETITION_RATE);
             return SequenceAction.Ok();
         }
 
-        private static SequenceActionResult CheckLaserShotCnt(SequenceContext context, string id, SequenceActionResult param)
+        private SequenceActionResult CheckLaserShotCnt(SequenceContext context, string id, SequenceActionResult param)
         {
             _laser.GetLaserParam((int)eLaserParamIndex.SHOT_COUNTER);
             return SequenceAction.Ok();

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using System.Net.Sockets;
 
@@ -202,9 +203,8 @@ namespace TalnoTec.Welbelix
 				case SendParam.NL202_Set_SH1Temp:
 					return "/?EXE/SetSH1Temp/" + ((int)dValue).ToString() + "\r\n";
 				case SendParam.NL202_Set_AttnTrans:
-					// "F2" follows the current culture, so a comma-decimal locale would send
-					// "0,46".
-					return "/?EXE/SetAttnTrans/" + dValue.ToString("F2") + "\r\n";
+					// Sent with a decimal point, whatever the current culture.
+					return "/?EXE/SetAttnTrans/" + dValue.ToString("F2", CultureInfo.InvariantCulture) + "\r\n";
 				case SendParam.NL202_Set_RepetitionRate:
 					return "/?EXE/SetRepetitionRate/" + ((int)dValue).ToString() + "\r\n";
             }

@@ -435,8 +435,8 @@ namespace TalnoTec.Welbelix
         }
 
         /// <summary>
-        /// Start and stop do nothing when the laser is missing or inactive. Only start reads the
-        /// state back afterwards.
+        /// Start and stop do nothing when the laser is missing or inactive. Both read the state
+        /// back afterwards.
         /// </summary>
         protected void StartLaser(object obj)
         {
@@ -456,6 +456,7 @@ namespace TalnoTec.Welbelix
             if (_laser != null && _laser.IsActivated == true)
             {
                 _laser.StopLaser();
+                GetLaserStatusState = _laser.GetState();
             }
         }
 

@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using Devices;
 using TalnoTec;
 using Xunit;
@@ -14,6 +16,15 @@ namespace Laser.Tests
             config.SerialConfig.PortName = port;
             config.SerialConfig.ReadTimeout = 300;
             return config;
+        }
+
+        /// <summary>Runs the test under a culture that writes a decimal comma.</summary>
+        internal static void InCommaCulture(Action test)
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try { test(); }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
 
         [Fact]
@@ -68,5 +79,33 @@ namespace Laser.Tests
                 laser.DisConnect();
             }
         }
+
+        [Fact]
+        public void AShortReplyFailsItsReadAndFreesThePort()
+        {
+            using (var pty = new Pty())
+            {
+                var laser = new LaserNL202("NL202", false);
+                Assert.Equal(0, laser.Open(Config(pty.SlavePath)));
+                Assert.False(NL202LaserTests.Answered(pty, "ST\r\n", () => laser.GetLaserParam(LaserNL202.ReadParam.NL202_Get_State)));
+                Assert.True(NL202LaserTests.Answered(pty, "ST: Running;\r\n", () => laser.GetLaserParam(LaserNL202.ReadParam.NL202_Get_State)));
+                Assert.Equal(1, laser.GetState());
+                laser.DisConnect();
+            }
+        }
+
+        [Fact]
+        public void ACommaDecimalCultureSendsAndReadsDecimalPoints() => InCommaCulture(() =>
+        {
+            using (var fake = new NL202Fake())
+            {
+                var laser = new LaserNL202("NL202", false);
+                Assert.Equal(0, laser.Open(Config(fake.PortPath)));
+                Assert.True(laser.SetAttenuator(0.25));
+                laser.GetLaserParam(LaserNL202.ReadParam.NL202_Get_TTec1);
+                Assert.Equal((0.25, 30.5), (fake.AttenTrans, laser.GetTemperature(0)));
+                laser.DisConnect();
+            }
+        });
     }
 }
