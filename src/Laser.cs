@@ -426,7 +426,7 @@ namespace TalnoTec
             for (int i = 0; i < acopy.m_powerProfileParams.Count; i++)
             {
                 m_powerProfileParams.Add(new PowerProfileParam());
-                m_powerProfileParams[i].Copy(acopy.m_powerProfileParams[i]);
+                m_powerProfileParams[m_powerProfileParams.Count - 1].Copy(acopy.m_powerProfileParams[i]);
             }
         }
     }
@@ -649,8 +649,8 @@ namespace TalnoTec
 
         }
         /// <summary>
-        /// In simulation all status queries return true, including the warning and error queries
-        /// below, so callers see an error flag set while simulating.
+        /// In simulation the status queries return true, except the warning and error queries
+        /// below, which report none.
         /// </summary>
         public bool GetEmissionStatus()
         {
@@ -687,7 +687,7 @@ namespace TalnoTec
         public bool GetWariningStatus()
         {
             if (IsSimul)
-                return true;
+                return false;
 
             if (!IsActivated || _Laser == null)
                 return false;
@@ -697,7 +697,7 @@ namespace TalnoTec
         public bool GetLaserError()
         {
             if (IsSimul)
-                return true;
+                return false;
 
             if (!IsActivated || _Laser == null)
                 return false;

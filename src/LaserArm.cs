@@ -115,7 +115,7 @@ namespace TalnoTec
 				WriteNode[i].nExist = 0;
 				WriteNode[i].IsCallBack = 0;
 				WriteNode[i].nDigit = 1;
-				ReadNode[i].priority = 1;
+				WriteNode[i].priority = 1;
 			}
 
 			ReadNode[0].strNodeName = "?init" + CRLF;
@@ -510,8 +510,16 @@ namespace TalnoTec
 
 				}
 			}
-			catch
+			catch (Exception ex)
 			{
+				// Only a reply that could not be parsed leaves strReceiveMsgTotal set: it ends the
+				// wait like any other reply, so polling goes on.
+				if (strReceiveMsgTotal != "")
+				{
+					Logger.E("Coherent Laser", string.Format("[Laser] Invalid reply {0};{1}", strReceiveMsgTotal, ex.Message), "CoherentReceive");
+					strReceiveMsgTotal = "";
+					nCommStatus = eCommStatus.COMM_STATUS_NONE;
+				}
 			}
 			// Receive is re-armed even after a parse failure, so one bad datagram does not stop
 			// listening.
@@ -763,6 +771,9 @@ namespace TalnoTec
 						//PILOT LASER OFF
 						SetData(2, 0);
 
+						//Start Time
+						prevTime = DateTime.Now;
+
 						//Check error status
 						if (ReadNode[4].nRet == 0)
 						{
@@ -787,7 +798,10 @@ namespace TalnoTec
 						}
 						else
 						{
-							SetData(4, 1);
+							// SetData refuses with 3 while the write of a step before is not yet
+							// acknowledged: the step is tried again on the next pass, until the timeout.
+							if (SetData(4, 1) == 3 && DateTime.Now.Subtract(prevTime).TotalMilliseconds <= nTimeOut * 1000)
+								break;
 
 							//Start Time
 							prevTime = DateTime.Now;
@@ -829,7 +843,8 @@ namespace TalnoTec
 						}
 						else
 						{
-							SetData(0, 1);
+							if (SetData(0, 1) == 3 && DateTime.Now.Subtract(prevTime).TotalMilliseconds <= nTimeOut * 1000)
+								break;
 
 							//Start Time
 							prevTime = DateTime.Now;
@@ -872,7 +887,8 @@ namespace TalnoTec
 
 						case eSeqStep.SEQ_LASER_ON_READY:
 						//READY ON
-						SetData(1, 1);
+						if (SetData(1, 1) == 3 && DateTime.Now.Subtract(prevTime).TotalMilliseconds <= nTimeOut * 1000)
+							break;
 
 						//Start Time
 						prevTime = DateTime.Now;
@@ -971,11 +987,10 @@ namespace TalnoTec
 						}
 						// The beam is turned off and the control mode is switched to LOCAL
 						// (SetData(4,0) sends "!spm 1") before the pilot beam is turned on.
-						if (ReadNode[1].nRet == 0)
+						// The step moves on only once SetData takes the write (not 3, a write pending).
+						//LOCAL MODE ON
+						if (ReadNode[1].nRet == 0 && SetData(4, 0) != 3)
 						{
-							//LOCAL MODE ON
-							SetData(4, 0);
-
 							//Start Time
 							prevTime = DateTime.Now;
 
@@ -992,11 +1007,9 @@ namespace TalnoTec
 
 							nSequence = eSeqStep.SEQ_NONE;
 						}
-						if (ReadNode[6].strRet == "LOCAL")
+						//PILOT LASER ON
+						if (ReadNode[6].strRet == "LOCAL" && SetData(2, 1) != 3)
 						{
-							//PILOT LASER ON
-							SetData(2, 1);
-
 							//Start Time
 							prevTime = DateTime.Now;
 
@@ -1203,8 +1216,8 @@ namespace TalnoTec
 
 			try
 			{
-				nWriteCmd = WriteNode[nTarget].nKey;
 				WriteNode[nTarget].nSettingValue = value;
+				nWriteCmd = WriteNode[nTarget].nKey;
 
 			}
 			catch (Exception ex)
@@ -1336,9 +1349,7 @@ namespace TalnoTec
 		{
 			lock (readNodeLock)
 			{
-				// WriteNode[1].nRet is never set anywhere in this class, so this returns the
-				// struct default.
-				return WriteNode[1].nRet == 1 ? true : false;  //WriteNode[1] == Laser Start
+				return ReadNode[1].nRet == 1 ? true : false;  //ReadNode[1] == Emission On State
 			}
 		}
 

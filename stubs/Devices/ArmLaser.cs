@@ -1,7 +1,8 @@
 // Stands in for the ARM fiber laser on the network (driver: src/LaserArm.cs): UDP, text commands ending in
 // CRLF. It keeps init, mains, emission, pilot, control mode, error, alert and the readings, changes them on the "!"
 // commands and answers each "?" query from them. A reply echoes the command, then ';', then the answer and CRLF.
-//   Devices arm ADDRESS PORT ["ERROR TEXT"]   (with an error text the laser starts in error)
+//   Devices arm ADDRESS PORT ["ERROR TEXT" [MS]]   (with an error text the laser starts in error; with MS it answers
+//   each "!" command that many milliseconds late, as a slow laser; "" for no error)
 using System;
 using System.Net;
 using System.Net.Sockets;
@@ -17,12 +18,14 @@ namespace Devices
         private bool _init = true, _mains, _emission, _pilot, _alert;
         private int _mode = 1;                          // 1 LOCAL, 2 REMOTE
         private string _error;                          // null: no error
+        private readonly int _writeDelay;               // ms before a "!" command is answered
         private readonly int[] _flow = { 125, 130, 128 }, _temp = { 235, 231, 238 }, _humidity = { 456, 440, 450 };
         private readonly int _center = 2000, _ring = 1500;  // power monitor, mV while emitting
 
-        public ArmLaser(string address, int port, string error = null)
+        public ArmLaser(string address, int port, string error = null, int writeDelay = 0)
         {
             _error = error;
+            _writeDelay = writeDelay;
             _udp = new UdpClient(new IPEndPoint(IPAddress.Parse(address), port));
             new Thread(Serve) { IsBackground = true }.Start();
             Console.WriteLine($"arm laser on udp {address}:{port}");
@@ -38,6 +41,7 @@ namespace Devices
                 catch (ObjectDisposedException) { return; }
                 catch (SocketException) { continue; }
                 string command = Encoding.ASCII.GetString(data).TrimEnd('\r', '\n');
+                if (command.StartsWith("!")) Thread.Sleep(_writeDelay);
                 byte[] reply = Encoding.ASCII.GetBytes(command + ";" + Answer(command) + "\r\n");
                 try { _udp.Send(reply, reply.Length, from); } catch (SocketException) { }
             }

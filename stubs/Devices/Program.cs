@@ -47,7 +47,10 @@ namespace Devices
                     Console.WriteLine(((SerialLineFake)fake).PortPath);
                     break;
                     break;
-                case "arm": fake = new ArmLaser(args[1], int.Parse(args[2]), args.Length > 3 ? args[3] : null); break;
+                case "arm":
+                    fake = new ArmLaser(args[1], int.Parse(args[2]), args.Length > 3 && args[3] != "" ? args[3] : null,
+                        args.Length > 4 ? int.Parse(args[4]) : 0);
+                    break;
                 default:
                     Console.Error.WriteLine("usage: Devices NAME [ARGS]; NAME is one of the fakes in stubs/Devices");
                     return 2;

@@ -24,7 +24,7 @@ namespace Laser.Tests
             private readonly Process _fake;
             private readonly int _port;
 
-            public ArmHost(string error = null)
+            public ArmHost(string error = null, int writeDelay = 0)
             {
                 Dispose();
                 try
@@ -41,7 +41,8 @@ namespace Laser.Tests
                     foreach (string a in new[] { "netns", "exec", Ns, "dotnet", typeof(Devices.ArmLaser).Assembly.Location,
                                  "arm", LaserAddress, _port.ToString() })
                         start.ArgumentList.Add(a);
-                    if (error != null) start.ArgumentList.Add(error);
+                    if (error != null || writeDelay > 0) start.ArgumentList.Add(error ?? "");
+                    if (writeDelay > 0) start.ArgumentList.Add(writeDelay.ToString());
                     _fake = Process.Start(start);
                     var ready = _fake.StandardOutput.ReadLineAsync();
                     if (!ready.Wait(20000) || ready.Result == null) throw new InvalidOperationException("the fake ARM laser did not start");
@@ -110,9 +111,9 @@ namespace Laser.Tests
             return done();
         }
 
-        private static LaserArm.eLaserStatus RunToEnd(LaserArm arm)
+        private static LaserArm.eLaserStatus RunToEnd(LaserArm arm, int timeoutMs = 10000)
         {
-            Assert.True(Until(() => arm.nSequence == LaserArm.eSeqStep.SEQ_NONE));
+            Assert.True(Until(() => arm.nSequence == LaserArm.eSeqStep.SEQ_NONE, timeoutMs));
             return arm.GetLaserStatus();
         }
 
@@ -131,6 +132,7 @@ namespace Laser.Tests
                     Assert.Equal(0, arm.LaserOn());
                     Assert.Equal(LaserArm.eLaserStatus.STATUS_LASER_READY, RunToEnd(arm));
                     Assert.True(arm.GetEmissionStatus());
+                    Assert.True(arm.GetLaserIsOn());
                     Assert.True(arm.GetLaserReady());
                     Assert.Equal("REMOTE", arm.GetControlMode());
                     Assert.Equal("1", host.Ask("?ems"));
@@ -172,6 +174,33 @@ namespace Laser.Tests
                     arm.DisConnect();
                 }
                 Assert.Equal("0", host.Ask("?ems"));
+            }
+        }
+
+        [Fact]
+        public void ASlowLaserIsSwitchedStepByStep()
+        {
+            // The laser answers each setting 500 ms late: a step's write is still pending when the next step writes.
+            using (var host = new ArmHost(writeDelay: 500))
+            {
+                var arm = new LaserArm("laser", false, SocketProtocol.NonStop);
+                try
+                {
+                    Assert.Equal(0, arm.Open(host.Config()));
+                    Assert.True(Until(() => arm.GetControlMode() == "LOCAL"));
+
+                    Assert.Equal(1, arm.PilotLaserOn());
+                    Assert.Equal(LaserArm.eLaserStatus.STATUS_NONE, RunToEnd(arm, 20000));
+                    Assert.Equal("1", host.Ask("?abo"));
+
+                    Assert.Equal(1, arm.LaserOn());
+                    Assert.Equal(LaserArm.eLaserStatus.STATUS_LASER_READY, RunToEnd(arm, 30000));
+                    Assert.Equal("1", host.Ask("?ems"));
+                }
+                finally
+                {
+                    arm.DisConnect();
+                }
             }
         }
 
