@@ -590,9 +590,10 @@ namespace TalnoTec
 			try
 			{
 				// Queues emission off and waits up to 7 s for the link to go idle before stopping
-				// the threads. If a write is already pending, SetData refuses and emission off is
-				// not sent.
-				SetData(1, 0);
+				// the threads. If a write is already pending, SetData refuses (3) until it is
+				// acknowledged, and emission off is queued then, within the same 7 s.
+				while (SetData(1, 0) == 3 && DateTime.Now.Subtract(prevTime).TotalMilliseconds <= nWaitTime * 1000)
+					Thread.Sleep(10);
 
 
 				while (bWait)

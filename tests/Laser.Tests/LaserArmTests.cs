@@ -196,11 +196,13 @@ namespace Laser.Tests
                     Assert.Equal(1, arm.LaserOn());
                     Assert.Equal(LaserArm.eLaserStatus.STATUS_LASER_READY, RunToEnd(arm, 30000));
                     Assert.Equal("1", host.Ask("?ems"));
+                    Assert.Equal(1, arm.SetData(2, 0));   // still pending when the driver disconnects
                 }
                 finally
                 {
                     arm.DisConnect();
                 }
+                Assert.Equal("0", host.Ask("?ems"));
             }
         }
 
