@@ -197,7 +197,6 @@ namespace TalnoTec
             while (datum < 100.0)
             {
                 System.Data.DataRow newDataRow = newDataTable.NewRow();
-                int index = newDataTable.Rows.Count;
                 newDataRow.ItemArray = new object[] { datum, maxPower * datum / 100.0, maxPower * datum / 100.0 };
                 newDataTable.Rows.Add(newDataRow);
                 datum += interval;
@@ -205,10 +204,8 @@ namespace TalnoTec
             // 맨 마지막
             {
                 System.Data.DataRow newDataRow = newDataTable.NewRow();
-                int index = newDataTable.Rows.Count;
                 newDataRow.ItemArray = new object[] { 100, maxPower, maxPower };
                 newDataTable.Rows.Add(newDataRow);
-                datum += interval;
             }
 
             dataTable = newDataTable;
@@ -489,13 +486,13 @@ namespace TalnoTec
                     // The controller's callbacks read the delegate properties each time they run,
                     // so reassigning ExtLaserEnable and the others after activation still takes
                     // effect.
-                    externalController.LaserEnableFunc = (on => ExtLaserEnable((bool)on));
-                    externalController.LaserDisableFunc = (on => ExtLaserDisable((bool)on));
-                    externalController.PilotOnOffFunc = (on => ExtPilotOnOff((bool)on));
+                    externalController.LaserEnableFunc = (on => ExtLaserEnable(on));
+                    externalController.LaserDisableFunc = (on => ExtLaserDisable(on));
+                    externalController.PilotOnOffFunc = (on => ExtPilotOnOff(on));
                     _Laser = externalController as ILaser;
                     // Lets listeners react once the TruPulse driver exists. Raising it with a null
                     // sender argument is avoided because this instance is passed.
-                    updateCore?.Invoke(this, null); //machine의 laße 설정을 위한 함수 호출
+                    updateCore?.Invoke(this, null); //machine의 laser 설정을 위한 함수 호출
                     break;
 
                 case eLaserType.CoherentHyperRapidLaser:
@@ -851,9 +848,7 @@ namespace TalnoTec
         {
             string JsonString = File.ReadAllText(pathPowerProfile);
 
-            var temp = JsonConvert.DeserializeObject<TopRootObject>(JsonString);
-
-            return temp;
+            return JsonConvert.DeserializeObject<TopRootObject>(JsonString);
         }
 
         /// <summary>
@@ -880,9 +875,9 @@ namespace TalnoTec
             pro.PowerProfiles.Add(profile);
             temp.PowerProfilesLists.Add(pro);
 
-            string asd = JsonConvert.SerializeObject(temp, Formatting.Indented);
+            string json = JsonConvert.SerializeObject(temp, Formatting.Indented);
 
-            File.WriteAllText(pathPowerProfile, asd);
+            File.WriteAllText(pathPowerProfile, json);
         }
 
         /// <summary>
@@ -904,9 +899,9 @@ namespace TalnoTec
             }
             temp.PowerProfilesLists.Add(pro);
 
-            string asd = JsonConvert.SerializeObject(temp, Formatting.Indented);
+            string json = JsonConvert.SerializeObject(temp, Formatting.Indented);
 
-            File.WriteAllText(pathPowerProfile, asd);
+            File.WriteAllText(pathPowerProfile, json);
         }
 
         public void SavePowerProfile(int profileListSelectedIndex)
@@ -926,9 +921,9 @@ namespace TalnoTec
                 string JsonString = File.ReadAllText(pathPowerProfile);
                 var temp = JsonConvert.DeserializeObject<TopRootObject>(JsonString);
                 temp.PowerProfilesLists.RemoveAt(profileListSelectedIndex);
-                string asd = JsonConvert.SerializeObject(temp, Formatting.Indented);
+                string json = JsonConvert.SerializeObject(temp, Formatting.Indented);
 
-                File.WriteAllText(pathPowerProfile, asd);
+                File.WriteAllText(pathPowerProfile, json);
             }
             catch (Exception ex)
             {
@@ -959,29 +954,28 @@ namespace TalnoTec
             pro.PowerProfileParams.Add(param);
             temp.PowerProfilesLists[profileListSelectedIndex].PowerProfiles.Add(pro);
 
-            string asd = JsonConvert.SerializeObject(temp, Formatting.Indented);
+            string json = JsonConvert.SerializeObject(temp, Formatting.Indented);
 
-            File.WriteAllText(pathPowerProfile, asd);
+            File.WriteAllText(pathPowerProfile, json);
         }
 
         /// <summary>
         /// Appends a copy of the chosen profile's first step as a new profile at the end of the
-        /// same list. The new PowerProfilesList is never added to the file.
+        /// same list.
         /// </summary>
         public void CopyProfileParam(int profileListSelectedIndex, int listboxProfileListSelectedIndex)
         {
             string JsonString = File.ReadAllText(pathPowerProfile);
             var temp = JsonConvert.DeserializeObject<TopRootObject>(JsonString);
 
-            var pro = new PowerProfilesList();
             PowerProfile profile = new PowerProfile();
             profile.PowerProfileParams.Add(new PowerProfileParam());
             profile.PowerProfileParams[0].Copy(temp.PowerProfilesLists[profileListSelectedIndex].PowerProfiles[listboxProfileListSelectedIndex].PowerProfileParams[0]);
             temp.PowerProfilesLists[profileListSelectedIndex].PowerProfiles.Add(profile);
             
-            string asd = JsonConvert.SerializeObject(temp, Formatting.Indented);
+            string json = JsonConvert.SerializeObject(temp, Formatting.Indented);
 
-            File.WriteAllText(pathPowerProfile, asd);
+            File.WriteAllText(pathPowerProfile, json);
         }
 
         /// <summary>
@@ -995,9 +989,9 @@ namespace TalnoTec
                 string JsonString = File.ReadAllText(pathPowerProfile);
                 var temp = JsonConvert.DeserializeObject<TopRootObject>(JsonString);
                 temp.PowerProfilesLists[profileListSelectedIndex].PowerProfiles.RemoveAt(listboxProfileListSelectedIndex);
-                string asd = JsonConvert.SerializeObject(temp, Formatting.Indented);
+                string json = JsonConvert.SerializeObject(temp, Formatting.Indented);
 
-                File.WriteAllText(pathPowerProfile, asd);
+                File.WriteAllText(pathPowerProfile, json);
             }
             catch (Exception ex)
             {

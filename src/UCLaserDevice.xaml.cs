@@ -50,7 +50,7 @@ namespace TalnoTec
         private string _strPowerRing;
 
         private readonly DispatcherTimer _CurrentStatusUpdateTimer;
-        private readonly IDeviceManager _deviceManger;
+        private readonly IDeviceManager _deviceManager;
         private readonly Laser laser;
 
         private Logger Log = new Logger("Laser");
@@ -78,10 +78,10 @@ namespace TalnoTec
 
         public UCLaserDeviceViewModel(IAuroraEnvironment aurora, string deviceId)
         {
-            _deviceManger = aurora.DeviceManager;
+            _deviceManager = aurora.DeviceManager;
             // Becomes null when the id is missing or the device is not a Laser; the constructor
             // then throws at the IsSimul check below.
-            laser = _deviceManger[deviceId] as Laser;
+            laser = _deviceManager[deviceId] as Laser;
 
             // Actions
             CMD_VisibleChanged = new DelegateCommand(VisibleChanged);
@@ -121,7 +121,7 @@ namespace TalnoTec
             if (laser.IsSimul == false)
             {
                 _CurrentStatusUpdateTimer = new DispatcherTimer();
-                _CurrentStatusUpdateTimer.Tick += OuCurrentStatusUpdateTimer;
+                _CurrentStatusUpdateTimer.Tick += OnCurrentStatusUpdateTimer;
                 // Ticks every 100 ms on the UI thread while the panel is visible.
                 _CurrentStatusUpdateTimer.Interval = TimeSpan.FromMilliseconds(100);
             }
@@ -138,12 +138,9 @@ namespace TalnoTec
 
         private void VisibleChanged(object obj)
         {
-            bool _IsVisibleChanged = false; //Nullable<bool> 이부분 공란인자로 넘어옴..
             // The command parameter must be a boxed bool; a null or any other type throws on this
             // cast.
-            _IsVisibleChanged = (bool)(obj);
-
-            if (_IsVisibleChanged)
+            if ((bool)obj)
             {
                 _CurrentStatusUpdateTimer?.Start();
             }
@@ -152,7 +149,7 @@ namespace TalnoTec
                 _CurrentStatusUpdateTimer?.Stop();
             }
         }
-        private void OuCurrentStatusUpdateTimer(object sender, EventArgs e)
+        private void OnCurrentStatusUpdateTimer(object sender, EventArgs e)
         {
             // The timer stops itself once the device is not activated; making the panel visible
             // again restarts it.
@@ -180,13 +177,13 @@ namespace TalnoTec
                 }
                 catch (Exception ex)
                 {
-                    Log.E($"[OuCurrentStatusUpdateTimer]{ex.Message}");
+                    Log.E($"[OnCurrentStatusUpdateTimer]{ex.Message}");
                 }
             }
             else
             {
                 _CurrentStatusUpdateTimer?.Stop();
-                Log.D($"[OuCurrentStatusUpdateTimer]Check Scanner device Connect");
+                Log.D($"[OnCurrentStatusUpdateTimer]Check Scanner device Connect");
             }
         }
 
