@@ -543,16 +543,16 @@ namespace TalnoTec
             {
                 if (IsConnect)
                 {
-                    SetData(3, 1); // PROG_STOP
+                    SetData(csWriteNodeNo.PROG_STOP, 1); // PROG_STOP
                     System.Threading.Thread.Sleep(500);
-                    SetData(3, 0);
+                    SetData(csWriteNodeNo.PROG_STOP, 0);
 
-                    SetData(6, 0); // PSTART_STATICAL
-                    SetData(4, 0); // PSTART_DYN
-                    SetData(5, 0); // REQUEST_LASER
-                    SetData(2, 0); // LASER_ON
+                    SetData(csWriteNodeNo.PSTART_STATICAL, 0); // PSTART_STATICAL
+                    SetData(csWriteNodeNo.PSTART_DYN, 0); // PSTART_DYN
+                    SetData(csWriteNodeNo.REQUEST_LASER, 0); // REQUEST_LASER
+                    SetData(csWriteNodeNo.LASER_ON, 0); // LASER_ON
 
-                    SetData(0, 0); // EXT_ACTIVATION
+                    SetData(csWriteNodeNo.EXT_ACTIVATION, 0); // EXT_ACTIVATION
                 }
 
                 if (m_threadTrueDiskSeq != null)
@@ -634,7 +634,7 @@ namespace TalnoTec
                                 ret = ReadNode[num].strRet;
                                 break;
                             case (byte)NODETYPE.UNS16:
-                                ret = String.Format("{0:D0}", (int)ReadNode[num].n16Ret);
+                                ret = String.Format("{0:D0}", ReadNode[num].n16Ret);
                                 break;
                             case (byte)NODETYPE.UNS32:
                                 ret = String.Format("{0:D0}", (int)ReadNode[num].n32Ret);
@@ -677,7 +677,7 @@ namespace TalnoTec
                                 ret = WriteNode[num].strRet;
                                 break;
                             case (byte)NODETYPE.UNS16:
-                                ret = String.Format("{0:D0}", (int)WriteNode[num].n16Ret);
+                                ret = String.Format("{0:D0}", WriteNode[num].n16Ret);
                                 break;
                             case (byte)NODETYPE.UNS32:
                                 ret = String.Format("{0:D0}", (int)WriteNode[num].n32Ret);
@@ -822,10 +822,8 @@ namespace TalnoTec
                         ev.Accept = (ev.Error.StatusCode == StatusCodes.BadCertificateUntrusted);
                     });
                 }
-                var selectedEndpoint = strServerAddress;
-
                 UserIdentity userIdentity = new UserIdentity(strID, strPW); // OPTONAL Custom ID/PW
-                ConfiguredEndpoint endpoint = new ConfiguredEndpoint(null, new EndpointDescription(selectedEndpoint));
+                ConfiguredEndpoint endpoint = new ConfiguredEndpoint(null, new EndpointDescription(strServerAddress));
                 _session = Session.Create(config, endpoint, true, "session", 60000, userIdentity, null).GetAwaiter().GetResult();
 
                 IsConnect = _session.Connected;
@@ -972,7 +970,6 @@ namespace TalnoTec
         {
             try
             {
-                MonitoredItemNotification notification = e.NotificationValue as MonitoredItemNotification;
                 foreach (DataValue value in item.DequeueValues())
                 {
                     if (StatusCode.IsGood(value.StatusCode))
@@ -1012,7 +1009,7 @@ namespace TalnoTec
                                     ReadNode[useNum].n32Ret = (UInt32)(uint.Parse(strVal) * ReadNode[useNum].nDigit);
                                     break;
                                 case (byte)NODETYPE.UNS64:
-                                    ReadNode[useNum].n64Ret = (UInt64)(ulong.Parse(strVal) * (ulong)ReadNode[useNum].nDigit);
+                                    ReadNode[useNum].n64Ret = ulong.Parse(strVal) * (ulong)ReadNode[useNum].nDigit;
                                     break;
                                 case (byte)NODETYPE.BOOL:
                                     if (strVal == "True")
@@ -1039,7 +1036,6 @@ namespace TalnoTec
         {
             try
             {
-                MonitoredItemNotification notification = e.NotificationValue as MonitoredItemNotification;
                 foreach (DataValue value in item.DequeueValues())
                 {
                     if (StatusCode.IsGood(value.StatusCode))
@@ -1079,7 +1075,7 @@ namespace TalnoTec
                                     WriteNode[useNum].n32Ret = (UInt32)(uint.Parse(strVal) * ReadNode[useNum].nDigit);
                                     break;
                                 case (byte)NODETYPE.UNS64:
-                                    WriteNode[useNum].n64Ret = (UInt64)(ulong.Parse(strVal) * (ulong)ReadNode[useNum].nDigit);
+                                    WriteNode[useNum].n64Ret = ulong.Parse(strVal) * (ulong)ReadNode[useNum].nDigit;
                                     break;
                                 case (byte)NODETYPE.BOOL:
                                     if (strVal == "True")
@@ -1128,7 +1124,7 @@ namespace TalnoTec
 
                         case eSeqStep.SEQ_LASER_ON_START:
                             nLaserStatus = eLaserStatus.STATUS_LASER_ON_STEP;
-                            SetData(0, 1);
+                            SetData(csWriteNodeNo.EXT_ACTIVATION, 1);
 
                             LastTime = DateTime.Now;
                             nSequence = eSeqStep.SEQ_LASER_ON_EXT_ACTIVE_CHK;
@@ -1138,10 +1134,10 @@ namespace TalnoTec
                             if (ReadNode[csReadNodeNo.EXT_ACTIVATION_ACTIVE].nRet == 1)
                             {
                                 LastTime = DateTime.Now;
-                                SetData(12, 0); // PROGRAM NO
-                                SetData(9, 0); // PILOT LASER ON
+                                SetData(csWriteNodeNo.PROGRAM_NO, 0); // PROGRAM NO
+                                SetData(csWriteNodeNo.PILOT_LASER_ON, 0); // PILOT LASER ON
 
-                                SetData(1, 1);
+                                SetData(csWriteNodeNo.LASER_RESET, 1);
 
                                 nSequence = eSeqStep.SEQ_LASER_RESET_ON_CHK;
                             }
@@ -1170,7 +1166,7 @@ namespace TalnoTec
                                 || 0.5 < DateTime.Now.Subtract(LastTime).TotalSeconds)
                             {
                                 LastTime = DateTime.Now;
-                                SetData(1, 0);
+                                SetData(csWriteNodeNo.LASER_RESET, 0);
 
                                 nSequence = eSeqStep.SEQ_LASER_RESET_OFF_CHK;
                             }
@@ -1185,7 +1181,7 @@ namespace TalnoTec
                             if (WriteNode[csWriteNodeNo.LASER_RESET].nRet == 0)
                             {
                                 LastTime = DateTime.Now;
-                                SetData(2, 1);        // LASER_ON
+                                SetData(csWriteNodeNo.LASER_ON, 1);        // LASER_ON
 
                                 nSequence = eSeqStep.SEQ_LASER_ON_LASER_ON_CHK;
                             }
@@ -1200,7 +1196,7 @@ namespace TalnoTec
                             if (ReadNode[csReadNodeNo.LASER_IS_ON].nRet == 1)
                             {
                                 LastTime = DateTime.Now;
-                                SetData(5, 1);        // REQUEST_LASER
+                                SetData(csWriteNodeNo.REQUEST_LASER, 1);        // REQUEST_LASER
 
                                 nSequence = eSeqStep.SEQ_LASER_ON_READY_CHK;
                             }
@@ -1217,7 +1213,7 @@ namespace TalnoTec
                                 if (AutoProgramStart) // 프로그램 start
                                 {
                                     LastTime = DateTime.Now;
-                                    SetData(4, 1);
+                                    SetData(csWriteNodeNo.PSTART_DYN, 1);
                                     nSequence = eSeqStep.SEQ_LASER_ON_DYNAMIC_ON_CHK;
                                 }
                                 else
@@ -1235,7 +1231,7 @@ namespace TalnoTec
                         case eSeqStep.SEQ_LASER_ON_DYNAMIC_ON_CHK:
                             if (WriteNode[csWriteNodeNo.PSTART_DYN].nRet == 1)
                             {
-                                SetData(4, 0); // Program start reset
+                                SetData(csWriteNodeNo.PSTART_DYN, 0); // Program start reset
 
                                 LastTime = DateTime.Now;
                                 nSequence = eSeqStep.SEQ_LASER_ON_PROG_ACTIVE_CHK;
@@ -1261,8 +1257,8 @@ namespace TalnoTec
 
                         case eSeqStep.SEQ_LASER_OFF_START:
                             nLaserStatus = eLaserStatus.STATUS_LASER_OFF_STEP;
-                            SetData(3, 1);
-                            SetData(9, 0); // PILOT LASER ON
+                            SetData(csWriteNodeNo.PROG_STOP, 1);
+                            SetData(csWriteNodeNo.PILOT_LASER_ON, 0); // PILOT LASER ON
 
                             LastTime = DateTime.Now;
                             nSequence = eSeqStep.SEQ_LASER_OFF_PROG_STOP_ON_CHK;
@@ -1286,7 +1282,7 @@ namespace TalnoTec
                                 || 0.5 < DateTime.Now.Subtract(LastTime).TotalSeconds)
                             {
                                 LastTime = DateTime.Now;
-                                SetData(3, 0);
+                                SetData(csWriteNodeNo.PROG_STOP, 0);
 
                                 nSequence = eSeqStep.SEQ_LASER_OFF_PROG_STOP_OFF_CHK;
                             }
@@ -1295,9 +1291,9 @@ namespace TalnoTec
                         case eSeqStep.SEQ_LASER_OFF_PROG_STOP_OFF_CHK:
                             if (WriteNode[csWriteNodeNo.PROG_STOP].nRet == 0)
                             {
-                                SetData(5, 0);
-                                SetData(2, 0);
-                                SetData(0, 0);
+                                SetData(csWriteNodeNo.REQUEST_LASER, 0);
+                                SetData(csWriteNodeNo.LASER_ON, 0);
+                                SetData(csWriteNodeNo.EXT_ACTIVATION, 0);
 
                                 nSequence = eSeqStep.SEQ_NONE;
                             }
@@ -1310,10 +1306,10 @@ namespace TalnoTec
 
                         case eSeqStep.SEQ_LASER_PILOT_LASER_ON_START:
                             nLaserStatus = eLaserStatus.STATUS_LASER_ON_STEP;
-                            SetData(0, 1);
-                            SetData(2, 0);
+                            SetData(csWriteNodeNo.EXT_ACTIVATION, 1);
+                            SetData(csWriteNodeNo.LASER_ON, 0);
 
-                            SetData(12, 1); // PROGRAM NO
+                            SetData(csWriteNodeNo.PROGRAM_NO, 1); // PROGRAM NO
 
                             LastTime = DateTime.Now;
                             nSequence = eSeqStep.SEQ_LASER_PILOT_LASER_ON_EXT_ACTIVE_CHK;
@@ -1323,7 +1319,7 @@ namespace TalnoTec
                             if (ReadNode[csReadNodeNo.EXT_ACTIVATION_ACTIVE].nRet == 1)
                             {
                                 LastTime = DateTime.Now;
-                                SetData(1, 1);
+                                SetData(csWriteNodeNo.LASER_RESET, 1);
                                 
                                 nSequence = eSeqStep.SEQ_LASER_PILOT_LASER_ON_RESET_ON_CHK;
                             }
@@ -1352,7 +1348,7 @@ namespace TalnoTec
                             if ((((DateTime.Now.Subtract(LastTime)).TotalMilliseconds) > 500))
                             {
                                 LastTime = DateTime.Now;
-                                SetData(1, 0);
+                                SetData(csWriteNodeNo.LASER_RESET, 0);
 
                                 nSequence = eSeqStep.SEQ_LASER_PILOT_LASER_ON_RESET_OFF_CHK;
                             }
@@ -1362,8 +1358,8 @@ namespace TalnoTec
                             if (WriteNode[csWriteNodeNo.LASER_RESET].nRet == 0)
                             {
                                 LastTime = DateTime.Now;
-                                SetData(5, 1);        // REQUEST_LASER
-                                SetData(9, 1);        // PILOT_LASER_ON
+                                SetData(csWriteNodeNo.REQUEST_LASER, 1);        // REQUEST_LASER
+                                SetData(csWriteNodeNo.PILOT_LASER_ON, 1);        // PILOT_LASER_ON
 
                                 nSequence = eSeqStep.SEQ_LASER_PILOT_LASER_ON_PILOT_LASER_ON_CHK;
                             }
@@ -1389,11 +1385,11 @@ namespace TalnoTec
 
                         case eSeqStep.SEQ_LASER_PILOT_LASER_OFF_START:
                             nLaserStatus = eLaserStatus.STATUS_LASER_ON_STEP;
-                            SetData(2, 0);
-                            SetData(12, 0); // PROGRAM NO
+                            SetData(csWriteNodeNo.LASER_ON, 0);
+                            SetData(csWriteNodeNo.PROGRAM_NO, 0); // PROGRAM NO
 
-                            SetData(5, 0);
-                            SetData(9, 0); // PILOT LASER ON
+                            SetData(csWriteNodeNo.REQUEST_LASER, 0);
+                            SetData(csWriteNodeNo.PILOT_LASER_ON, 0); // PILOT LASER ON
 
                             LastTime = DateTime.Now;
                             nSequence = eSeqStep.SEQ_LASER_PILOT_LASER_OFF_CHK;
@@ -1402,7 +1398,7 @@ namespace TalnoTec
                         case eSeqStep.SEQ_LASER_PILOT_LASER_OFF_CHK:
                             if (ReadNode[csReadNodeNo.PILOT_LASER_IS_ON].nRet == 0)
                             {
-                                SetData(5, 1);
+                                SetData(csWriteNodeNo.REQUEST_LASER, 1);
                                 LastTime = DateTime.Now;
                                 nSequence = eSeqStep.SEQ_LASER_PILOT_LASER_OFF_REQUEST_LASER_ON_CHK;
                             }
@@ -1427,13 +1423,13 @@ namespace TalnoTec
                         case eSeqStep.SEQ_LASER_PILOT_LASER_OFF_REQUEST_LASER_DELAY:
                             if ((((DateTime.Now.Subtract(LastTime)).TotalMilliseconds) > 500))
                             {
-                                SetData(5, 0);
+                                SetData(csWriteNodeNo.REQUEST_LASER, 0);
 
                                 nSequence = eSeqStep.SEQ_LASER_PILOT_LASER_OFF_REQUEST_LASER_OFF_CHK;
                             }
                             break;
                         case eSeqStep.SEQ_LASER_PILOT_LASER_OFF_REQUEST_LASER_OFF_CHK:
-                            SetData(0, 0); // EXT_ACTIVATION
+                            SetData(csWriteNodeNo.EXT_ACTIVATION, 0); // EXT_ACTIVATION
 
                             nSequence = eSeqStep.SEQ_NONE;
                             break;
@@ -1628,31 +1624,31 @@ namespace TalnoTec
         //////////////////// variable control function
         public int SetExternalActivation(bool bOn)
         {
-            return SetData(0, bOn ? 1 : 0);
+            return SetData(csWriteNodeNo.EXT_ACTIVATION, bOn ? 1 : 0);
         }
         public int SetLaserReset(bool bOn)
         {
-            return SetData(1, bOn ? 1 : 0);
+            return SetData(csWriteNodeNo.LASER_RESET, bOn ? 1 : 0);
         }
         public int SetLaserOn(bool bOn)
         {
-            return SetData(2, bOn ? 1 : 0);
+            return SetData(csWriteNodeNo.LASER_ON, bOn ? 1 : 0);
         }
         public int SetRequestLaser(bool bOn)
         {
-            return SetData(5, bOn ? 1 : 0);
+            return SetData(csWriteNodeNo.REQUEST_LASER, bOn ? 1 : 0);
         }
         public int SetProgramStartDynamic(bool bOn)
         {
-            return SetData(4, bOn ? 1 : 0);
+            return SetData(csWriteNodeNo.PSTART_DYN, bOn ? 1 : 0);
         }
         public int SetProgramStop(bool bOn)
         {
-            return SetData(3, bOn ? 1 : 0);
+            return SetData(csWriteNodeNo.PROG_STOP, bOn ? 1 : 0);
         }
         public int SetProgramNo(int no)
         {
-            return SetData(12, no);
+            return SetData(csWriteNodeNo.PROGRAM_NO, no);
         }
     }
 }

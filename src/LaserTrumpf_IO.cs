@@ -224,38 +224,36 @@ namespace TalnoTec
 
             // The guide beam is refused while the ready or emission answer is set, so it can only
             // be switched with the main beam idle.
-            bool bOnZero = false;
+            bool bReady = false;
             bool bEmOn = false;
 
             // A fixed 500 ms pause runs before every guide beam check, even when the call is
             // refused.
             System.Threading.Thread.Sleep(500);
-            GetLaserDIStatus(PAIXIO.ePTDIAddress.DI_LASER_READY_RES, out bOnZero);
+            GetLaserDIStatus(PAIXIO.ePTDIAddress.DI_LASER_READY_RES, out bReady);
             GetLaserDIStatus(PAIXIO.ePTDIAddress.DI_LASER_EMISSION_ON_RES, out bEmOn);
-            if (bOnZero || bEmOn)
+            if (bReady || bEmOn)
             {
                 return -4000000;
             }
             // The guide beam is driven through the external-control-ready output.
-            int Result = SetLaserDOCommand(PAIXIO.ePTDOAddress.DO_LASER_EXTERNAL_CONTROL_READY_REQ, true) == true ? 0 : -4000000;
-            return Result;
+            return SetLaserDOCommand(PAIXIO.ePTDOAddress.DO_LASER_EXTERNAL_CONTROL_READY_REQ, true) == true ? 0 : -4000000;
         }
 
         public int PilotLaserOff()
         {
-            bool bOnZero = false;
-            bool bEm1On = false;
+            bool bReady = false;
+            bool bEmOn = false;
 
             System.Threading.Thread.Sleep(500);
-            GetLaserDIStatus(PAIXIO.ePTDIAddress.DI_LASER_READY_RES, out bOnZero);
-            GetLaserDIStatus(PAIXIO.ePTDIAddress.DI_LASER_EMISSION_ON_RES, out bEm1On);
+            GetLaserDIStatus(PAIXIO.ePTDIAddress.DI_LASER_READY_RES, out bReady);
+            GetLaserDIStatus(PAIXIO.ePTDIAddress.DI_LASER_EMISSION_ON_RES, out bEmOn);
 
-            if (bOnZero || bEm1On)
+            if (bReady || bEmOn)
             {
                 return -4000000;
             }
-            int Result = SetLaserDOCommand(PAIXIO.ePTDOAddress.DO_LASER_EXTERNAL_CONTROL_READY_REQ, false) == true ? 0 : -4000000;
-            return Result;
+            return SetLaserDOCommand(PAIXIO.ePTDOAddress.DO_LASER_EXTERNAL_CONTROL_READY_REQ, false) == true ? 0 : -4000000;
         }
 
         public bool GetConnected()
@@ -266,7 +264,7 @@ namespace TalnoTec
         public int SetData(int nTarget, int value)
         {
             // nTarget is ignored; the SetProgBit result is returned.
-            return SetProgBit((value).ToString());
+            return SetProgBit(value.ToString());
         }
 
         public string GetData(int nTarget)
@@ -281,8 +279,7 @@ namespace TalnoTec
         {
             while (GetConnected())
             {
-                int delay = 300;
-                System.Threading.Thread.Sleep(delay);
+                System.Threading.Thread.Sleep(300);
                 GetLaserAllStatus();
             }
         }
@@ -493,9 +490,9 @@ namespace TalnoTec
             else
                 _IO._iOUnit.WriteDoBit(Convert.ToInt32(PAIXIO.ePDOAddress.LASER_READY), false);
 
-            bool[] arrDataDI = new bool[Convert.ToInt32(_IO._iOUnit.GetDICount())];
+            bool[] arrDataDO = new bool[Convert.ToInt32(_IO._iOUnit.GetDICount())];
             // The output array is sized from the input count; only the read result is returned.
-            int Result = _IO._iOUnit.GetDoArray(ref arrDataDI);
+            int Result = _IO._iOUnit.GetDoArray(ref arrDataDO);
 
             if (Result == 0)
             {                

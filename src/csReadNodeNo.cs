@@ -1,6 +1,6 @@
 namespace TalnoTec
 {
-    /* * NL202 Laser data read node no * */
+    /* * Trumpf laser (OPC UA) data read node no * */
     public class csReadNodeNo
     {
         public static readonly int EXT_ACTIVATION_ACTIVE = 0;

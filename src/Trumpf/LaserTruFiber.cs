@@ -64,521 +64,521 @@ namespace TalnoTec.Trumpf
             string Header = "ns=2;s=";
             string slot = string.Format("MPI-Slot0{0}", slotNo);
 
-            ReadNode[(int)csReadNodeNo.EXT_ACTIVATION_ACTIVE].strNodeName = Header + @"Production." + slot + ".Output.Word00.EXT_ACTIVATION_ACTIVE";
-            ReadNode[(int)csReadNodeNo.EXT_ACTIVATION_ACTIVE].strDisplayNodeName = "EXT ACTIVATION ACTIVE";
-            ReadNode[(int)csReadNodeNo.EXT_ACTIVATION_ACTIVE].nNodeType = 7;
-            ReadNode[(int)csReadNodeNo.EXT_ACTIVATION_ACTIVE].nExist = 1;
-            ReadNode[(int)csReadNodeNo.EXT_ACTIVATION_ACTIVE].strKey = "0";
-            ReadNode[(int)csReadNodeNo.EXT_ACTIVATION_ACTIVE].priority = 0;
+            ReadNode[csReadNodeNo.EXT_ACTIVATION_ACTIVE].strNodeName = Header + @"Production." + slot + ".Output.Word00.EXT_ACTIVATION_ACTIVE";
+            ReadNode[csReadNodeNo.EXT_ACTIVATION_ACTIVE].strDisplayNodeName = "EXT ACTIVATION ACTIVE";
+            ReadNode[csReadNodeNo.EXT_ACTIVATION_ACTIVE].nNodeType = (byte)NODETYPE.BOOL;
+            ReadNode[csReadNodeNo.EXT_ACTIVATION_ACTIVE].nExist = 1;
+            ReadNode[csReadNodeNo.EXT_ACTIVATION_ACTIVE].strKey = "0";
+            ReadNode[csReadNodeNo.EXT_ACTIVATION_ACTIVE].priority = 0;
 
-            ReadNode[(int)csReadNodeNo.LASER_WARNING_LAMP_IS_ON].strNodeName = Header + @"Production." + slot + ".Output.Word00.LASER_WARNINGLAMP_IS_ON";
-            ReadNode[(int)csReadNodeNo.LASER_WARNING_LAMP_IS_ON].strDisplayNodeName = "LASER WARNING LAMP IS ON";
-            ReadNode[(int)csReadNodeNo.LASER_WARNING_LAMP_IS_ON].nNodeType = 7;
-            ReadNode[(int)csReadNodeNo.LASER_WARNING_LAMP_IS_ON].nExist = 1;
-            ReadNode[(int)csReadNodeNo.LASER_WARNING_LAMP_IS_ON].strKey = "1";
-            ReadNode[(int)csReadNodeNo.LASER_WARNING_LAMP_IS_ON].priority = 0;
+            ReadNode[csReadNodeNo.LASER_WARNING_LAMP_IS_ON].strNodeName = Header + @"Production." + slot + ".Output.Word00.LASER_WARNINGLAMP_IS_ON";
+            ReadNode[csReadNodeNo.LASER_WARNING_LAMP_IS_ON].strDisplayNodeName = "LASER WARNING LAMP IS ON";
+            ReadNode[csReadNodeNo.LASER_WARNING_LAMP_IS_ON].nNodeType = (byte)NODETYPE.BOOL;
+            ReadNode[csReadNodeNo.LASER_WARNING_LAMP_IS_ON].nExist = 1;
+            ReadNode[csReadNodeNo.LASER_WARNING_LAMP_IS_ON].strKey = "1";
+            ReadNode[csReadNodeNo.LASER_WARNING_LAMP_IS_ON].priority = 0;
 
-            ReadNode[(int)csReadNodeNo.LASER_READY].strNodeName = Header + @"Production." + slot + ".Output.Word00.LASER_READY";
-            ReadNode[(int)csReadNodeNo.LASER_READY].strDisplayNodeName = "LASER READY";
-            ReadNode[(int)csReadNodeNo.LASER_READY].nNodeType = 7;
-            ReadNode[(int)csReadNodeNo.LASER_READY].nExist = 1;
-            ReadNode[(int)csReadNodeNo.LASER_READY].strKey = "2";
-            ReadNode[(int)csReadNodeNo.LASER_READY].priority = 0;
+            ReadNode[csReadNodeNo.LASER_READY].strNodeName = Header + @"Production." + slot + ".Output.Word00.LASER_READY";
+            ReadNode[csReadNodeNo.LASER_READY].strDisplayNodeName = "LASER READY";
+            ReadNode[csReadNodeNo.LASER_READY].nNodeType = (byte)NODETYPE.BOOL;
+            ReadNode[csReadNodeNo.LASER_READY].nExist = 1;
+            ReadNode[csReadNodeNo.LASER_READY].strKey = "2";
+            ReadNode[csReadNodeNo.LASER_READY].priority = 0;
 
-            ReadNode[(int)csReadNodeNo.LASER_IS_ON].strNodeName = Header + @"Production." + slot + ".Output.Word00.LASER_IS_ON";
-            ReadNode[(int)csReadNodeNo.LASER_IS_ON].strDisplayNodeName = "LASER IS ON";
-            ReadNode[(int)csReadNodeNo.LASER_IS_ON].nNodeType = 7;
-            ReadNode[(int)csReadNodeNo.LASER_IS_ON].nExist = 1;
-            ReadNode[(int)csReadNodeNo.LASER_IS_ON].strKey = "3";
-            ReadNode[(int)csReadNodeNo.LASER_IS_ON].priority = 0;
+            ReadNode[csReadNodeNo.LASER_IS_ON].strNodeName = Header + @"Production." + slot + ".Output.Word00.LASER_IS_ON";
+            ReadNode[csReadNodeNo.LASER_IS_ON].strDisplayNodeName = "LASER IS ON";
+            ReadNode[csReadNodeNo.LASER_IS_ON].nNodeType = (byte)NODETYPE.BOOL;
+            ReadNode[csReadNodeNo.LASER_IS_ON].nExist = 1;
+            ReadNode[csReadNodeNo.LASER_IS_ON].strKey = "3";
+            ReadNode[csReadNodeNo.LASER_IS_ON].priority = 0;
 
-            ReadNode[(int)csReadNodeNo.LASER_ASSIGNED].strNodeName = Header + @"Production." + slot + ".Output.Word00.LASER_ASSIGNED";
-            ReadNode[(int)csReadNodeNo.LASER_ASSIGNED].strDisplayNodeName = "LASER ASSIGNED";
-            ReadNode[(int)csReadNodeNo.LASER_ASSIGNED].nNodeType = 7;
-            ReadNode[(int)csReadNodeNo.LASER_ASSIGNED].nExist = 1;
-            ReadNode[(int)csReadNodeNo.LASER_ASSIGNED].strKey = "4";
-            ReadNode[(int)csReadNodeNo.LASER_ASSIGNED].priority = 0;
+            ReadNode[csReadNodeNo.LASER_ASSIGNED].strNodeName = Header + @"Production." + slot + ".Output.Word00.LASER_ASSIGNED";
+            ReadNode[csReadNodeNo.LASER_ASSIGNED].strDisplayNodeName = "LASER ASSIGNED";
+            ReadNode[csReadNodeNo.LASER_ASSIGNED].nNodeType = (byte)NODETYPE.BOOL;
+            ReadNode[csReadNodeNo.LASER_ASSIGNED].nExist = 1;
+            ReadNode[csReadNodeNo.LASER_ASSIGNED].strKey = "4";
+            ReadNode[csReadNodeNo.LASER_ASSIGNED].priority = 0;
 
-            ReadNode[(int)csReadNodeNo.PILOT_LASER_IS_ON].strNodeName = Header + @"Production." + slot + ".Output.Word00.PILOT_LASER_IS_ON";
-            ReadNode[(int)csReadNodeNo.PILOT_LASER_IS_ON].strDisplayNodeName = "PILOT LASER IS ON";
-            ReadNode[(int)csReadNodeNo.PILOT_LASER_IS_ON].nNodeType = 7;
-            ReadNode[(int)csReadNodeNo.PILOT_LASER_IS_ON].nExist = 1;
-            ReadNode[(int)csReadNodeNo.PILOT_LASER_IS_ON].strKey = "5";
-            ReadNode[(int)csReadNodeNo.PILOT_LASER_IS_ON].priority = 0;
+            ReadNode[csReadNodeNo.PILOT_LASER_IS_ON].strNodeName = Header + @"Production." + slot + ".Output.Word00.PILOT_LASER_IS_ON";
+            ReadNode[csReadNodeNo.PILOT_LASER_IS_ON].strDisplayNodeName = "PILOT LASER IS ON";
+            ReadNode[csReadNodeNo.PILOT_LASER_IS_ON].nNodeType = (byte)NODETYPE.BOOL;
+            ReadNode[csReadNodeNo.PILOT_LASER_IS_ON].nExist = 1;
+            ReadNode[csReadNodeNo.PILOT_LASER_IS_ON].strKey = "5";
+            ReadNode[csReadNodeNo.PILOT_LASER_IS_ON].priority = 0;
 
-            ReadNode[(int)csReadNodeNo.PROG_COMPLETED].strNodeName = Header + @"Production." + slot + ".Output.Word00.PROG_COMPLETED";
-            ReadNode[(int)csReadNodeNo.PROG_COMPLETED].strDisplayNodeName = "PROG COMPLETED";
-            ReadNode[(int)csReadNodeNo.PROG_COMPLETED].nNodeType = 7;
-            ReadNode[(int)csReadNodeNo.PROG_COMPLETED].nExist = 1;
-            ReadNode[(int)csReadNodeNo.PROG_COMPLETED].strKey = "6";
-            ReadNode[(int)csReadNodeNo.PROG_COMPLETED].priority = 0;
+            ReadNode[csReadNodeNo.PROG_COMPLETED].strNodeName = Header + @"Production." + slot + ".Output.Word00.PROG_COMPLETED";
+            ReadNode[csReadNodeNo.PROG_COMPLETED].strDisplayNodeName = "PROG COMPLETED";
+            ReadNode[csReadNodeNo.PROG_COMPLETED].nNodeType = (byte)NODETYPE.BOOL;
+            ReadNode[csReadNodeNo.PROG_COMPLETED].nExist = 1;
+            ReadNode[csReadNodeNo.PROG_COMPLETED].strKey = "6";
+            ReadNode[csReadNodeNo.PROG_COMPLETED].priority = 0;
 
-            ReadNode[(int)csReadNodeNo.FAULT_LASER].strNodeName = Header + @"Production." + slot + ".Output.Word00.FAULT_LASER";
-            ReadNode[(int)csReadNodeNo.FAULT_LASER].strDisplayNodeName = "FAULT LASER";
-            ReadNode[(int)csReadNodeNo.FAULT_LASER].nNodeType = 7;
-            ReadNode[(int)csReadNodeNo.FAULT_LASER].nExist = 1;
-            ReadNode[(int)csReadNodeNo.FAULT_LASER].strKey = "7";
-            ReadNode[(int)csReadNodeNo.FAULT_LASER].priority = 0;
+            ReadNode[csReadNodeNo.FAULT_LASER].strNodeName = Header + @"Production." + slot + ".Output.Word00.FAULT_LASER";
+            ReadNode[csReadNodeNo.FAULT_LASER].strDisplayNodeName = "FAULT LASER";
+            ReadNode[csReadNodeNo.FAULT_LASER].nNodeType = (byte)NODETYPE.BOOL;
+            ReadNode[csReadNodeNo.FAULT_LASER].nExist = 1;
+            ReadNode[csReadNodeNo.FAULT_LASER].strKey = "7";
+            ReadNode[csReadNodeNo.FAULT_LASER].priority = 0;
 
-            ReadNode[(int)csReadNodeNo.PROG_ACTIVE].strNodeName = Header + @"Production." + slot + ".Output.Word00.PROG_ACTIV";
-            ReadNode[(int)csReadNodeNo.PROG_ACTIVE].strDisplayNodeName = "PROG ACTIVE";
-            ReadNode[(int)csReadNodeNo.PROG_ACTIVE].nNodeType = 7;
-            ReadNode[(int)csReadNodeNo.PROG_ACTIVE].nExist = 1;
-            ReadNode[(int)csReadNodeNo.PROG_ACTIVE].strKey = "8";
-            ReadNode[(int)csReadNodeNo.PROG_ACTIVE].priority = 0;
+            ReadNode[csReadNodeNo.PROG_ACTIVE].strNodeName = Header + @"Production." + slot + ".Output.Word00.PROG_ACTIV";
+            ReadNode[csReadNodeNo.PROG_ACTIVE].strDisplayNodeName = "PROG ACTIVE";
+            ReadNode[csReadNodeNo.PROG_ACTIVE].nNodeType = (byte)NODETYPE.BOOL;
+            ReadNode[csReadNodeNo.PROG_ACTIVE].nExist = 1;
+            ReadNode[csReadNodeNo.PROG_ACTIVE].strKey = "8";
+            ReadNode[csReadNodeNo.PROG_ACTIVE].priority = 0;
 
-            ReadNode[(int)csReadNodeNo.PROG_CANCELLED].strNodeName = Header + @"Production." + slot + ".Output.Word00.PROG_CANCELLED";
-            ReadNode[(int)csReadNodeNo.PROG_CANCELLED].strDisplayNodeName = "PROG CANCELLED";
-            ReadNode[(int)csReadNodeNo.PROG_CANCELLED].nNodeType = 7;
-            ReadNode[(int)csReadNodeNo.PROG_CANCELLED].nExist = 1;
-            ReadNode[(int)csReadNodeNo.PROG_CANCELLED].strKey = "9";
-            ReadNode[(int)csReadNodeNo.PROG_CANCELLED].priority = 0;
+            ReadNode[csReadNodeNo.PROG_CANCELLED].strNodeName = Header + @"Production." + slot + ".Output.Word00.PROG_CANCELLED";
+            ReadNode[csReadNodeNo.PROG_CANCELLED].strDisplayNodeName = "PROG CANCELLED";
+            ReadNode[csReadNodeNo.PROG_CANCELLED].nNodeType = (byte)NODETYPE.BOOL;
+            ReadNode[csReadNodeNo.PROG_CANCELLED].nExist = 1;
+            ReadNode[csReadNodeNo.PROG_CANCELLED].strKey = "9";
+            ReadNode[csReadNodeNo.PROG_CANCELLED].priority = 0;
 
-            ReadNode[(int)csReadNodeNo.PROGRAM_NO].strNodeName = Header + @"ProgramNo";
-            ReadNode[(int)csReadNodeNo.PROGRAM_NO].strDisplayNodeName = "PROGRAM NO";
-            ReadNode[(int)csReadNodeNo.PROGRAM_NO].nNodeType = 3;
-            ReadNode[(int)csReadNodeNo.PROGRAM_NO].nExist = 1;
-            ReadNode[(int)csReadNodeNo.PROGRAM_NO].strKey = "10";
-            ReadNode[(int)csReadNodeNo.PROGRAM_NO].priority = 0;
+            ReadNode[csReadNodeNo.PROGRAM_NO].strNodeName = Header + @"ProgramNo";
+            ReadNode[csReadNodeNo.PROGRAM_NO].strDisplayNodeName = "PROGRAM NO";
+            ReadNode[csReadNodeNo.PROGRAM_NO].nNodeType = (byte)NODETYPE.UNS16;
+            ReadNode[csReadNodeNo.PROGRAM_NO].nExist = 1;
+            ReadNode[csReadNodeNo.PROGRAM_NO].strKey = "10";
+            ReadNode[csReadNodeNo.PROGRAM_NO].priority = 0;
 
-            ReadNode[(int)csReadNodeNo.PROGRAM_LINE_NO].strNodeName = Header + @"ProgramLineNo";
-            ReadNode[(int)csReadNodeNo.PROGRAM_LINE_NO].strDisplayNodeName = "PROGRAM LINE NO";
-            ReadNode[(int)csReadNodeNo.PROGRAM_LINE_NO].nNodeType = 3;
-            ReadNode[(int)csReadNodeNo.PROGRAM_LINE_NO].nExist = 1;
-            ReadNode[(int)csReadNodeNo.PROGRAM_LINE_NO].strKey = "11";
-            ReadNode[(int)csReadNodeNo.PROGRAM_LINE_NO].priority = 0;
+            ReadNode[csReadNodeNo.PROGRAM_LINE_NO].strNodeName = Header + @"ProgramLineNo";
+            ReadNode[csReadNodeNo.PROGRAM_LINE_NO].strDisplayNodeName = "PROGRAM LINE NO";
+            ReadNode[csReadNodeNo.PROGRAM_LINE_NO].nNodeType = (byte)NODETYPE.UNS16;
+            ReadNode[csReadNodeNo.PROGRAM_LINE_NO].nExist = 1;
+            ReadNode[csReadNodeNo.PROGRAM_LINE_NO].strKey = "11";
+            ReadNode[csReadNodeNo.PROGRAM_LINE_NO].priority = 0;
 
-            ReadNode[(int)csReadNodeNo.MAINTENANCE].strNodeName = Header + @"Production." + slot + ".Output.Word03.MAINTENANCE";
-            ReadNode[(int)csReadNodeNo.MAINTENANCE].strDisplayNodeName = "MAINTENANCE";
-            ReadNode[(int)csReadNodeNo.MAINTENANCE].nNodeType = 7;
-            ReadNode[(int)csReadNodeNo.MAINTENANCE].nExist = 1;
-            ReadNode[(int)csReadNodeNo.MAINTENANCE].strKey = "16";
+            ReadNode[csReadNodeNo.MAINTENANCE].strNodeName = Header + @"Production." + slot + ".Output.Word03.MAINTENANCE";
+            ReadNode[csReadNodeNo.MAINTENANCE].strDisplayNodeName = "MAINTENANCE";
+            ReadNode[csReadNodeNo.MAINTENANCE].nNodeType = (byte)NODETYPE.BOOL;
+            ReadNode[csReadNodeNo.MAINTENANCE].nExist = 1;
+            ReadNode[csReadNodeNo.MAINTENANCE].strKey = "16";
 
-            ReadNode[(int)csReadNodeNo.MONITORING].strNodeName = Header + @"Production." + slot + ".Output.Word00.MONITORING";
-            ReadNode[(int)csReadNodeNo.MONITORING].strDisplayNodeName = "MONITORING";
-            ReadNode[(int)csReadNodeNo.MONITORING].nNodeType = 7;
-            ReadNode[(int)csReadNodeNo.MONITORING].nExist = 1;
-            ReadNode[(int)csReadNodeNo.MONITORING].strKey = "17";
-            ReadNode[(int)csReadNodeNo.MONITORING].priority = 0;
+            ReadNode[csReadNodeNo.MONITORING].strNodeName = Header + @"Production." + slot + ".Output.Word00.MONITORING";
+            ReadNode[csReadNodeNo.MONITORING].strDisplayNodeName = "MONITORING";
+            ReadNode[csReadNodeNo.MONITORING].nNodeType = (byte)NODETYPE.BOOL;
+            ReadNode[csReadNodeNo.MONITORING].nExist = 1;
+            ReadNode[csReadNodeNo.MONITORING].strKey = "17";
+            ReadNode[csReadNodeNo.MONITORING].priority = 0;
 
-            ReadNode[(int)csReadNodeNo.POWER_LIMIT].strNodeName = Header + @"Production." + slot + ".Output.Word00.POWER_LIMIT";
-            ReadNode[(int)csReadNodeNo.POWER_LIMIT].strDisplayNodeName = "POWER LIMIT";
-            ReadNode[(int)csReadNodeNo.POWER_LIMIT].nNodeType = 7;
-            ReadNode[(int)csReadNodeNo.POWER_LIMIT].nExist = 1;
-            ReadNode[(int)csReadNodeNo.POWER_LIMIT].strKey = "18";
+            ReadNode[csReadNodeNo.POWER_LIMIT].strNodeName = Header + @"Production." + slot + ".Output.Word00.POWER_LIMIT";
+            ReadNode[csReadNodeNo.POWER_LIMIT].strDisplayNodeName = "POWER LIMIT";
+            ReadNode[csReadNodeNo.POWER_LIMIT].nNodeType = (byte)NODETYPE.BOOL;
+            ReadNode[csReadNodeNo.POWER_LIMIT].nExist = 1;
+            ReadNode[csReadNodeNo.POWER_LIMIT].strKey = "18";
 
-            ReadNode[(int)csReadNodeNo.SIK_OPEN].strNodeName = Header + @"Production." + slot + ".Output.Word00.SIK_OPEN";
-            ReadNode[(int)csReadNodeNo.SIK_OPEN].strDisplayNodeName = "SIK OPEN";
-            ReadNode[(int)csReadNodeNo.SIK_OPEN].nNodeType = 7;
-            ReadNode[(int)csReadNodeNo.SIK_OPEN].nExist = 1;
-            ReadNode[(int)csReadNodeNo.SIK_OPEN].strKey = "21";
+            ReadNode[csReadNodeNo.SIK_OPEN].strNodeName = Header + @"Production." + slot + ".Output.Word00.SIK_OPEN";
+            ReadNode[csReadNodeNo.SIK_OPEN].strDisplayNodeName = "SIK OPEN";
+            ReadNode[csReadNodeNo.SIK_OPEN].nNodeType = (byte)NODETYPE.BOOL;
+            ReadNode[csReadNodeNo.SIK_OPEN].nExist = 1;
+            ReadNode[csReadNodeNo.SIK_OPEN].strKey = "21";
 
-            ReadNode[(int)csReadNodeNo.SYS_LASER_ESTOP_OPEN].strNodeName = Header + @"SystemState.ESTOP_OPEN";
-            ReadNode[(int)csReadNodeNo.SYS_LASER_ESTOP_OPEN].strDisplayNodeName = "SYS LASER ESTOP OPEN";
-            ReadNode[(int)csReadNodeNo.SYS_LASER_ESTOP_OPEN].nNodeType = 7;
-            ReadNode[(int)csReadNodeNo.SYS_LASER_ESTOP_OPEN].nExist = 1;
-            ReadNode[(int)csReadNodeNo.SYS_LASER_ESTOP_OPEN].strKey = "25";
+            ReadNode[csReadNodeNo.SYS_LASER_ESTOP_OPEN].strNodeName = Header + @"SystemState.ESTOP_OPEN";
+            ReadNode[csReadNodeNo.SYS_LASER_ESTOP_OPEN].strDisplayNodeName = "SYS LASER ESTOP OPEN";
+            ReadNode[csReadNodeNo.SYS_LASER_ESTOP_OPEN].nNodeType = (byte)NODETYPE.BOOL;
+            ReadNode[csReadNodeNo.SYS_LASER_ESTOP_OPEN].nExist = 1;
+            ReadNode[csReadNodeNo.SYS_LASER_ESTOP_OPEN].strKey = "25";
 
-            ReadNode[(int)csReadNodeNo.PULSE_POWER].strNodeName = Header + @"PulseData.PulsePower";
-            ReadNode[(int)csReadNodeNo.PULSE_POWER].strDisplayNodeName = "PULSE POWER";
-            ReadNode[(int)csReadNodeNo.PULSE_POWER].nNodeType = 1;
-            ReadNode[(int)csReadNodeNo.PULSE_POWER].nExist = 1;
-            ReadNode[(int)csReadNodeNo.PULSE_POWER].nDigit = 1000;
-            ReadNode[(int)csReadNodeNo.PULSE_POWER].strKey = "26";
+            ReadNode[csReadNodeNo.PULSE_POWER].strNodeName = Header + @"PulseData.PulsePower";
+            ReadNode[csReadNodeNo.PULSE_POWER].strDisplayNodeName = "PULSE POWER";
+            ReadNode[csReadNodeNo.PULSE_POWER].nNodeType = (byte)NODETYPE.FLOAT;
+            ReadNode[csReadNodeNo.PULSE_POWER].nExist = 1;
+            ReadNode[csReadNodeNo.PULSE_POWER].nDigit = 1000;
+            ReadNode[csReadNodeNo.PULSE_POWER].strKey = "26";
 
-            ReadNode[(int)csReadNodeNo.PULSE_POWER_NOMINAL].strNodeName = Header + @"PulseData.PulsePowerNominal";
-            ReadNode[(int)csReadNodeNo.PULSE_POWER_NOMINAL].strDisplayNodeName = "PULSE POWER NOMINAL";
-            ReadNode[(int)csReadNodeNo.PULSE_POWER_NOMINAL].nNodeType = 1;
-            ReadNode[(int)csReadNodeNo.PULSE_POWER_NOMINAL].nExist = 1;
-            ReadNode[(int)csReadNodeNo.PULSE_POWER_NOMINAL].nDigit = 1000;
-            ReadNode[(int)csReadNodeNo.PULSE_POWER_NOMINAL].strKey = "27";
+            ReadNode[csReadNodeNo.PULSE_POWER_NOMINAL].strNodeName = Header + @"PulseData.PulsePowerNominal";
+            ReadNode[csReadNodeNo.PULSE_POWER_NOMINAL].strDisplayNodeName = "PULSE POWER NOMINAL";
+            ReadNode[csReadNodeNo.PULSE_POWER_NOMINAL].nNodeType = (byte)NODETYPE.FLOAT;
+            ReadNode[csReadNodeNo.PULSE_POWER_NOMINAL].nExist = 1;
+            ReadNode[csReadNodeNo.PULSE_POWER_NOMINAL].nDigit = 1000;
+            ReadNode[csReadNodeNo.PULSE_POWER_NOMINAL].strKey = "27";
 
-            ReadNode[(int)csReadNodeNo.CW_POWER].strNodeName = Header + @"PulseData.CwPower";
-            ReadNode[(int)csReadNodeNo.CW_POWER].strDisplayNodeName = "CW POWER";
-            ReadNode[(int)csReadNodeNo.CW_POWER].nNodeType = 1;
-            ReadNode[(int)csReadNodeNo.CW_POWER].nExist = 1;
-            ReadNode[(int)csReadNodeNo.CW_POWER].strKey = "28";
+            ReadNode[csReadNodeNo.CW_POWER].strNodeName = Header + @"PulseData.CwPower";
+            ReadNode[csReadNodeNo.CW_POWER].strDisplayNodeName = "CW POWER";
+            ReadNode[csReadNodeNo.CW_POWER].nNodeType = (byte)NODETYPE.FLOAT;
+            ReadNode[csReadNodeNo.CW_POWER].nExist = 1;
+            ReadNode[csReadNodeNo.CW_POWER].strKey = "28";
 
-            ReadNode[(int)csReadNodeNo.POWER].strNodeName = Header + @"PulseData.Power";
-            ReadNode[(int)csReadNodeNo.POWER].strDisplayNodeName = "POWER";
-            ReadNode[(int)csReadNodeNo.POWER].nNodeType = 1;
-            ReadNode[(int)csReadNodeNo.POWER].nExist = 1;
-            ReadNode[(int)csReadNodeNo.POWER].strKey = "29";
+            ReadNode[csReadNodeNo.POWER].strNodeName = Header + @"PulseData.Power";
+            ReadNode[csReadNodeNo.POWER].strDisplayNodeName = "POWER";
+            ReadNode[csReadNodeNo.POWER].nNodeType = (byte)NODETYPE.FLOAT;
+            ReadNode[csReadNodeNo.POWER].nExist = 1;
+            ReadNode[csReadNodeNo.POWER].strKey = "29";
 
-            ReadNode[(int)csReadNodeNo.ENERGEY].strNodeName = Header + @"PulseData.Energy";
-            ReadNode[(int)csReadNodeNo.ENERGEY].strDisplayNodeName = "ENERGY";
-            ReadNode[(int)csReadNodeNo.ENERGEY].nNodeType = 5;
-            ReadNode[(int)csReadNodeNo.ENERGEY].nExist = 1;
-            ReadNode[(int)csReadNodeNo.ENERGEY].strKey = "30";
+            ReadNode[csReadNodeNo.ENERGEY].strNodeName = Header + @"PulseData.Energy";
+            ReadNode[csReadNodeNo.ENERGEY].strDisplayNodeName = "ENERGY";
+            ReadNode[csReadNodeNo.ENERGEY].nNodeType = (byte)NODETYPE.UNS64;
+            ReadNode[csReadNodeNo.ENERGEY].nExist = 1;
+            ReadNode[csReadNodeNo.ENERGEY].strKey = "30";
 
-            ReadNode[(int)csReadNodeNo.FREQUENCY].strNodeName = Header + @"PulseData.Frequency";
-            ReadNode[(int)csReadNodeNo.FREQUENCY].strDisplayNodeName = "FREQUENCY";
-            ReadNode[(int)csReadNodeNo.FREQUENCY].nNodeType = 1;
-            ReadNode[(int)csReadNodeNo.FREQUENCY].nExist = 1;
-            ReadNode[(int)csReadNodeNo.FREQUENCY].strKey = "31";
+            ReadNode[csReadNodeNo.FREQUENCY].strNodeName = Header + @"PulseData.Frequency";
+            ReadNode[csReadNodeNo.FREQUENCY].strDisplayNodeName = "FREQUENCY";
+            ReadNode[csReadNodeNo.FREQUENCY].nNodeType = (byte)NODETYPE.FLOAT;
+            ReadNode[csReadNodeNo.FREQUENCY].nExist = 1;
+            ReadNode[csReadNodeNo.FREQUENCY].strKey = "31";
 
-            ReadNode[(int)csReadNodeNo.FREQUENCY_NOMINAL].strNodeName = Header + @"PulseData.FrequencyNominal";
-            ReadNode[(int)csReadNodeNo.FREQUENCY_NOMINAL].strDisplayNodeName = "FREQUENCY NOMINAL";
-            ReadNode[(int)csReadNodeNo.FREQUENCY_NOMINAL].nNodeType = 1;
-            ReadNode[(int)csReadNodeNo.FREQUENCY_NOMINAL].nExist = 1;
-            ReadNode[(int)csReadNodeNo.FREQUENCY_NOMINAL].strKey = "32";
+            ReadNode[csReadNodeNo.FREQUENCY_NOMINAL].strNodeName = Header + @"PulseData.FrequencyNominal";
+            ReadNode[csReadNodeNo.FREQUENCY_NOMINAL].strDisplayNodeName = "FREQUENCY NOMINAL";
+            ReadNode[csReadNodeNo.FREQUENCY_NOMINAL].nNodeType = (byte)NODETYPE.FLOAT;
+            ReadNode[csReadNodeNo.FREQUENCY_NOMINAL].nExist = 1;
+            ReadNode[csReadNodeNo.FREQUENCY_NOMINAL].strKey = "32";
 
-            ReadNode[(int)csReadNodeNo.PULSE_DURATION].strNodeName = Header + @"PulseData.PulseDuration";
-            ReadNode[(int)csReadNodeNo.PULSE_DURATION].strDisplayNodeName = "PULSE DURATION";
-            ReadNode[(int)csReadNodeNo.PULSE_DURATION].nNodeType = 4;
-            ReadNode[(int)csReadNodeNo.PULSE_DURATION].nExist = 1;
-            ReadNode[(int)csReadNodeNo.PULSE_DURATION].strKey = "33";
+            ReadNode[csReadNodeNo.PULSE_DURATION].strNodeName = Header + @"PulseData.PulseDuration";
+            ReadNode[csReadNodeNo.PULSE_DURATION].strDisplayNodeName = "PULSE DURATION";
+            ReadNode[csReadNodeNo.PULSE_DURATION].nNodeType = (byte)NODETYPE.UNS32;
+            ReadNode[csReadNodeNo.PULSE_DURATION].nExist = 1;
+            ReadNode[csReadNodeNo.PULSE_DURATION].strKey = "33";
 
-            ReadNode[(int)csReadNodeNo.PULSE_DURATION_NOMINAL].strNodeName = Header + @"PulseData.PulseDurationNominal";
-            ReadNode[(int)csReadNodeNo.PULSE_DURATION_NOMINAL].strDisplayNodeName = "PULSE DURATION NOMINAL";
-            ReadNode[(int)csReadNodeNo.PULSE_DURATION_NOMINAL].nNodeType = 1;
-            ReadNode[(int)csReadNodeNo.PULSE_DURATION_NOMINAL].nExist = 1;
-            ReadNode[(int)csReadNodeNo.PULSE_DURATION_NOMINAL].strKey = "34";
+            ReadNode[csReadNodeNo.PULSE_DURATION_NOMINAL].strNodeName = Header + @"PulseData.PulseDurationNominal";
+            ReadNode[csReadNodeNo.PULSE_DURATION_NOMINAL].strDisplayNodeName = "PULSE DURATION NOMINAL";
+            ReadNode[csReadNodeNo.PULSE_DURATION_NOMINAL].nNodeType = (byte)NODETYPE.FLOAT;
+            ReadNode[csReadNodeNo.PULSE_DURATION_NOMINAL].nExist = 1;
+            ReadNode[csReadNodeNo.PULSE_DURATION_NOMINAL].strKey = "34";
 
-            ReadNode[(int)csReadNodeNo.PULSE_NUMBER].strNodeName = Header + @"PulseData.PulseNumber";
-            ReadNode[(int)csReadNodeNo.PULSE_NUMBER].strDisplayNodeName = "PULSE NUMBER";
-            ReadNode[(int)csReadNodeNo.PULSE_NUMBER].nNodeType = 3;
-            ReadNode[(int)csReadNodeNo.PULSE_NUMBER].nExist = 1;
-            ReadNode[(int)csReadNodeNo.PULSE_NUMBER].strKey = "35";
+            ReadNode[csReadNodeNo.PULSE_NUMBER].strNodeName = Header + @"PulseData.PulseNumber";
+            ReadNode[csReadNodeNo.PULSE_NUMBER].strDisplayNodeName = "PULSE NUMBER";
+            ReadNode[csReadNodeNo.PULSE_NUMBER].nNodeType = (byte)NODETYPE.UNS16;
+            ReadNode[csReadNodeNo.PULSE_NUMBER].nExist = 1;
+            ReadNode[csReadNodeNo.PULSE_NUMBER].strKey = "35";
 
-            ReadNode[(int)csReadNodeNo.PULSE_NUMBER_NOMINAL].strNodeName = Header + @"PulseData.PulseNumberNominal";
-            ReadNode[(int)csReadNodeNo.PULSE_NUMBER_NOMINAL].strDisplayNodeName = "PULSE NUMBER NOMINAL";
-            ReadNode[(int)csReadNodeNo.PULSE_NUMBER_NOMINAL].nNodeType = 3;
-            ReadNode[(int)csReadNodeNo.PULSE_NUMBER_NOMINAL].nExist = 1;
-            ReadNode[(int)csReadNodeNo.PULSE_NUMBER_NOMINAL].strKey = "36";
+            ReadNode[csReadNodeNo.PULSE_NUMBER_NOMINAL].strNodeName = Header + @"PulseData.PulseNumberNominal";
+            ReadNode[csReadNodeNo.PULSE_NUMBER_NOMINAL].strDisplayNodeName = "PULSE NUMBER NOMINAL";
+            ReadNode[csReadNodeNo.PULSE_NUMBER_NOMINAL].nNodeType = (byte)NODETYPE.UNS16;
+            ReadNode[csReadNodeNo.PULSE_NUMBER_NOMINAL].nExist = 1;
+            ReadNode[csReadNodeNo.PULSE_NUMBER_NOMINAL].strKey = "36";
 
-            ReadNode[(int)csReadNodeNo.COOLING_DI_PRESSURE_DIFF].strNodeName = Header + @"Cooling.DIPressureDiff";
-            ReadNode[(int)csReadNodeNo.COOLING_DI_PRESSURE_DIFF].strDisplayNodeName = "DI PRESSURE DIFF";
-            ReadNode[(int)csReadNodeNo.COOLING_DI_PRESSURE_DIFF].nNodeType = 1;
-            ReadNode[(int)csReadNodeNo.COOLING_DI_PRESSURE_DIFF].nExist = 1;
-            ReadNode[(int)csReadNodeNo.COOLING_DI_PRESSURE_DIFF].strKey = "37";
+            ReadNode[csReadNodeNo.COOLING_DI_PRESSURE_DIFF].strNodeName = Header + @"Cooling.DIPressureDiff";
+            ReadNode[csReadNodeNo.COOLING_DI_PRESSURE_DIFF].strDisplayNodeName = "DI PRESSURE DIFF";
+            ReadNode[csReadNodeNo.COOLING_DI_PRESSURE_DIFF].nNodeType = (byte)NODETYPE.FLOAT;
+            ReadNode[csReadNodeNo.COOLING_DI_PRESSURE_DIFF].nExist = 1;
+            ReadNode[csReadNodeNo.COOLING_DI_PRESSURE_DIFF].strKey = "37";
 
-            ReadNode[(int)csReadNodeNo.OW06].strNodeName = Header + @"Production." + slot + ".Output.Word06";
-            ReadNode[(int)csReadNodeNo.OW06].strDisplayNodeName = "OW06";
-            ReadNode[(int)csReadNodeNo.OW06].nNodeType = 3;
-            ReadNode[(int)csReadNodeNo.OW06].nExist = 1;
-            ReadNode[(int)csReadNodeNo.OW06].strKey = "66";
-            ReadNode[(int)csReadNodeNo.OW06].priority = 0;
+            ReadNode[csReadNodeNo.OW06].strNodeName = Header + @"Production." + slot + ".Output.Word06";
+            ReadNode[csReadNodeNo.OW06].strDisplayNodeName = "OW06";
+            ReadNode[csReadNodeNo.OW06].nNodeType = (byte)NODETYPE.UNS16;
+            ReadNode[csReadNodeNo.OW06].nExist = 1;
+            ReadNode[csReadNodeNo.OW06].strKey = "66";
+            ReadNode[csReadNodeNo.OW06].priority = 0;
 
-            ReadNode[(int)csReadNodeNo.OW07].strNodeName = Header + @"Production." + slot + ".Output.Word07";
-            ReadNode[(int)csReadNodeNo.OW07].strDisplayNodeName = "OW07";
-            ReadNode[(int)csReadNodeNo.OW07].nNodeType = 3;
-            ReadNode[(int)csReadNodeNo.OW07].nExist = 1;
-            ReadNode[(int)csReadNodeNo.OW07].strKey = "67";
-            ReadNode[(int)csReadNodeNo.OW07].priority = 0;
+            ReadNode[csReadNodeNo.OW07].strNodeName = Header + @"Production." + slot + ".Output.Word07";
+            ReadNode[csReadNodeNo.OW07].strDisplayNodeName = "OW07";
+            ReadNode[csReadNodeNo.OW07].nNodeType = (byte)NODETYPE.UNS16;
+            ReadNode[csReadNodeNo.OW07].nExist = 1;
+            ReadNode[csReadNodeNo.OW07].strKey = "67";
+            ReadNode[csReadNodeNo.OW07].priority = 0;
 
-            ReadNode[(int)csReadNodeNo.OW08].strNodeName = Header + @"Production." + slot + ".Output.Word08";
-            ReadNode[(int)csReadNodeNo.OW08].strDisplayNodeName = "OW08";
-            ReadNode[(int)csReadNodeNo.OW08].nNodeType = 3;
-            ReadNode[(int)csReadNodeNo.OW08].nExist = 1;
-            ReadNode[(int)csReadNodeNo.OW08].strKey = "68";
-            ReadNode[(int)csReadNodeNo.OW08].priority = 0;
+            ReadNode[csReadNodeNo.OW08].strNodeName = Header + @"Production." + slot + ".Output.Word08";
+            ReadNode[csReadNodeNo.OW08].strDisplayNodeName = "OW08";
+            ReadNode[csReadNodeNo.OW08].nNodeType = (byte)NODETYPE.UNS16;
+            ReadNode[csReadNodeNo.OW08].nExist = 1;
+            ReadNode[csReadNodeNo.OW08].strKey = "68";
+            ReadNode[csReadNodeNo.OW08].priority = 0;
 
-            ReadNode[(int)csReadNodeNo.OW09].strNodeName = Header + @"Production." + slot + ".Output.Word09";
-            ReadNode[(int)csReadNodeNo.OW09].strDisplayNodeName = "OW09";
-            ReadNode[(int)csReadNodeNo.OW09].nNodeType = 3;
-            ReadNode[(int)csReadNodeNo.OW09].nExist = 1;
-            ReadNode[(int)csReadNodeNo.OW09].strKey = "69";
-            ReadNode[(int)csReadNodeNo.OW09].priority = 0;
+            ReadNode[csReadNodeNo.OW09].strNodeName = Header + @"Production." + slot + ".Output.Word09";
+            ReadNode[csReadNodeNo.OW09].strDisplayNodeName = "OW09";
+            ReadNode[csReadNodeNo.OW09].nNodeType = (byte)NODETYPE.UNS16;
+            ReadNode[csReadNodeNo.OW09].nExist = 1;
+            ReadNode[csReadNodeNo.OW09].strKey = "69";
+            ReadNode[csReadNodeNo.OW09].priority = 0;
 
-            ReadNode[(int)csReadNodeNo.OW10].strNodeName = Header + @"Production." + slot + ".Output.Word10";
-            ReadNode[(int)csReadNodeNo.OW10].strDisplayNodeName = "OW10";
-            ReadNode[(int)csReadNodeNo.OW10].nNodeType = 3;
-            ReadNode[(int)csReadNodeNo.OW10].nExist = 1;
-            ReadNode[(int)csReadNodeNo.OW10].strKey = "70";
-            ReadNode[(int)csReadNodeNo.OW10].priority = 0;
+            ReadNode[csReadNodeNo.OW10].strNodeName = Header + @"Production." + slot + ".Output.Word10";
+            ReadNode[csReadNodeNo.OW10].strDisplayNodeName = "OW10";
+            ReadNode[csReadNodeNo.OW10].nNodeType = (byte)NODETYPE.UNS16;
+            ReadNode[csReadNodeNo.OW10].nExist = 1;
+            ReadNode[csReadNodeNo.OW10].strKey = "70";
+            ReadNode[csReadNodeNo.OW10].priority = 0;
 
-            ReadNode[(int)csReadNodeNo.OW11].strNodeName = Header + @"Production." + slot + ".Output.Word11";
-            ReadNode[(int)csReadNodeNo.OW11].strDisplayNodeName = "OW11";
-            ReadNode[(int)csReadNodeNo.OW11].nNodeType = 3;
-            ReadNode[(int)csReadNodeNo.OW11].nExist = 1;
-            ReadNode[(int)csReadNodeNo.OW11].strKey = "71";
-            ReadNode[(int)csReadNodeNo.OW11].priority = 0;
+            ReadNode[csReadNodeNo.OW11].strNodeName = Header + @"Production." + slot + ".Output.Word11";
+            ReadNode[csReadNodeNo.OW11].strDisplayNodeName = "OW11";
+            ReadNode[csReadNodeNo.OW11].nNodeType = (byte)NODETYPE.UNS16;
+            ReadNode[csReadNodeNo.OW11].nExist = 1;
+            ReadNode[csReadNodeNo.OW11].strKey = "71";
+            ReadNode[csReadNodeNo.OW11].priority = 0;
 
-            ReadNode[(int)csReadNodeNo.OW12].strNodeName = Header + @"Production." + slot + ".Output.Word12";
-            ReadNode[(int)csReadNodeNo.OW12].strDisplayNodeName = "OW12";
-            ReadNode[(int)csReadNodeNo.OW12].nNodeType = 3;
-            ReadNode[(int)csReadNodeNo.OW12].nExist = 1;
-            ReadNode[(int)csReadNodeNo.OW12].strKey = "72";
-            ReadNode[(int)csReadNodeNo.OW12].priority = 0;
+            ReadNode[csReadNodeNo.OW12].strNodeName = Header + @"Production." + slot + ".Output.Word12";
+            ReadNode[csReadNodeNo.OW12].strDisplayNodeName = "OW12";
+            ReadNode[csReadNodeNo.OW12].nNodeType = (byte)NODETYPE.UNS16;
+            ReadNode[csReadNodeNo.OW12].nExist = 1;
+            ReadNode[csReadNodeNo.OW12].strKey = "72";
+            ReadNode[csReadNodeNo.OW12].priority = 0;
 
-            ReadNode[(int)csReadNodeNo.OW13].strNodeName = Header + @"Production." + slot + ".Output.Word13";
-            ReadNode[(int)csReadNodeNo.OW13].strDisplayNodeName = "OW13";
-            ReadNode[(int)csReadNodeNo.OW13].nNodeType = 3;
-            ReadNode[(int)csReadNodeNo.OW13].nExist = 1;
-            ReadNode[(int)csReadNodeNo.OW13].strKey = "73";
-            ReadNode[(int)csReadNodeNo.OW13].priority = 0;
+            ReadNode[csReadNodeNo.OW13].strNodeName = Header + @"Production." + slot + ".Output.Word13";
+            ReadNode[csReadNodeNo.OW13].strDisplayNodeName = "OW13";
+            ReadNode[csReadNodeNo.OW13].nNodeType = (byte)NODETYPE.UNS16;
+            ReadNode[csReadNodeNo.OW13].nExist = 1;
+            ReadNode[csReadNodeNo.OW13].strKey = "73";
+            ReadNode[csReadNodeNo.OW13].priority = 0;
 
-            ReadNode[(int)csReadNodeNo.OW14].strNodeName = Header + @"Production." + slot + ".Output.Word14";
-            ReadNode[(int)csReadNodeNo.OW14].strDisplayNodeName = "OW14";
-            ReadNode[(int)csReadNodeNo.OW14].nNodeType = 3;
-            ReadNode[(int)csReadNodeNo.OW14].nExist = 1;
-            ReadNode[(int)csReadNodeNo.OW14].strKey = "74";
-            ReadNode[(int)csReadNodeNo.OW14].priority = 0;
+            ReadNode[csReadNodeNo.OW14].strNodeName = Header + @"Production." + slot + ".Output.Word14";
+            ReadNode[csReadNodeNo.OW14].strDisplayNodeName = "OW14";
+            ReadNode[csReadNodeNo.OW14].nNodeType = (byte)NODETYPE.UNS16;
+            ReadNode[csReadNodeNo.OW14].nExist = 1;
+            ReadNode[csReadNodeNo.OW14].strKey = "74";
+            ReadNode[csReadNodeNo.OW14].priority = 0;
 
-            ReadNode[(int)csReadNodeNo.OW15].strNodeName = Header + @"Production." + slot + ".Output.Word15";
-            ReadNode[(int)csReadNodeNo.OW15].strDisplayNodeName = "OW15";
-            ReadNode[(int)csReadNodeNo.OW15].nNodeType = 3;
-            ReadNode[(int)csReadNodeNo.OW15].nExist = 1;
-            ReadNode[(int)csReadNodeNo.OW15].strKey = "75";
-            ReadNode[(int)csReadNodeNo.OW15].priority = 0;
+            ReadNode[csReadNodeNo.OW15].strNodeName = Header + @"Production." + slot + ".Output.Word15";
+            ReadNode[csReadNodeNo.OW15].strDisplayNodeName = "OW15";
+            ReadNode[csReadNodeNo.OW15].nNodeType = (byte)NODETYPE.UNS16;
+            ReadNode[csReadNodeNo.OW15].nExist = 1;
+            ReadNode[csReadNodeNo.OW15].strKey = "75";
+            ReadNode[csReadNodeNo.OW15].priority = 0;
 
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_TYPE].strNodeName = Header + @"LastMessage.Type";
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_TYPE].strDisplayNodeName = "LASTMESSAGE_TYPE";
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_TYPE].nNodeType = 0;
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_TYPE].nExist = 1;
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_TYPE].strKey = "90";
+            ReadNode[csReadNodeNo.LASTMESSAGE_TYPE].strNodeName = Header + @"LastMessage.Type";
+            ReadNode[csReadNodeNo.LASTMESSAGE_TYPE].strDisplayNodeName = "LASTMESSAGE_TYPE";
+            ReadNode[csReadNodeNo.LASTMESSAGE_TYPE].nNodeType = (byte)NODETYPE.SBYTE;
+            ReadNode[csReadNodeNo.LASTMESSAGE_TYPE].nExist = 1;
+            ReadNode[csReadNodeNo.LASTMESSAGE_TYPE].strKey = "90";
 
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_COMPID].strNodeName = Header + @"LastMessage.CompID";
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_COMPID].strDisplayNodeName = "LASTMESSAGE_COMPID";
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_COMPID].nNodeType = 6;
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_COMPID].nExist = 1;
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_COMPID].strKey = "91";
+            ReadNode[csReadNodeNo.LASTMESSAGE_COMPID].strNodeName = Header + @"LastMessage.CompID";
+            ReadNode[csReadNodeNo.LASTMESSAGE_COMPID].strDisplayNodeName = "LASTMESSAGE_COMPID";
+            ReadNode[csReadNodeNo.LASTMESSAGE_COMPID].nNodeType = (byte)NODETYPE.BYTE;
+            ReadNode[csReadNodeNo.LASTMESSAGE_COMPID].nExist = 1;
+            ReadNode[csReadNodeNo.LASTMESSAGE_COMPID].strKey = "91";
 
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_COMPNUM].strNodeName = Header + @"LastMessage.CompNUM";
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_COMPNUM].strDisplayNodeName = "LASTMESSAGE_COMPNUM";
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_COMPNUM].nNodeType = 6;
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_COMPNUM].nExist = 1;
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_COMPNUM].strKey = "92";
+            ReadNode[csReadNodeNo.LASTMESSAGE_COMPNUM].strNodeName = Header + @"LastMessage.CompNUM";
+            ReadNode[csReadNodeNo.LASTMESSAGE_COMPNUM].strDisplayNodeName = "LASTMESSAGE_COMPNUM";
+            ReadNode[csReadNodeNo.LASTMESSAGE_COMPNUM].nNodeType = (byte)NODETYPE.BYTE;
+            ReadNode[csReadNodeNo.LASTMESSAGE_COMPNUM].nExist = 1;
+            ReadNode[csReadNodeNo.LASTMESSAGE_COMPNUM].strKey = "92";
 
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_MSGCODE].strNodeName = Header + @"LastMessage.MsgCode";
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_MSGCODE].strDisplayNodeName = "LASTMESSAGE_MSGCODE";
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_MSGCODE].nNodeType = 3;
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_MSGCODE].nExist = 1;
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_MSGCODE].strKey = "93";
+            ReadNode[csReadNodeNo.LASTMESSAGE_MSGCODE].strNodeName = Header + @"LastMessage.MsgCode";
+            ReadNode[csReadNodeNo.LASTMESSAGE_MSGCODE].strDisplayNodeName = "LASTMESSAGE_MSGCODE";
+            ReadNode[csReadNodeNo.LASTMESSAGE_MSGCODE].nNodeType = (byte)NODETYPE.UNS16;
+            ReadNode[csReadNodeNo.LASTMESSAGE_MSGCODE].nExist = 1;
+            ReadNode[csReadNodeNo.LASTMESSAGE_MSGCODE].strKey = "93";
 
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_SHORTTEXT].strNodeName = Header + @"LastMessage.ShortText";
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_SHORTTEXT].strDisplayNodeName = "LASTMESSAGE_SHORTTEXT";
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_SHORTTEXT].nNodeType = 2;
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_SHORTTEXT].nExist = 1;
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_SHORTTEXT].strKey = "94";
+            ReadNode[csReadNodeNo.LASTMESSAGE_SHORTTEXT].strNodeName = Header + @"LastMessage.ShortText";
+            ReadNode[csReadNodeNo.LASTMESSAGE_SHORTTEXT].strDisplayNodeName = "LASTMESSAGE_SHORTTEXT";
+            ReadNode[csReadNodeNo.LASTMESSAGE_SHORTTEXT].nNodeType = (byte)NODETYPE.STRING;
+            ReadNode[csReadNodeNo.LASTMESSAGE_SHORTTEXT].nExist = 1;
+            ReadNode[csReadNodeNo.LASTMESSAGE_SHORTTEXT].strKey = "94";
 
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_TIMESTAMP].strNodeName = Header + @"LastMessage.Timestamp";
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_TIMESTAMP].strDisplayNodeName = "LASTMESSAGE_TIMESTAMP";
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_TIMESTAMP].nNodeType = 2;
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_TIMESTAMP].nExist = 1;
-            ReadNode[(int)csReadNodeNo.LASTMESSAGE_TIMESTAMP].strKey = "95";
+            ReadNode[csReadNodeNo.LASTMESSAGE_TIMESTAMP].strNodeName = Header + @"LastMessage.Timestamp";
+            ReadNode[csReadNodeNo.LASTMESSAGE_TIMESTAMP].strDisplayNodeName = "LASTMESSAGE_TIMESTAMP";
+            ReadNode[csReadNodeNo.LASTMESSAGE_TIMESTAMP].nNodeType = (byte)NODETYPE.STRING;
+            ReadNode[csReadNodeNo.LASTMESSAGE_TIMESTAMP].nExist = 1;
+            ReadNode[csReadNodeNo.LASTMESSAGE_TIMESTAMP].strKey = "95";
 
             Header = @"ns=2;s=";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_EXTACTIV].strNodeName = Header + @"Activation." + slot + ".Input.Word00.EXT_ACTIVATION";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_EXTACTIV].strDisplayNodeName = "EXT ACTIVATION";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_EXTACTIV].nNodeType = 7;
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_EXTACTIV].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_EXTACTIV].strKey = "100";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_EXTACTIV].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_EXTACTIV].strNodeName = Header + @"Activation." + slot + ".Input.Word00.EXT_ACTIVATION";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_EXTACTIV].strDisplayNodeName = "EXT ACTIVATION";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_EXTACTIV].nNodeType = (byte)NODETYPE.BOOL;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_EXTACTIV].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_EXTACTIV].strKey = "100";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_EXTACTIV].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_RESET].strNodeName = Header + @"Activation." + slot + ".Input.Word00.RESET";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_RESET].strDisplayNodeName = "LASER RESET";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_RESET].nNodeType = 7;
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_RESET].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_RESET].strKey = "101";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_RESET].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_RESET].strNodeName = Header + @"Activation." + slot + ".Input.Word00.RESET";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_RESET].strDisplayNodeName = "LASER RESET";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_RESET].nNodeType = (byte)NODETYPE.BOOL;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_RESET].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_RESET].strKey = "101";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_RESET].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_LASERON].strNodeName = Header + @"Activation." + slot + ".Input.Word00.LASER_ON";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_LASERON].strDisplayNodeName = "LASER ON";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_LASERON].nNodeType = 7;
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_LASERON].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_LASERON].strKey = "102";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_LASERON].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_LASERON].strNodeName = Header + @"Activation." + slot + ".Input.Word00.LASER_ON";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_LASERON].strDisplayNodeName = "LASER ON";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_LASERON].nNodeType = (byte)NODETYPE.BOOL;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_LASERON].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_LASERON].strKey = "102";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_LASERON].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP].strNodeName = Header + @"Activation." + slot + ".Input.Word00.PROG_STOP";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP].strDisplayNodeName = "PROG STOP";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP].nNodeType = 7;
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP].strKey = "103";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP].strNodeName = Header + @"Activation." + slot + ".Input.Word00.PROG_STOP";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP].strDisplayNodeName = "PROG STOP";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP].nNodeType = (byte)NODETYPE.BOOL;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP].strKey = "103";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_PSTARTDYN].strNodeName = Header + @"Activation." + slot + ".Input.Word00.PSTART_DYN";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_PSTARTDYN].strDisplayNodeName = "PSTART DYN";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_PSTARTDYN].nNodeType = 7;
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_PSTARTDYN].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_PSTARTDYN].strKey = "104";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_PSTARTDYN].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_PSTARTDYN].strNodeName = Header + @"Activation." + slot + ".Input.Word00.PSTART_DYN";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_PSTARTDYN].strDisplayNodeName = "PSTART DYN";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_PSTARTDYN].nNodeType = (byte)NODETYPE.BOOL;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_PSTARTDYN].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_PSTARTDYN].strKey = "104";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_PSTARTDYN].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER].strNodeName = Header + @"Activation." + slot + ".Input.Word00.REQUEST_LASER";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER].strDisplayNodeName = "REQUEST LASER";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER].nNodeType = 7;
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER].strKey = "105";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER].strNodeName = Header + @"Activation." + slot + ".Input.Word00.REQUEST_LASER";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER].strDisplayNodeName = "REQUEST LASER";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER].nNodeType = (byte)NODETYPE.BOOL;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER].strKey = "105";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_PSTARTSTATICAL].strNodeName = Header + @"Activation." + slot + ".Input.Word00.PSTART_STATICAL";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_PSTARTSTATICAL].strDisplayNodeName = "PSTART STATICAL";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_PSTARTSTATICAL].nNodeType = 7;
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_PSTARTSTATICAL].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_PSTARTSTATICAL].strKey = "106";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_PSTARTSTATICAL].strNodeName = Header + @"Activation." + slot + ".Input.Word00.PSTART_STATICAL";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_PSTARTSTATICAL].strDisplayNodeName = "PSTART STATICAL";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_PSTARTSTATICAL].nNodeType = (byte)NODETYPE.BOOL;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_PSTARTSTATICAL].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_PSTARTSTATICAL].strKey = "106";
 
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_INQUIRY_1].strNodeName = Header + @"Activation." + slot + ".Input.Word00.INQUIRY_1";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_INQUIRY_1].strDisplayNodeName = "INQUIRY 1";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_INQUIRY_1].nNodeType = 7;
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_INQUIRY_1].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_INQUIRY_1].strKey = "107";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_INQUIRY_1].strNodeName = Header + @"Activation." + slot + ".Input.Word00.INQUIRY_1";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_INQUIRY_1].strDisplayNodeName = "INQUIRY 1";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_INQUIRY_1].nNodeType = (byte)NODETYPE.BOOL;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_INQUIRY_1].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_INQUIRY_1].strKey = "107";
 
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_INQUIRY_2].strNodeName = Header + @"Activation." + slot + ".Input.Word00.INQUIRY_2";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_INQUIRY_2].strDisplayNodeName = "INQUIRY 2";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_INQUIRY_2].nNodeType = 7;
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_INQUIRY_2].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_INQUIRY_2].strKey = "108";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_INQUIRY_2].strNodeName = Header + @"Activation." + slot + ".Input.Word00.INQUIRY_2";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_INQUIRY_2].strDisplayNodeName = "INQUIRY 2";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_INQUIRY_2].nNodeType = (byte)NODETYPE.BOOL;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_INQUIRY_2].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_INQUIRY_2].strKey = "108";
 
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_PILOT_LASER_ON].strNodeName = Header + @"Activation." + slot + ".Input.Word00.PILOT_LASER_ON";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_PILOT_LASER_ON].strDisplayNodeName = "PILOT LASER ON";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_PILOT_LASER_ON].nNodeType = 7;
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_PILOT_LASER_ON].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_PILOT_LASER_ON].strKey = "109";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_PILOT_LASER_ON].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_PILOT_LASER_ON].strNodeName = Header + @"Activation." + slot + ".Input.Word00.PILOT_LASER_ON";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_PILOT_LASER_ON].strDisplayNodeName = "PILOT LASER ON";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_PILOT_LASER_ON].nNodeType = (byte)NODETYPE.BOOL;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_PILOT_LASER_ON].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_PILOT_LASER_ON].strKey = "109";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_PILOT_LASER_ON].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_FAULT_EXT].strNodeName = Header + @"Activation." + slot + ".Input.Word00.FAULT_EXT";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_FAULT_EXT].strDisplayNodeName = "FAULT EXT";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_FAULT_EXT].nNodeType = 7;
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_FAULT_EXT].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_FAULT_EXT].strKey = "110";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_FAULT_EXT].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_FAULT_EXT].strNodeName = Header + @"Activation." + slot + ".Input.Word00.FAULT_EXT";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_FAULT_EXT].strDisplayNodeName = "FAULT EXT";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_FAULT_EXT].nNodeType = (byte)NODETYPE.BOOL;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_FAULT_EXT].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_FAULT_EXT].strKey = "110";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_FAULT_EXT].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_LOCK_OPERATING_PANEL].strNodeName = Header + @"Activation." + slot + ".Input.Word00.LOCK_OPERATING_PANEL";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_LOCK_OPERATING_PANEL].strDisplayNodeName = "LOCK OPERATING PANEL";
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_LOCK_OPERATING_PANEL].nNodeType = 7;
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_LOCK_OPERATING_PANEL].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_LOCK_OPERATING_PANEL].strKey = "111";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_LOCK_OPERATING_PANEL].strNodeName = Header + @"Activation." + slot + ".Input.Word00.LOCK_OPERATING_PANEL";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_LOCK_OPERATING_PANEL].strDisplayNodeName = "LOCK OPERATING PANEL";
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_LOCK_OPERATING_PANEL].nNodeType = (byte)NODETYPE.BOOL;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_LOCK_OPERATING_PANEL].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_LOCK_OPERATING_PANEL].strKey = "111";
 
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD1_PROGRAM_NO].strNodeName = Header + @"Activation." + slot + ".Input.Word01.PROGRAM_No";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD1_PROGRAM_NO].strDisplayNodeName = "PROGRAM NO";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD1_PROGRAM_NO].nNodeType = 3;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD1_PROGRAM_NO].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD1_PROGRAM_NO].strKey = "112";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD1_PROGRAM_NO].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_WORD1_PROGRAM_NO].strNodeName = Header + @"Activation." + slot + ".Input.Word01.PROGRAM_No";
+            WriteNode[csWriteNodeNo.INPUT_WORD1_PROGRAM_NO].strDisplayNodeName = "PROGRAM NO";
+            WriteNode[csWriteNodeNo.INPUT_WORD1_PROGRAM_NO].nNodeType = (byte)NODETYPE.UNS16;
+            WriteNode[csWriteNodeNo.INPUT_WORD1_PROGRAM_NO].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_WORD1_PROGRAM_NO].strKey = "112";
+            WriteNode[csWriteNodeNo.INPUT_WORD1_PROGRAM_NO].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD1_LIGHTPATH_NO].strNodeName = Header + @"Activation." + slot + ".Input.Word01.LIGH_PATH_No";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD1_LIGHTPATH_NO].strDisplayNodeName = "LIGHT PATH NO";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD1_LIGHTPATH_NO].nNodeType = 3;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD1_LIGHTPATH_NO].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD1_LIGHTPATH_NO].strKey = "112";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD1_LIGHTPATH_NO].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_WORD1_LIGHTPATH_NO].strNodeName = Header + @"Activation." + slot + ".Input.Word01.LIGH_PATH_No";
+            WriteNode[csWriteNodeNo.INPUT_WORD1_LIGHTPATH_NO].strDisplayNodeName = "LIGHT PATH NO";
+            WriteNode[csWriteNodeNo.INPUT_WORD1_LIGHTPATH_NO].nNodeType = (byte)NODETYPE.UNS16;
+            WriteNode[csWriteNodeNo.INPUT_WORD1_LIGHTPATH_NO].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_WORD1_LIGHTPATH_NO].strKey = "112";
+            WriteNode[csWriteNodeNo.INPUT_WORD1_LIGHTPATH_NO].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD3].strNodeName = Header + @"Activation." + slot + ".Input.Word03";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD3].strDisplayNodeName = "IW03";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD3].nNodeType = 3;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD3].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD3].strKey = "113";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD3].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_WORD3].strNodeName = Header + @"Activation." + slot + ".Input.Word03";
+            WriteNode[csWriteNodeNo.INPUT_WORD3].strDisplayNodeName = "IW03";
+            WriteNode[csWriteNodeNo.INPUT_WORD3].nNodeType = (byte)NODETYPE.UNS16;
+            WriteNode[csWriteNodeNo.INPUT_WORD3].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_WORD3].strKey = "113";
+            WriteNode[csWriteNodeNo.INPUT_WORD3].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD4].strNodeName = Header + @"Activation." + slot + ".Input.Word04";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD4].strDisplayNodeName = "IW04";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD4].nNodeType = 3;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD4].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD4].strKey = "114";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD4].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_WORD4].strNodeName = Header + @"Activation." + slot + ".Input.Word04";
+            WriteNode[csWriteNodeNo.INPUT_WORD4].strDisplayNodeName = "IW04";
+            WriteNode[csWriteNodeNo.INPUT_WORD4].nNodeType = (byte)NODETYPE.UNS16;
+            WriteNode[csWriteNodeNo.INPUT_WORD4].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_WORD4].strKey = "114";
+            WriteNode[csWriteNodeNo.INPUT_WORD4].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD5].strNodeName = Header + @"Activation." + slot + ".Input.Word05";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD5].strDisplayNodeName = "IW05";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD5].nNodeType = 3;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD5].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD5].strKey = "115";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD5].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_WORD5].strNodeName = Header + @"Activation." + slot + ".Input.Word05";
+            WriteNode[csWriteNodeNo.INPUT_WORD5].strDisplayNodeName = "IW05";
+            WriteNode[csWriteNodeNo.INPUT_WORD5].nNodeType = (byte)NODETYPE.UNS16;
+            WriteNode[csWriteNodeNo.INPUT_WORD5].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_WORD5].strKey = "115";
+            WriteNode[csWriteNodeNo.INPUT_WORD5].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD6].strNodeName = Header + @"Activation." + slot + ".Input.Word06";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD6].strDisplayNodeName = "IW06";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD6].nNodeType = 3;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD6].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD6].strKey = "116";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD6].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_WORD6].strNodeName = Header + @"Activation." + slot + ".Input.Word06";
+            WriteNode[csWriteNodeNo.INPUT_WORD6].strDisplayNodeName = "IW06";
+            WriteNode[csWriteNodeNo.INPUT_WORD6].nNodeType = (byte)NODETYPE.UNS16;
+            WriteNode[csWriteNodeNo.INPUT_WORD6].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_WORD6].strKey = "116";
+            WriteNode[csWriteNodeNo.INPUT_WORD6].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD7].strNodeName = Header + @"Activation." + slot + ".Input.Word07";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD7].strDisplayNodeName = "IW07";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD7].nNodeType = 3;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD7].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD7].strKey = "117";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD7].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_WORD7].strNodeName = Header + @"Activation." + slot + ".Input.Word07";
+            WriteNode[csWriteNodeNo.INPUT_WORD7].strDisplayNodeName = "IW07";
+            WriteNode[csWriteNodeNo.INPUT_WORD7].nNodeType = (byte)NODETYPE.UNS16;
+            WriteNode[csWriteNodeNo.INPUT_WORD7].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_WORD7].strKey = "117";
+            WriteNode[csWriteNodeNo.INPUT_WORD7].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD8].strNodeName = Header + @"Activation." + slot + ".Input.Word08";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD8].strDisplayNodeName = "IW08";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD8].nNodeType = 3;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD8].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD8].strKey = "118";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD8].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_WORD8].strNodeName = Header + @"Activation." + slot + ".Input.Word08";
+            WriteNode[csWriteNodeNo.INPUT_WORD8].strDisplayNodeName = "IW08";
+            WriteNode[csWriteNodeNo.INPUT_WORD8].nNodeType = (byte)NODETYPE.UNS16;
+            WriteNode[csWriteNodeNo.INPUT_WORD8].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_WORD8].strKey = "118";
+            WriteNode[csWriteNodeNo.INPUT_WORD8].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD9].strNodeName = Header + @"Activation." + slot + ".Input.Word09";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD9].strDisplayNodeName = "IW09";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD9].nNodeType = 3;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD9].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD9].strKey = "119";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD9].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_WORD9].strNodeName = Header + @"Activation." + slot + ".Input.Word09";
+            WriteNode[csWriteNodeNo.INPUT_WORD9].strDisplayNodeName = "IW09";
+            WriteNode[csWriteNodeNo.INPUT_WORD9].nNodeType = (byte)NODETYPE.UNS16;
+            WriteNode[csWriteNodeNo.INPUT_WORD9].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_WORD9].strKey = "119";
+            WriteNode[csWriteNodeNo.INPUT_WORD9].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD10].strNodeName = Header + @"Activation." + slot + ".Input.Word10";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD10].strDisplayNodeName = "IW10";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD10].nNodeType = 3;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD10].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD10].strKey = "120";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD10].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_WORD10].strNodeName = Header + @"Activation." + slot + ".Input.Word10";
+            WriteNode[csWriteNodeNo.INPUT_WORD10].strDisplayNodeName = "IW10";
+            WriteNode[csWriteNodeNo.INPUT_WORD10].nNodeType = (byte)NODETYPE.UNS16;
+            WriteNode[csWriteNodeNo.INPUT_WORD10].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_WORD10].strKey = "120";
+            WriteNode[csWriteNodeNo.INPUT_WORD10].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD11].strNodeName = Header + @"Activation." + slot + ".Input.Word11";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD11].strDisplayNodeName = "IW11";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD11].nNodeType = 3;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD11].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD11].strKey = "121";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD11].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_WORD11].strNodeName = Header + @"Activation." + slot + ".Input.Word11";
+            WriteNode[csWriteNodeNo.INPUT_WORD11].strDisplayNodeName = "IW11";
+            WriteNode[csWriteNodeNo.INPUT_WORD11].nNodeType = (byte)NODETYPE.UNS16;
+            WriteNode[csWriteNodeNo.INPUT_WORD11].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_WORD11].strKey = "121";
+            WriteNode[csWriteNodeNo.INPUT_WORD11].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD12].strNodeName = Header + @"Activation." + slot + ".Input.Word12";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD12].strDisplayNodeName = "IW12";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD12].nNodeType = 3;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD12].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD12].strKey = "122";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD12].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_WORD12].strNodeName = Header + @"Activation." + slot + ".Input.Word12";
+            WriteNode[csWriteNodeNo.INPUT_WORD12].strDisplayNodeName = "IW12";
+            WriteNode[csWriteNodeNo.INPUT_WORD12].nNodeType = (byte)NODETYPE.UNS16;
+            WriteNode[csWriteNodeNo.INPUT_WORD12].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_WORD12].strKey = "122";
+            WriteNode[csWriteNodeNo.INPUT_WORD12].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD13].strNodeName = Header + @"Activation." + slot + ".Input.Word13";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD13].strDisplayNodeName = "IW13";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD13].nNodeType = 3;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD13].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD13].strKey = "123";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD13].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_WORD13].strNodeName = Header + @"Activation." + slot + ".Input.Word13";
+            WriteNode[csWriteNodeNo.INPUT_WORD13].strDisplayNodeName = "IW13";
+            WriteNode[csWriteNodeNo.INPUT_WORD13].nNodeType = (byte)NODETYPE.UNS16;
+            WriteNode[csWriteNodeNo.INPUT_WORD13].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_WORD13].strKey = "123";
+            WriteNode[csWriteNodeNo.INPUT_WORD13].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD14].strNodeName = Header + @"Activation." + slot + ".Input.Word14";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD14].strDisplayNodeName = "IW14";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD14].nNodeType = 3;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD14].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD14].strKey = "124";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD14].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_WORD14].strNodeName = Header + @"Activation." + slot + ".Input.Word14";
+            WriteNode[csWriteNodeNo.INPUT_WORD14].strDisplayNodeName = "IW14";
+            WriteNode[csWriteNodeNo.INPUT_WORD14].nNodeType = (byte)NODETYPE.UNS16;
+            WriteNode[csWriteNodeNo.INPUT_WORD14].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_WORD14].strKey = "124";
+            WriteNode[csWriteNodeNo.INPUT_WORD14].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD15].strNodeName = Header + @"Activation." + slot + ".Input.Word15";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD15].strDisplayNodeName = "IW15";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD15].nNodeType = 3;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD15].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD15].strKey = "125";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD15].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_WORD15].strNodeName = Header + @"Activation." + slot + ".Input.Word15";
+            WriteNode[csWriteNodeNo.INPUT_WORD15].strDisplayNodeName = "IW15";
+            WriteNode[csWriteNodeNo.INPUT_WORD15].nNodeType = (byte)NODETYPE.UNS16;
+            WriteNode[csWriteNodeNo.INPUT_WORD15].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_WORD15].strKey = "125";
+            WriteNode[csWriteNodeNo.INPUT_WORD15].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD16].strNodeName = Header + @"Activation." + slot + ".Input.Word16";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD16].strDisplayNodeName = "IW16";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD16].nNodeType = 3;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD16].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD16].strKey = "126";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD16].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_WORD16].strNodeName = Header + @"Activation." + slot + ".Input.Word16";
+            WriteNode[csWriteNodeNo.INPUT_WORD16].strDisplayNodeName = "IW16";
+            WriteNode[csWriteNodeNo.INPUT_WORD16].nNodeType = (byte)NODETYPE.UNS16;
+            WriteNode[csWriteNodeNo.INPUT_WORD16].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_WORD16].strKey = "126";
+            WriteNode[csWriteNodeNo.INPUT_WORD16].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD17].strNodeName = Header + @"Activation." + slot + ".Input.Word17";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD17].strDisplayNodeName = "IW17";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD17].nNodeType = 3;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD17].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD17].strKey = "127";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD17].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_WORD17].strNodeName = Header + @"Activation." + slot + ".Input.Word17";
+            WriteNode[csWriteNodeNo.INPUT_WORD17].strDisplayNodeName = "IW17";
+            WriteNode[csWriteNodeNo.INPUT_WORD17].nNodeType = (byte)NODETYPE.UNS16;
+            WriteNode[csWriteNodeNo.INPUT_WORD17].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_WORD17].strKey = "127";
+            WriteNode[csWriteNodeNo.INPUT_WORD17].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD18].strNodeName = Header + @"Activation." + slot + ".Input.Word18";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD18].strDisplayNodeName = "IW18";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD18].nNodeType = 3;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD18].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD18].strKey = "128";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD18].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_WORD18].strNodeName = Header + @"Activation." + slot + ".Input.Word18";
+            WriteNode[csWriteNodeNo.INPUT_WORD18].strDisplayNodeName = "IW18";
+            WriteNode[csWriteNodeNo.INPUT_WORD18].nNodeType = (byte)NODETYPE.UNS16;
+            WriteNode[csWriteNodeNo.INPUT_WORD18].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_WORD18].strKey = "128";
+            WriteNode[csWriteNodeNo.INPUT_WORD18].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD19].strNodeName = Header + @"Activation." + slot + ".Input.Word19";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD19].strDisplayNodeName = "IW19";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD19].nNodeType = 3;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD19].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD19].strKey = "129";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD19].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_WORD19].strNodeName = Header + @"Activation." + slot + ".Input.Word19";
+            WriteNode[csWriteNodeNo.INPUT_WORD19].strDisplayNodeName = "IW19";
+            WriteNode[csWriteNodeNo.INPUT_WORD19].nNodeType = (byte)NODETYPE.UNS16;
+            WriteNode[csWriteNodeNo.INPUT_WORD19].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_WORD19].strKey = "129";
+            WriteNode[csWriteNodeNo.INPUT_WORD19].priority = 0;
 
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD20].strNodeName = Header + @"Activation." + slot + ".Input.Word20";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD20].strDisplayNodeName = "IW20";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD20].nNodeType = 3;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD20].nExist = 1;
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD20].strKey = "130";
-            WriteNode[(int)csWriteNodeNo.INPUT_WORD20].priority = 0;
+            WriteNode[csWriteNodeNo.INPUT_WORD20].strNodeName = Header + @"Activation." + slot + ".Input.Word20";
+            WriteNode[csWriteNodeNo.INPUT_WORD20].strDisplayNodeName = "IW20";
+            WriteNode[csWriteNodeNo.INPUT_WORD20].nNodeType = (byte)NODETYPE.UNS16;
+            WriteNode[csWriteNodeNo.INPUT_WORD20].nExist = 1;
+            WriteNode[csWriteNodeNo.INPUT_WORD20].strKey = "130";
+            WriteNode[csWriteNodeNo.INPUT_WORD20].priority = 0;
 
             if (isCallBack)
             {
@@ -633,14 +633,14 @@ namespace TalnoTec.Trumpf
             {
                 if (IsConnect == true)
                 {
-                    SetData((int)(csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP), 1);
+                    SetData(csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP, 1);
                     Thread.Sleep(500);
-                    SetData((int)(csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP), 0);
-                    SetData((int)(csWriteNodeNo.INPUT_BIT_WORD0_PSTARTSTATICAL), 0);
-                    SetData((int)(csWriteNodeNo.INPUT_BIT_WORD0_PSTARTDYN), 0);
-                    SetData((int)(csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER), 0);
-                    SetData((int)(csWriteNodeNo.INPUT_BIT_WORD0_LASERON), 0);
-                    SetData((int)(csWriteNodeNo.INPUT_BIT_WORD0_EXTACTIV), 0);
+                    SetData(csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP, 0);
+                    SetData(csWriteNodeNo.INPUT_BIT_WORD0_PSTARTSTATICAL, 0);
+                    SetData(csWriteNodeNo.INPUT_BIT_WORD0_PSTARTDYN, 0);
+                    SetData(csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER, 0);
+                    SetData(csWriteNodeNo.INPUT_BIT_WORD0_LASERON, 0);
+                    SetData(csWriteNodeNo.INPUT_BIT_WORD0_EXTACTIV, 0);
                 }
                 if (m_threadTruFiberSeq != null)
                 {
@@ -721,7 +721,7 @@ namespace TalnoTec.Trumpf
             try
             {
                 Opc.Ua.NodeId node = new Opc.Ua.NodeId(WriteNode[nTarget].strNodeName);
-                var ret = WriteNodeValue(node, value);
+                WriteNodeValue(node, value);
             }
             catch (Exception e)
             {
@@ -745,28 +745,28 @@ namespace TalnoTec.Trumpf
                             return ret;
                         switch (ReadNode[work].nNodeType)
                         {
-                            case 0:
+                            case (byte)NODETYPE.SBYTE:
                                 ret = string.Format("{0:D0}", ReadNode[work].nRet);
                                 break;
-                            case 1:
+                            case (byte)NODETYPE.FLOAT:
                                 ret = string.Format("{0:F2}", ReadNode[work].dRet);
                                 break;
-                            case 2:
+                            case (byte)NODETYPE.STRING:
                                 ret = ReadNode[work].strRet;
                                 break;
-                            case 3:
-                                ret = string.Format("{0:D0}", (int)ReadNode[work].n16Ret);
+                            case (byte)NODETYPE.UNS16:
+                                ret = string.Format("{0:D0}", ReadNode[work].n16Ret);
                                 break;
-                            case 4:
+                            case (byte)NODETYPE.UNS32:
                                 ret = string.Format("{0:D0}", (int)ReadNode[work].n32Ret);
                                 break;
-                            case 5:
+                            case (byte)NODETYPE.UNS64:
                                 ret = string.Format("{0:D0}", ReadNode[work].n64Ret);
                                 break;
-                            case 7:
+                            case (byte)NODETYPE.BOOL:
                                 ret = (ReadNode[work].nRet == 1) ? "1" : "0";
                                 break;
-                            case 6:
+                            case (byte)NODETYPE.BYTE:
                                 ret = string.Format("{0:D0}", ReadNode[work].nRet);
                                 break;
                         }
@@ -781,28 +781,28 @@ namespace TalnoTec.Trumpf
                             return ret;
                         switch (WriteNode[work].nNodeType)
                         {
-                            case 0:
+                            case (byte)NODETYPE.SBYTE:
                                 ret = string.Format("{0:D0}", WriteNode[work].nRet);
                                 break;
-                            case 1:
+                            case (byte)NODETYPE.FLOAT:
                                 ret = string.Format("{0:F2}", WriteNode[work].dRet);
                                 break;
-                            case 2:
+                            case (byte)NODETYPE.STRING:
                                 ret = WriteNode[work].strRet;
                                 break;
-                            case 3:
-                                ret = string.Format("{0:D0}", (int)WriteNode[work].n16Ret);
+                            case (byte)NODETYPE.UNS16:
+                                ret = string.Format("{0:D0}", WriteNode[work].n16Ret);
                                 break;
-                            case 4:
+                            case (byte)NODETYPE.UNS32:
                                 ret = string.Format("{0:D0}", (int)WriteNode[work].n32Ret);
                                 break;
-                            case 5:
+                            case (byte)NODETYPE.UNS64:
                                 ret = string.Format("{0:D0}", (int)WriteNode[work].n64Ret);
                                 break;
-                            case 7:
+                            case (byte)NODETYPE.BOOL:
                                 ret = (WriteNode[work].nRet == 1) ? "1" : "0";
                                 break;
-                            case 6:
+                            case (byte)NODETYPE.BYTE:
                                 ret = string.Format("{0:D0}", WriteNode[work].nRet);
                                 break;
                         }
@@ -981,7 +981,7 @@ namespace TalnoTec.Trumpf
         {
             lock (readNodeLock)
             {
-                Opc.Ua.NodeId node = new Opc.Ua.NodeId(WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_LASERON].strNodeName);
+                Opc.Ua.NodeId node = new Opc.Ua.NodeId(WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_LASERON].strNodeName);
                 return Convert.ToBoolean(ReadNodeValue(node).Value);
             }
         }
@@ -989,7 +989,7 @@ namespace TalnoTec.Trumpf
         {
             lock (readNodeLock)
             {
-                Opc.Ua.NodeId node = new Opc.Ua.NodeId(WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER].strNodeName);
+                Opc.Ua.NodeId node = new Opc.Ua.NodeId(WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER].strNodeName);
                 return Convert.ToBoolean(ReadNodeValue(node).Value);
             }
         }
@@ -1003,7 +1003,7 @@ namespace TalnoTec.Trumpf
         {
             lock (readNodeLock)
             {
-                Opc.Ua.NodeId node = new Opc.Ua.NodeId(WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_RESET].strNodeName);
+                Opc.Ua.NodeId node = new Opc.Ua.NodeId(WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_RESET].strNodeName);
                 return Convert.ToBoolean(ReadNodeValue(node).Value);
             }
         }
@@ -1049,13 +1049,12 @@ namespace TalnoTec.Trumpf
                         };
                     }
 
-                    var serverUrl = strServerAddress;
                     var userIdentity = new Opc.Ua.UserIdentity(strID, strPW);
 
                     var endpointConfiguration = EndpointConfiguration.Create(config);
                     endpointConfiguration.OperationTimeout = 3000;
 
-                    var selectedEndpoint = CoreClientUtils.SelectEndpoint(serverUrl, false);
+                    var selectedEndpoint = CoreClientUtils.SelectEndpoint(strServerAddress, false);
                     var endPoint = new ConfiguredEndpoint(null, selectedEndpoint, endpointConfiguration);
 
                     _session = Session.Create(config, endPoint, true, "session", 5000, userIdentity, null).GetAwaiter().GetResult();
@@ -1192,7 +1191,7 @@ namespace TalnoTec.Trumpf
                     writeValues.Add(writeValue);
                 }
                 Opc.Ua.RequestHeader requestHeader = new Opc.Ua.RequestHeader();
-                requestHeader.ReturnDiagnostics = (uint)0x3FF;
+                requestHeader.ReturnDiagnostics = (uint)DiagnosticsMasks.All;
                 StatusCodeCollection results = null;
                 DiagnosticInfoCollection diagnosticInfos = null;
 
@@ -1236,7 +1235,7 @@ namespace TalnoTec.Trumpf
                     writeValues.Add(writeValue);
                 }
                 Opc.Ua.RequestHeader requestHeader = new Opc.Ua.RequestHeader();
-                requestHeader.ReturnDiagnostics = (uint)0x3FF;
+                requestHeader.ReturnDiagnostics = (uint)DiagnosticsMasks.All;
                 StatusCodeCollection results = null;
                 DiagnosticInfoCollection diagnosticInfos = null;
 
@@ -1281,7 +1280,7 @@ namespace TalnoTec.Trumpf
                     writeValues.Add(writeValue);
                 }
                 Opc.Ua.RequestHeader requestHeader = new Opc.Ua.RequestHeader();
-                requestHeader.ReturnDiagnostics = (uint)0x3FF;
+                requestHeader.ReturnDiagnostics = (uint)DiagnosticsMasks.All;
                 StatusCodeCollection results = null;
                 DiagnosticInfoCollection diagnosticInfos = null;
 
@@ -1314,7 +1313,6 @@ namespace TalnoTec.Trumpf
         {
             try
             {
-                var notification = e.NotificationValue as MonitoredItemNotification;
                 foreach (var value in item.DequeueValues())
                 {
                     if (StatusCode.IsGood(value.StatusCode))
@@ -1335,31 +1333,31 @@ namespace TalnoTec.Trumpf
                                 string str = value.Value.ToString();
                                 switch (ReadNode[work].nNodeType)
                                 {
-                                    case 0:
+                                    case (byte)NODETYPE.SBYTE:
                                         ReadNode[work].nRet = int.Parse(str) * ReadNode[work].nDigit;
                                         break;
-                                    case 1:
+                                    case (byte)NODETYPE.FLOAT:
                                         ReadNode[work].dRet = double.Parse(str) * ReadNode[work].nDigit;
                                         break;
-                                    case 2:
+                                    case (byte)NODETYPE.STRING:
                                         ReadNode[work].strRet = str;
                                         break;
-                                    case 3:
+                                    case (byte)NODETYPE.UNS16:
                                         ReadNode[work].n16Ret = (ushort)(int.Parse(str) * ReadNode[work].nDigit);
                                         break;
-                                    case 4:
+                                    case (byte)NODETYPE.UNS32:
                                         ReadNode[work].n32Ret = (uint)(uint.Parse(str) * ReadNode[work].nDigit);
                                         break;
-                                    case 5:
+                                    case (byte)NODETYPE.UNS64:
                                         ReadNode[work].n64Ret = ulong.Parse(str) * (ulong)ReadNode[work].nDigit;
                                         break;
-                                    case 7:
+                                    case (byte)NODETYPE.BOOL:
                                         if (str == "True")
                                             ReadNode[work].nRet = 1;
                                         else
                                             ReadNode[work].nRet = 0;
                                         break;
-                                    case 6:
+                                    case (byte)NODETYPE.BYTE:
                                         ReadNode[work].nRet = byte.Parse(str) * ReadNode[work].nDigit;
                                         break;
                                 }
@@ -1378,7 +1376,6 @@ namespace TalnoTec.Trumpf
         {
             try
             {
-                var notification = e.NotificationValue as MonitoredItemNotification;
                 foreach (var value in item.DequeueValues())
                 {
                     if (StatusCode.IsGood(value.StatusCode))
@@ -1399,31 +1396,31 @@ namespace TalnoTec.Trumpf
                                 string str = value.Value.ToString();
                                 switch (WriteNode[work].nNodeType)
                                 {
-                                    case 0:
+                                    case (byte)NODETYPE.SBYTE:
                                         WriteNode[work].nRet = int.Parse(str) * WriteNode[work].nDigit;
                                         break;
-                                    case 1:
+                                    case (byte)NODETYPE.FLOAT:
                                         WriteNode[work].dRet = double.Parse(str) * WriteNode[work].nDigit;
                                         break;
-                                    case 2:
+                                    case (byte)NODETYPE.STRING:
                                         WriteNode[work].strRet = str;
                                         break;
-                                    case 3:
+                                    case (byte)NODETYPE.UNS16:
                                         WriteNode[work].n16Ret = (ushort)(int.Parse(str) * WriteNode[work].nDigit);
                                         break;
-                                    case 4:
+                                    case (byte)NODETYPE.UNS32:
                                         WriteNode[work].n32Ret = (uint)(uint.Parse(str) * WriteNode[work].nDigit);
                                         break;
-                                    case 5:
+                                    case (byte)NODETYPE.UNS64:
                                         WriteNode[work].n64Ret = ulong.Parse(str) * (ulong)WriteNode[work].nDigit;
                                         break;
-                                    case 7:
+                                    case (byte)NODETYPE.BOOL:
                                         if (str == "True")
                                             WriteNode[work].nRet = 1;
                                         else
                                             WriteNode[work].nRet = 0;
                                         break;
-                                    case 6:
+                                    case (byte)NODETYPE.BYTE:
                                         WriteNode[work].nRet = byte.Parse(str) * WriteNode[work].nDigit;
                                         break;
                                 }
@@ -1484,7 +1481,7 @@ namespace TalnoTec.Trumpf
                 {
                     if (nSequence == eSeqStep.SEQ_NONE)
                     {
-                        if (ReadNode[(int)csReadNodeNo.FAULT_LASER].nRet == 1 || ReadNode[(int)csReadNodeNo.LIGHTPATH_BLOCKED].nRet == 1)
+                        if (ReadNode[csReadNodeNo.FAULT_LASER].nRet == 1 || ReadNode[csReadNodeNo.LIGHTPATH_BLOCKED].nRet == 1)
                         {
                             nLaserStatus = eLaserStatus.STATUS_LASER_ERROR;
                         }
@@ -1499,19 +1496,19 @@ namespace TalnoTec.Trumpf
                         case eSeqStep.SEQ_LASER_ON_START:
                             {
                                 nLaserStatus = eLaserStatus.STATUS_LASER_ON_STEP;
-                                SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_EXTACTIV, 1);
+                                SetData(csWriteNodeNo.INPUT_BIT_WORD0_EXTACTIV, 1);
                                 dtCheckTime = DateTime.Now;
                                 nSequence = eSeqStep.SEQ_LASER_ON_EXT_ACTIVE_CHK;
                             }
                             break;
                         case eSeqStep.SEQ_LASER_ON_EXT_ACTIVE_CHK:
                             {
-                                if (ReadNode[(int)csReadNodeNo.EXT_ACTIVATION_ACTIVE].nRet == 1)
+                                if (ReadNode[csReadNodeNo.EXT_ACTIVATION_ACTIVE].nRet == 1)
                                 {
                                     dtCheckTime = DateTime.Now;
-                                    SetData((int)csWriteNodeNo.INPUT_WORD1_PROGRAM_NO, 0);
-                                    SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_PILOT_LASER_ON, 0);
-                                    SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_RESET, 1);
+                                    SetData(csWriteNodeNo.INPUT_WORD1_PROGRAM_NO, 0);
+                                    SetData(csWriteNodeNo.INPUT_BIT_WORD0_PILOT_LASER_ON, 0);
+                                    SetData(csWriteNodeNo.INPUT_BIT_WORD0_RESET, 1);
                                     nSequence = eSeqStep.SEQ_LASER_RESET_ON_CHK;
                                 }
                                 else
@@ -1526,7 +1523,7 @@ namespace TalnoTec.Trumpf
                             break;
                         case eSeqStep.SEQ_LASER_RESET_ON_CHK:
                             {
-                                if (WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_RESET].nRet == 1)
+                                if (WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_RESET].nRet == 1)
                                 {
                                     dtCheckTime = DateTime.Now;
                                     nSequence = eSeqStep.SEQ_LASER_RESET_ON_DELAY;
@@ -1543,10 +1540,10 @@ namespace TalnoTec.Trumpf
                             break;
                         case eSeqStep.SEQ_LASER_RESET_ON_DELAY:
                             {
-                                if ((ReadNode[(int)csReadNodeNo.FAULT_LASER].nRet == 0) || (DateTime.Now.Subtract(dtCheckTime).TotalSeconds > 0.5))
+                                if ((ReadNode[csReadNodeNo.FAULT_LASER].nRet == 0) || (DateTime.Now.Subtract(dtCheckTime).TotalSeconds > 0.5))
                                 {
                                     dtCheckTime = DateTime.Now;
-                                    SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_RESET, 0);
+                                    SetData(csWriteNodeNo.INPUT_BIT_WORD0_RESET, 0);
                                     nSequence = eSeqStep.SEQ_LASER_RESET_OFF_CHK;
                                 }
                                 else
@@ -1561,10 +1558,10 @@ namespace TalnoTec.Trumpf
                             break;
                         case eSeqStep.SEQ_LASER_RESET_OFF_CHK:
                             {
-                                if (WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_RESET].nRet == 0)
+                                if (WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_RESET].nRet == 0)
                                 {
                                     dtCheckTime = DateTime.Now;
-                                    SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_LASERON, 1);
+                                    SetData(csWriteNodeNo.INPUT_BIT_WORD0_LASERON, 1);
                                     nSequence = eSeqStep.SEQ_LASER_ON_LASER_ON_CHK;
                                 }
                                 else
@@ -1579,10 +1576,10 @@ namespace TalnoTec.Trumpf
                             break;
                         case eSeqStep.SEQ_LASER_ON_LASER_ON_CHK:
                             {
-                                if (ReadNode[(int)csReadNodeNo.LASER_IS_ON].nRet == 1)
+                                if (ReadNode[csReadNodeNo.LASER_IS_ON].nRet == 1)
                                 {
                                     dtCheckTime = DateTime.Now;
-                                    SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER, 1);
+                                    SetData(csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER, 1);
                                     nSequence = eSeqStep.SEQ_LASER_ON_READY_CHK;
                                 }
                                 else
@@ -1597,13 +1594,13 @@ namespace TalnoTec.Trumpf
                             break;
                         case eSeqStep.SEQ_LASER_ON_READY_CHK:
                             {
-                                if (ReadNode[(int)csReadNodeNo.LASER_READY].nRet == 1)
+                                if (ReadNode[csReadNodeNo.LASER_READY].nRet == 1)
                                 {
                                     Log.D("Laser Ready OK");
                                     if (AutoProgramStart == true)
                                     {
                                         dtCheckTime = DateTime.Now;
-                                        SetData((int)(csWriteNodeNo.INPUT_BIT_WORD0_PSTARTSTATICAL), 1);
+                                        SetData(csWriteNodeNo.INPUT_BIT_WORD0_PSTARTSTATICAL, 1);
                                         Log.D("Laser Pstart Statical OK");
                                         nSequence = eSeqStep.SEQ_LASER_ON_PROG_ACTIVE_CHK;
                                     }
@@ -1625,7 +1622,7 @@ namespace TalnoTec.Trumpf
                             break;
                         case eSeqStep.SEQ_LASER_ON_PROG_ACTIVE_CHK:
                             {
-                                if (ReadNode[(int)csReadNodeNo.PROG_ACTIVE].nRet == 1)
+                                if (ReadNode[csReadNodeNo.PROG_ACTIVE].nRet == 1)
                                 {
                                     nLaserStatus = eLaserStatus.STATUS_LASER_READY;
                                     nSequence = eSeqStep.SEQ_NONE;
@@ -1642,9 +1639,9 @@ namespace TalnoTec.Trumpf
                             break;
                         case eSeqStep.SEQ_LASER_ON_DEACTIVATE:
                             {
-                                if (ReadNode[(int)csReadNodeNo.PROG_ACTIVE].nRet == 1)
+                                if (ReadNode[csReadNodeNo.PROG_ACTIVE].nRet == 1)
                                 {
-                                    SetData((int)(csWriteNodeNo.INPUT_BIT_WORD0_PSTARTSTATICAL), 0);
+                                    SetData(csWriteNodeNo.INPUT_BIT_WORD0_PSTARTSTATICAL, 0);
                                     dtCheckTime = DateTime.Now;
                                     nSequence = eSeqStep.SEQ_LASER_ON_CHANGE_PROG_INFO;
                                 }
@@ -1658,7 +1655,7 @@ namespace TalnoTec.Trumpf
                             break;
                         case eSeqStep.SEQ_LASER_ON_CHANGE_PROG_INFO:
                             {
-                                if (ReadNode[(int)csReadNodeNo.PROG_COMPLETED].nRet == 1)
+                                if (ReadNode[csReadNodeNo.PROG_COMPLETED].nRet == 1)
                                 {
                                     nLaserStatus = eLaserStatus.STATUS_LASER_INFO_CHANGE;
                                     nSequence = eSeqStep.SEQ_LASER_ON_READY_CHK;
@@ -1667,7 +1664,7 @@ namespace TalnoTec.Trumpf
                                 {
                                     if (nLeadTime < DateTime.Now.Subtract(dtCheckTime).TotalSeconds)
                                     {
-                                        SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_RESET, 1);
+                                        SetData(csWriteNodeNo.INPUT_BIT_WORD0_RESET, 1);
                                         nLaserStatus = eLaserStatus.STATUS_LASER_ERROR;
                                         nSequence = eSeqStep.SEQ_NONE;
                                     }
@@ -1677,16 +1674,16 @@ namespace TalnoTec.Trumpf
                         case eSeqStep.SEQ_LASER_OFF_START:
                             {
                                 nLaserStatus = eLaserStatus.STATUS_LASER_OFF_STEP;
-                                SetData((int)(csWriteNodeNo.INPUT_BIT_WORD0_PSTARTSTATICAL), 0);
-                                SetData((int)(csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP), 1);
-                                SetData((int)(csWriteNodeNo.INPUT_BIT_WORD0_PILOT_LASER_ON), 0);
+                                SetData(csWriteNodeNo.INPUT_BIT_WORD0_PSTARTSTATICAL, 0);
+                                SetData(csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP, 1);
+                                SetData(csWriteNodeNo.INPUT_BIT_WORD0_PILOT_LASER_ON, 0);
                                 dtCheckTime = DateTime.Now;
                                 nSequence = eSeqStep.SEQ_LASER_OFF_PROG_STOP_ON_CHK;
                             }
                             break;
                         case eSeqStep.SEQ_LASER_OFF_PROG_STOP_ON_CHK:
                             {
-                                if (WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP].nRet == 1)
+                                if (WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP].nRet == 1)
                                 {
                                     dtCheckTime = DateTime.Now;
                                     nSequence = eSeqStep.SEQ_LASER_OFF_PROG_STOP_ON_DELAY;
@@ -1703,21 +1700,21 @@ namespace TalnoTec.Trumpf
                             break;
                         case eSeqStep.SEQ_LASER_OFF_PROG_STOP_ON_DELAY:
                             {
-                                if ((ReadNode[(int)csReadNodeNo.PROG_ACTIVE].nRet == 0) || (DateTime.Now.Subtract(dtCheckTime).TotalSeconds > 0.5))
+                                if ((ReadNode[csReadNodeNo.PROG_ACTIVE].nRet == 0) || (DateTime.Now.Subtract(dtCheckTime).TotalSeconds > 0.5))
                                 {
                                     dtCheckTime = DateTime.Now;
-                                    SetData((int)(csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP), 0);
+                                    SetData(csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP, 0);
                                     nSequence = eSeqStep.SEQ_LASER_OFF_PROG_STOP_OFF_CHK;
                                 }
                             }
                             break;
                         case eSeqStep.SEQ_LASER_OFF_PROG_STOP_OFF_CHK:
                             {
-                                if (WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP].nRet == 0)
+                                if (WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP].nRet == 0)
                                 {
-                                    SetData((int)(csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER), 0);
-                                    SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_LASERON, 0);
-                                    SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_EXTACTIV, 0);
+                                    SetData(csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER, 0);
+                                    SetData(csWriteNodeNo.INPUT_BIT_WORD0_LASERON, 0);
+                                    SetData(csWriteNodeNo.INPUT_BIT_WORD0_EXTACTIV, 0);
                                     nSequence = eSeqStep.SEQ_NONE;
                                 }
                                 else
@@ -1734,19 +1731,19 @@ namespace TalnoTec.Trumpf
                         case eSeqStep.SEQ_LASER_PILOT_LASER_ON_START:
                             {
                                 nLaserStatus = eLaserStatus.STATUS_LASER_ON_STEP;
-                                SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_EXTACTIV, 1);
-                                SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_LASERON, 0);
-                                SetData((int)csWriteNodeNo.INPUT_WORD1_PROGRAM_NO, 35);
+                                SetData(csWriteNodeNo.INPUT_BIT_WORD0_EXTACTIV, 1);
+                                SetData(csWriteNodeNo.INPUT_BIT_WORD0_LASERON, 0);
+                                SetData(csWriteNodeNo.INPUT_WORD1_PROGRAM_NO, 35);
                                 dtCheckTime = DateTime.Now;
                                 nSequence = eSeqStep.SEQ_LASER_PILOT_LASER_ON_EXT_ACTIVE_CHK;
                             }
                             break;
                         case eSeqStep.SEQ_LASER_PILOT_LASER_ON_EXT_ACTIVE_CHK:
                             {
-                                if (ReadNode[(int)csReadNodeNo.EXT_ACTIVATION_ACTIVE].nRet == 1)
+                                if (ReadNode[csReadNodeNo.EXT_ACTIVATION_ACTIVE].nRet == 1)
                                 {
                                     dtCheckTime = DateTime.Now;
-                                    SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_RESET, 1);
+                                    SetData(csWriteNodeNo.INPUT_BIT_WORD0_RESET, 1);
                                     nSequence = eSeqStep.SEQ_LASER_PILOT_LASER_ON_RESET_ON_CHK;
                                 }
                                 else
@@ -1761,7 +1758,7 @@ namespace TalnoTec.Trumpf
                             break;
                         case eSeqStep.SEQ_LASER_PILOT_LASER_ON_RESET_ON_CHK:
                             {
-                                if (WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_RESET].nRet == 1)
+                                if (WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_RESET].nRet == 1)
                                 {
                                     dtCheckTime = DateTime.Now;
                                     nSequence = eSeqStep.SEQ_LASER_PILOT_LASER_ON_RESET_ON_DELAY;
@@ -1781,18 +1778,18 @@ namespace TalnoTec.Trumpf
                                 if ((DateTime.Now.Subtract(dtCheckTime)).TotalMilliseconds > 500)
                                 {
                                     dtCheckTime = DateTime.Now;
-                                    SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_RESET, 0);
+                                    SetData(csWriteNodeNo.INPUT_BIT_WORD0_RESET, 0);
                                     nSequence = eSeqStep.SEQ_LASER_PILOT_LASER_ON_RESET_OFF_CHK;
                                 }
                             }
                             break;
                         case eSeqStep.SEQ_LASER_PILOT_LASER_ON_RESET_OFF_CHK:
                             {
-                                if (WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_RESET].nRet == 0)
+                                if (WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_RESET].nRet == 0)
                                 {
                                     dtCheckTime = DateTime.Now;
-                                    SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER, 1);
-                                    SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_PILOT_LASER_ON, 1);
+                                    SetData(csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER, 1);
+                                    SetData(csWriteNodeNo.INPUT_BIT_WORD0_PILOT_LASER_ON, 1);
                                     nSequence = eSeqStep.SEQ_LASER_PILOT_LASER_ON_PILOT_LASER_ON_CHK;
                                 }
                                 else
@@ -1807,7 +1804,7 @@ namespace TalnoTec.Trumpf
                             break;
                         case eSeqStep.SEQ_LASER_PILOT_LASER_ON_PILOT_LASER_ON_CHK:
                             {
-                                if (ReadNode[(int)csReadNodeNo.PILOT_LASER_IS_ON].nRet == 1)
+                                if (ReadNode[csReadNodeNo.PILOT_LASER_IS_ON].nRet == 1)
                                 {
                                     nLaserStatus = eLaserStatus.STATUS_NONE;
                                     nSequence = eSeqStep.SEQ_NONE;
@@ -1825,19 +1822,19 @@ namespace TalnoTec.Trumpf
                         case eSeqStep.SEQ_LASER_PILOT_LASER_OFF_START:
                             {
                                 nLaserStatus = eLaserStatus.STATUS_LASER_ON_STEP;
-                                SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_LASERON, 0);
-                                SetData((int)csWriteNodeNo.INPUT_WORD1_PROGRAM_NO, 35);
-                                SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER, 0);
-                                SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_PILOT_LASER_ON, 0);
+                                SetData(csWriteNodeNo.INPUT_BIT_WORD0_LASERON, 0);
+                                SetData(csWriteNodeNo.INPUT_WORD1_PROGRAM_NO, 35);
+                                SetData(csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER, 0);
+                                SetData(csWriteNodeNo.INPUT_BIT_WORD0_PILOT_LASER_ON, 0);
                                 dtCheckTime = DateTime.Now;
                                 nSequence = eSeqStep.SEQ_LASER_PILOT_LASER_OFF_CHK;
                             }
                             break;
                         case eSeqStep.SEQ_LASER_PILOT_LASER_OFF_CHK:
                             {
-                                if (ReadNode[(int)csReadNodeNo.PILOT_LASER_IS_ON].nRet == 0)
+                                if (ReadNode[csReadNodeNo.PILOT_LASER_IS_ON].nRet == 0)
                                 {
-                                    SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER, 1);
+                                    SetData(csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER, 1);
                                     dtCheckTime = DateTime.Now;
                                     nSequence = eSeqStep.SEQ_LASER_PILOT_LASER_OFF_REQUEST_LASER_ON_CHK;
                                 }
@@ -1853,7 +1850,7 @@ namespace TalnoTec.Trumpf
                             break;
                         case eSeqStep.SEQ_LASER_PILOT_LASER_OFF_REQUEST_LASER_ON_CHK:
                             {
-                                if (WriteNode[(int)csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER].nRet == 1)
+                                if (WriteNode[csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER].nRet == 1)
                                 {
                                     dtCheckTime = DateTime.Now;
                                     nSequence = eSeqStep.SEQ_LASER_PILOT_LASER_OFF_REQUEST_LASER_DELAY;
@@ -1872,14 +1869,14 @@ namespace TalnoTec.Trumpf
                             {
                                 if ((DateTime.Now.Subtract(dtCheckTime)).TotalMilliseconds > 500)
                                 {
-                                    SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER, 0);
+                                    SetData(csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER, 0);
                                     nSequence = eSeqStep.SEQ_LASER_PILOT_LASER_OFF_REQUEST_LASER_OFF_CHK;
                                 }
                             }
                             break;
                         case eSeqStep.SEQ_LASER_PILOT_LASER_OFF_REQUEST_LASER_OFF_CHK:
                             {
-                                SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_EXTACTIV, 0);
+                                SetData(csWriteNodeNo.INPUT_BIT_WORD0_EXTACTIV, 0);
                                 nSequence = eSeqStep.SEQ_NONE;
                             }
                             break;
@@ -1994,11 +1991,11 @@ namespace TalnoTec.Trumpf
             {
                 if (AutoProgramStart == true)
                 {
-                    return (ReadNode[(int)csReadNodeNo.PROG_ACTIVE].nRet == 1 ? true : false);
+                    return (ReadNode[csReadNodeNo.PROG_ACTIVE].nRet == 1 ? true : false);
                 }
                 else
                 {
-                    return (ReadNode[(int)csReadNodeNo.LASER_READY].nRet == 1 ? true : false);
+                    return (ReadNode[csReadNodeNo.LASER_READY].nRet == 1 ? true : false);
                 }
             }
         }
@@ -2007,7 +2004,7 @@ namespace TalnoTec.Trumpf
         {
             lock (readNodeLock)
             {
-                Opc.Ua.NodeId node = new Opc.Ua.NodeId(ReadNode[(int)csReadNodeNo.EMISSION_ON].strNodeName);
+                Opc.Ua.NodeId node = new Opc.Ua.NodeId(ReadNode[csReadNodeNo.EMISSION_ON].strNodeName);
                 return (Convert.ToBoolean(ReadNodeValue(node).Value) ? true : false);
             }
         }
@@ -2016,7 +2013,7 @@ namespace TalnoTec.Trumpf
         {
             lock (readNodeLock)
             {
-                return (ReadNode[(int)csReadNodeNo.PILOT_LASER_IS_ON].nRet == 1 ? true : false);
+                return (ReadNode[csReadNodeNo.PILOT_LASER_IS_ON].nRet == 1 ? true : false);
             }
         }
 
@@ -2025,8 +2022,8 @@ namespace TalnoTec.Trumpf
             int nLaserError = 0;
             lock (readNodeLock)
             {
-                nLaserError += (ReadNode[(int)csReadNodeNo.FAULT_LASER].nRet == 1 ? 1 : 0);
-                nLaserError += (ReadNode[(int)csReadNodeNo.SIK_OPEN].nRet == 1 ? 1 << 1 : 0);
+                nLaserError += (ReadNode[csReadNodeNo.FAULT_LASER].nRet == 1 ? 1 : 0);
+                nLaserError += (ReadNode[csReadNodeNo.SIK_OPEN].nRet == 1 ? 1 << 1 : 0);
             }
 
             return (nLaserError == 0 ? false : true);
@@ -2036,7 +2033,7 @@ namespace TalnoTec.Trumpf
         {
             lock (readNodeLock)
             {
-                return (ReadNode[(int)csReadNodeNo.EXT_ACTIVATION_ACTIVE].nRet == 1 ? true : false);
+                return (ReadNode[csReadNodeNo.EXT_ACTIVATION_ACTIVE].nRet == 1 ? true : false);
             }
         }
 
@@ -2044,7 +2041,7 @@ namespace TalnoTec.Trumpf
         {
             lock (readNodeLock)
             {
-                return (ReadNode[(int)csReadNodeNo.LASER_IS_ON].nRet == 1 ? true : false);
+                return (ReadNode[csReadNodeNo.LASER_IS_ON].nRet == 1 ? true : false);
             }
         }
 
@@ -2052,7 +2049,7 @@ namespace TalnoTec.Trumpf
         {
             lock (readNodeLock)
             {
-                return (ReadNode[(int)csReadNodeNo.LASER_ASSIGNED].nRet == 1 ? true : false);
+                return (ReadNode[csReadNodeNo.LASER_ASSIGNED].nRet == 1 ? true : false);
             }
         }
 
@@ -2065,11 +2062,11 @@ namespace TalnoTec.Trumpf
             {
                 if (AutoProgramStart == true)
                 {
-                    return (ReadNode[(int)csReadNodeNo.PROG_ACTIVE].nRet == 1 ? true : false);
+                    return (ReadNode[csReadNodeNo.PROG_ACTIVE].nRet == 1 ? true : false);
                 }
                 else
                 {
-                    return (ReadNode[(int)csReadNodeNo.LASER_READY].nRet == 1 ? true : false);
+                    return (ReadNode[csReadNodeNo.LASER_READY].nRet == 1 ? true : false);
                 }
             }
         }
@@ -2078,7 +2075,7 @@ namespace TalnoTec.Trumpf
         {
             lock (readNodeLock)
             {
-                return (ReadNode[(int)csReadNodeNo.PROG_ACTIVE].nRet == 1 ? true : false);
+                return (ReadNode[csReadNodeNo.PROG_ACTIVE].nRet == 1 ? true : false);
             }
         }
 
@@ -2089,7 +2086,7 @@ namespace TalnoTec.Trumpf
 
             lock (readNodeLock)
             {
-                return (ReadNode[(int)csReadNodeNo.PROG_COMPLETED].nRet == 1 ? true : false);
+                return (ReadNode[csReadNodeNo.PROG_COMPLETED].nRet == 1 ? true : false);
             }
         }
 
@@ -2097,7 +2094,7 @@ namespace TalnoTec.Trumpf
         {
             lock (readNodeLock)
             {
-                return (ReadNode[(int)csReadNodeNo.PROG_CANCELLED].nRet == 1 ? true : false);
+                return (ReadNode[csReadNodeNo.PROG_CANCELLED].nRet == 1 ? true : false);
             }
         }
 
@@ -2105,7 +2102,7 @@ namespace TalnoTec.Trumpf
         {
             lock (readNodeLock)
             {
-                return ReadNode[(int)csReadNodeNo.PROGRAM_NO].n16Ret;
+                return ReadNode[csReadNodeNo.PROGRAM_NO].n16Ret;
             }
         }
 
@@ -2113,7 +2110,7 @@ namespace TalnoTec.Trumpf
         {
             lock (readNodeLock)
             {
-                return (ReadNode[(int)csReadNodeNo.MONITORING].nRet == 1 ? true : false);
+                return (ReadNode[csReadNodeNo.MONITORING].nRet == 1 ? true : false);
             }
         }
 
@@ -2121,7 +2118,7 @@ namespace TalnoTec.Trumpf
         {
             lock (readNodeLock)
             {
-                return (ReadNode[(int)csReadNodeNo.FAULT_LASER].nRet == 1 ? true : false);
+                return (ReadNode[csReadNodeNo.FAULT_LASER].nRet == 1 ? true : false);
             }
         }
 
@@ -2129,7 +2126,7 @@ namespace TalnoTec.Trumpf
         {
             lock (readNodeLock)
             {
-                return (ReadNode[(int)csReadNodeNo.SYS_LASER_ESTOP_OPEN].nRet == 1 ? true : false);
+                return (ReadNode[csReadNodeNo.SYS_LASER_ESTOP_OPEN].nRet == 1 ? true : false);
             }
         }
 
@@ -2137,49 +2134,49 @@ namespace TalnoTec.Trumpf
         {
             lock (readNodeLock)
             {
-                return (ReadNode[(int)csReadNodeNo.LASTMESSAGE_TYPE].nRet == 1 ? true : false);
+                return (ReadNode[csReadNodeNo.LASTMESSAGE_TYPE].nRet == 1 ? true : false);
             }
         }
         public int GetLastMessageCompID()
         {
             lock (readNodeLock)
             {
-                return ReadNode[(int)csReadNodeNo.LASTMESSAGE_COMPID].nRet;
+                return ReadNode[csReadNodeNo.LASTMESSAGE_COMPID].nRet;
             }
         }
         public int GetLastMessageCompNum()
         {
             lock (readNodeLock)
             {
-                return ReadNode[(int)csReadNodeNo.LASTMESSAGE_COMPNUM].nRet;
+                return ReadNode[csReadNodeNo.LASTMESSAGE_COMPNUM].nRet;
             }
         }
         public int GetLastMessageMsgCode()
         {
             lock (readNodeLock)
             {
-                return ReadNode[(int)csReadNodeNo.LASTMESSAGE_MSGCODE].n16Ret;
+                return ReadNode[csReadNodeNo.LASTMESSAGE_MSGCODE].n16Ret;
             }
         }
         public string GetLastMessageShortText()
         {
             lock (readNodeLock)
             {
-                return ReadNode[(int)csReadNodeNo.LASTMESSAGE_SHORTTEXT].strRet;
+                return ReadNode[csReadNodeNo.LASTMESSAGE_SHORTTEXT].strRet;
             }
         }
         public string GetLastMessageTimeStamp()
         {
             lock (readNodeLock)
             {
-                return ReadNode[(int)csReadNodeNo.LASTMESSAGE_TIMESTAMP].strRet;
+                return ReadNode[csReadNodeNo.LASTMESSAGE_TIMESTAMP].strRet;
             }
         }
 
         public bool WaitLaserActivate()
         {
             DateTime dtStart = DateTime.Now;
-            while (!(ReadNode[(int)csReadNodeNo.PROG_ACTIVE].nRet == 1))
+            while (!(ReadNode[csReadNodeNo.PROG_ACTIVE].nRet == 1))
             {
                 Thread.Sleep(10);
 
@@ -2200,7 +2197,7 @@ namespace TalnoTec.Trumpf
         {
             lock (readNodeLock)
             {
-                return ReadNode[(int)csReadNodeNo.PROGRAM_LINE_NO].n16Ret;
+                return ReadNode[csReadNodeNo.PROGRAM_LINE_NO].n16Ret;
             }
         }
 
@@ -2208,7 +2205,7 @@ namespace TalnoTec.Trumpf
         {
             lock (writeNodeLock)
             {
-                return WriteNode[(int)no].n16Ret;
+                return WriteNode[no].n16Ret;
             }
         }
 
@@ -2229,32 +2226,32 @@ namespace TalnoTec.Trumpf
 
         public int SetExternalActivation(bool bOn)
         {
-            return SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_EXTACTIV, (bOn ? 1 : 0));
+            return SetData(csWriteNodeNo.INPUT_BIT_WORD0_EXTACTIV, (bOn ? 1 : 0));
         }
         public int SetLaserReset(bool bOn)
         {
-            return SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_RESET, (bOn ? 1 : 0));
+            return SetData(csWriteNodeNo.INPUT_BIT_WORD0_RESET, (bOn ? 1 : 0));
         }
         public int SetLaserOn(bool bOn)
         {
-            return SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_LASERON, (bOn ? 1 : 0));
+            return SetData(csWriteNodeNo.INPUT_BIT_WORD0_LASERON, (bOn ? 1 : 0));
         }
         public int SetRequestLaser(bool bOn)
         {
-            return SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER, (bOn ? 1 : 0));
+            return SetData(csWriteNodeNo.INPUT_BIT_WORD0_REQUEST_LASER, (bOn ? 1 : 0));
         }
 
         public int SetProgramStartDynamic(bool bOn)
         {
-            return SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_PSTARTDYN, (bOn ? 1 : 0));
+            return SetData(csWriteNodeNo.INPUT_BIT_WORD0_PSTARTDYN, (bOn ? 1 : 0));
         }
         public int SetPStartStatical(bool bOn)
         {
-            return SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_PSTARTSTATICAL, (bOn ? 1 : 0));
+            return SetData(csWriteNodeNo.INPUT_BIT_WORD0_PSTARTSTATICAL, (bOn ? 1 : 0));
         }
         public int SetProgramStop(bool bOn)
         {
-            return SetData((int)csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP, (bOn ? 1 : 0));
+            return SetData(csWriteNodeNo.INPUT_BIT_WORD0_PROGSTOP, (bOn ? 1 : 0));
         }
 
         public void SetReset()
@@ -2271,17 +2268,17 @@ namespace TalnoTec.Trumpf
 
         public int SetProgramNo(int no)
         {
-            return SetData((int)csWriteNodeNo.INPUT_WORD1_PROGRAM_NO, no);
+            return SetData(csWriteNodeNo.INPUT_WORD1_PROGRAM_NO, no);
         }
 
         public int SetPowerInInputWord3(int value1)
         {
-            return SetData((int)csWriteNodeNo.INPUT_WORD3, value1);
+            return SetData(csWriteNodeNo.INPUT_WORD3, value1);
         }
 
         public int SetPowerInInputWord4(int value1)
         {
-            return SetData((int)csWriteNodeNo.INPUT_WORD4, value1);
+            return SetData(csWriteNodeNo.INPUT_WORD4, value1);
         }
 
 
@@ -2353,14 +2350,13 @@ namespace TalnoTec.Trumpf
                 throw ServiceResultException.Create(ExceptionEmptyNodes, "Parameter가 등록되지 않음");
             }
 
-            var requestHeader = octRequest;
             StatusCodeCollection results = null;
             DiagnosticInfoCollection diagnosticInfos = null;
 
             lock (sessionLock)
             {
                 ResponseHeader responseHeader = _session.Write(
-                requestHeader,
+                octRequest,
                 octNodes,
                 out results,
                 out diagnosticInfos);
@@ -2381,7 +2377,7 @@ namespace TalnoTec.Trumpf
             try
             {
                 Opc.Ua.NodeId node = new Opc.Ua.NodeId(nodeId);
-                octRequest.ReturnDiagnostics = (uint)0x3FF;
+                octRequest.ReturnDiagnostics = (uint)DiagnosticsMasks.All;
                 Opc.Ua.WriteValue writeValue = new Opc.Ua.WriteValue();
                 writeValue.NodeId = node;
                 writeValue.AttributeId = Attributes.Value;

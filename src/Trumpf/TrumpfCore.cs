@@ -30,7 +30,6 @@ namespace TalnoTec.Trumpf
                 ExplorerNodes(new NodeId("ns=2;s=Device"));
                 
 
-                double time = _session.SessionTimeout * 0.8;
                 _subscription = new Subscription(_session.DefaultSubscription) { PublishingEnabled = true, PublishingInterval = 50 };
                
                 return 0;
@@ -63,7 +62,6 @@ namespace TalnoTec.Trumpf
         {
             try
             {
-                var notification = e.NotificationValue as MonitoredItemNotification;
 
                 foreach (var val in item.DequeueValues())
                 {
@@ -243,7 +241,7 @@ namespace TalnoTec.Trumpf
         {
             int value = 5; // Laser 종료 프로그램 번호
             //프로그램 번호를 변경합니다.
-            WriteValue valaseOff = new WriteValue()
+            WriteValue laserOffWrite = new WriteValue()
             {
                 NodeId = new NodeId("ns=2;s=Activation.MPI-Slot01.Input.Word01.PROGRAM_No"),
                 AttributeId = Attributes.Value,
@@ -257,12 +255,10 @@ namespace TalnoTec.Trumpf
             };
 
             //장비에 쓰기(ProgramNumber의 설정값 변경)
-            WriteValueCollection writes = new WriteValueCollection { valaseOff };
+            WriteValueCollection writes = new WriteValueCollection { laserOffWrite };
          
             _session.Write(null, writes, out StatusCodeCollection results, out DiagnosticInfoCollection diag);
-            var stCodeResult = results[0];
-
-            return StatusCode.IsBad(stCodeResult) ? -4000000 : 0;
+            return StatusCode.IsBad(results[0]) ? -4000000 : 0;
         }
 
         public int LaserOn()
@@ -271,7 +267,6 @@ namespace TalnoTec.Trumpf
             {
                 DataValue value = _session.ReadValue(new NodeId("ns=2;s=PulseData.PulsePowerNominal"));
 
-                double time = _session.SessionTimeout;
             }
             catch (Exception) 
             {
