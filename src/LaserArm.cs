@@ -592,7 +592,7 @@ namespace TalnoTec
 				// Queues emission off and waits up to 7 s for the link to go idle before stopping
 				// the threads. If a write is already pending, SetData refuses (3) until it is
 				// acknowledged, and emission off is queued then, within the same 7 s.
-				while (SetData(1, 0) == 3 && DateTime.Now.Subtract(prevTime).TotalMilliseconds <= nWaitTime * 1000)
+				while (SetData(csWriteCOH.LASER_START, 0) == 3 && DateTime.Now.Subtract(prevTime).TotalMilliseconds <= nWaitTime * 1000)
 					Thread.Sleep(10);
 
 
@@ -770,13 +770,13 @@ namespace TalnoTec
 						nLaserStatus = eLaserStatus.STATUS_LASER_ON_STEP;
 
 						//PILOT LASER OFF
-						SetData(2, 0);
+						SetData(csWriteCOH.PILOT_LASER, 0);
 
 						//Start Time
 						prevTime = DateTime.Now;
 
 						//Check error status
-						if (ReadNode[4].nRet == 0)
+						if (ReadNode[csReadCOH.ERROR_STATUS].nRet == 0)
 						{
 							nSequence = eSeqStep.SEQ_LASER_ON_REMOTE_ON;
 						}
@@ -789,7 +789,7 @@ namespace TalnoTec
 
 						case eSeqStep.SEQ_LASER_ON_REMOTE_ON:
 						//Remote On
-						if (ReadNode[6].strRet == "REMOTE")
+						if (ReadNode[csReadCOH.CONTROL_MODE].strRet == "REMOTE")
 						{
 							//Start Time
 							prevTime = DateTime.Now;
@@ -801,7 +801,7 @@ namespace TalnoTec
 						{
 							// SetData refuses with 3 while the write of a step before is not yet
 							// acknowledged: the step is tried again on the next pass, until the timeout.
-							if (SetData(4, 1) == 3 && DateTime.Now.Subtract(prevTime).TotalMilliseconds <= nTimeOut * 1000)
+							if (SetData(csWriteCOH.CONTROL_MODE, 1) == 3 && DateTime.Now.Subtract(prevTime).TotalMilliseconds <= nTimeOut * 1000)
 								break;
 
 							//Start Time
@@ -823,7 +823,7 @@ namespace TalnoTec
 							nSequence = eSeqStep.SEQ_NONE;
 
 						}
-						if (ReadNode[6].strRet == "REMOTE")
+						if (ReadNode[csReadCOH.CONTROL_MODE].strRet == "REMOTE")
 						{
 							//Start Time
 							prevTime = DateTime.Now;
@@ -834,7 +834,7 @@ namespace TalnoTec
 
 						case eSeqStep.SEQ_LASER_ON_MAINS:
 						//MAINS ON
-						if (ReadNode[2].nRet == 1)
+						if (ReadNode[csReadCOH.MAINS_STATUS].nRet == 1)
 						{
 							//Start Time
 							prevTime = DateTime.Now;
@@ -844,7 +844,7 @@ namespace TalnoTec
 						}
 						else
 						{
-							if (SetData(0, 1) == 3 && DateTime.Now.Subtract(prevTime).TotalMilliseconds <= nTimeOut * 1000)
+							if (SetData(csWriteCOH.SYSTEM_START, 1) == 3 && DateTime.Now.Subtract(prevTime).TotalMilliseconds <= nTimeOut * 1000)
 								break;
 
 							//Start Time
@@ -863,7 +863,7 @@ namespace TalnoTec
 
 							nSequence = eSeqStep.SEQ_NONE;
 						}
-						if (ReadNode[2].nRet == 1)
+						if (ReadNode[csReadCOH.MAINS_STATUS].nRet == 1)
 
 						{
 							//Start Time
@@ -888,7 +888,7 @@ namespace TalnoTec
 
 						case eSeqStep.SEQ_LASER_ON_READY:
 						//READY ON
-						if (SetData(1, 1) == 3 && DateTime.Now.Subtract(prevTime).TotalMilliseconds <= nTimeOut * 1000)
+						if (SetData(csWriteCOH.LASER_START, 1) == 3 && DateTime.Now.Subtract(prevTime).TotalMilliseconds <= nTimeOut * 1000)
 							break;
 
 						//Start Time
@@ -918,7 +918,7 @@ namespace TalnoTec
 								nSequence = eSeqStep.SEQ_NONE;
 							}
 						}
-						if (ReadNode[1].nRet == 1)
+						if (ReadNode[csReadCOH.EMS_STATUS].nRet == 1)
 						{
 							nLaserStatus = eLaserStatus.STATUS_LASER_READY;
 
@@ -932,10 +932,10 @@ namespace TalnoTec
 						nLaserStatus = eLaserStatus.STATUS_LASER_OFF_STEP;
 
 						//Check error status
-						if (ReadNode[4].nRet == 0)
+						if (ReadNode[csReadCOH.ERROR_STATUS].nRet == 0)
 						{
 							//EMISSION OFF
-							SetData(1, 0);
+							SetData(csWriteCOH.LASER_START, 0);
 
 							//Start Time
 							prevTime = DateTime.Now;
@@ -959,7 +959,7 @@ namespace TalnoTec
 
 							nSequence = eSeqStep.SEQ_NONE;
 						}
-						if (ReadNode[1].nRet == 0)
+						if (ReadNode[csReadCOH.EMS_STATUS].nRet == 0)
 						{
 							nLaserStatus = eLaserStatus.STATUS_LASER_OFF;
 
@@ -969,7 +969,7 @@ namespace TalnoTec
 
 						case eSeqStep.SEQ_LASER_PILOT_LASER_ON_START:
 						//EMISSION OFF
-						SetData(1, 0);
+						SetData(csWriteCOH.LASER_START, 0);
 
 						//Start Time
 						prevTime = DateTime.Now;
@@ -990,7 +990,7 @@ namespace TalnoTec
 						// (SetData(4,0) sends "!spm 1") before the pilot beam is turned on.
 						// The step moves on only once SetData takes the write (not 3, a write pending).
 						//LOCAL MODE ON
-						if (ReadNode[1].nRet == 0 && SetData(4, 0) != 3)
+						if (ReadNode[csReadCOH.EMS_STATUS].nRet == 0 && SetData(csWriteCOH.CONTROL_MODE, 0) != 3)
 						{
 							//Start Time
 							prevTime = DateTime.Now;
@@ -1009,7 +1009,7 @@ namespace TalnoTec
 							nSequence = eSeqStep.SEQ_NONE;
 						}
 						//PILOT LASER ON
-						if (ReadNode[6].strRet == "LOCAL" && SetData(2, 1) != 3)
+						if (ReadNode[csReadCOH.CONTROL_MODE].strRet == "LOCAL" && SetData(csWriteCOH.PILOT_LASER, 1) != 3)
 						{
 							//Start Time
 							prevTime = DateTime.Now;
@@ -1027,7 +1027,7 @@ namespace TalnoTec
 
 							nSequence = eSeqStep.SEQ_NONE;
 						}
-						if (ReadNode[5].nRet == 1)
+						if (ReadNode[csReadCOH.PILOT_LASER_STATE].nRet == 1)
 						{
 							// The pilot sequences finish with STATUS_NONE, not a READY or OFF
 							// state.
@@ -1039,7 +1039,7 @@ namespace TalnoTec
 
 						case eSeqStep.SEQ_LASER_PILOT_LASER_OFF_START:
 						//PILOT LASER OFF
-						SetData(2, 0);
+						SetData(csWriteCOH.PILOT_LASER, 0);
 
 						//Start Time
 						prevTime = DateTime.Now;
@@ -1056,7 +1056,7 @@ namespace TalnoTec
 
 							nSequence = eSeqStep.SEQ_NONE;
 						}
-						if (ReadNode[5].nRet == 0)
+						if (ReadNode[csReadCOH.PILOT_LASER_STATE].nRet == 0)
 						{
 							nLaserStatus = eLaserStatus.STATUS_NONE;
 
@@ -1111,28 +1111,28 @@ namespace TalnoTec
 			{
 
 				case 0:
-				strCommand = WriteNode[0].strNodeName;
+				strCommand = WriteNode[csWriteCOH.SYSTEM_START].strNodeName;
 				break;
 
 				case 1:
-				strCommand = WriteNode[1].strNodeName +
-					(WriteNode[1].nSettingValue == 1 ? "1" : "0") + CRLF;
+				strCommand = WriteNode[csWriteCOH.LASER_START].strNodeName +
+					(WriteNode[csWriteCOH.LASER_START].nSettingValue == 1 ? "1" : "0") + CRLF;
 				break;
 
 				case 2:
-				strCommand = WriteNode[2].strNodeName +
-					(WriteNode[2].nSettingValue == 1 ? "1" : "0") + CRLF;
+				strCommand = WriteNode[csWriteCOH.PILOT_LASER].strNodeName +
+					(WriteNode[csWriteCOH.PILOT_LASER].nSettingValue == 1 ? "1" : "0") + CRLF;
 				break;
 
 				case 3:
-				strCommand = WriteNode[3].strNodeName;
+				strCommand = WriteNode[csWriteCOH.LASER_RESET].strNodeName;
 				break;
 
 				case 4:
 				// The control-mode flag is inverted: 1 sends "2" (REMOTE), 0 sends "1" (LOCAL),
 				// matching the ?spm read codes.
-				strCommand = WriteNode[4].strNodeName +
-					(WriteNode[4].nSettingValue == 1 ? "2" : "1") + CRLF;
+				strCommand = WriteNode[csWriteCOH.CONTROL_MODE].strNodeName +
+					(WriteNode[csWriteCOH.CONTROL_MODE].nSettingValue == 1 ? "2" : "1") + CRLF;
 				break;
 			}
 
@@ -1192,8 +1192,8 @@ namespace TalnoTec
 		{
 			lsPower = new List<double>();
 
-			lsPower.Add(ReadNode[17].dRet);
-			lsPower.Add(ReadNode[18].dRet);
+			lsPower.Add(ReadNode[csReadCOH.LASER_POWER_CENTER].dRet);
+			lsPower.Add(ReadNode[csReadCOH.LASER_POWER_RING].dRet);
 		}
 
 		public bool ResetFault()
@@ -1247,10 +1247,10 @@ namespace TalnoTec
 
 					switch (ReadNode[nReadNo].nNodeType)
 					{
-						case 7:   //bool
+						case (byte)NODETYPE.BOOL:
 						strRtn = ReadNode[nReadNo].nRet == 1 ? "1" : "0";
 						break;
-						case 2:   //string
+						case (byte)NODETYPE.STRING:
 						strRtn = ReadNode[nReadNo].strRet;
 						break;
 						default:  //double
@@ -1267,10 +1267,10 @@ namespace TalnoTec
 
 
 					// Start (key 100) is reported by the mains state.
-					if (nReadNo == 0) strRtn = ReadNode[2].nRet == 1 ? "1" : "0";
-					else if (nReadNo == 1) strRtn = ReadNode[1].nRet == 1 ? "1" : "0";
-					else if (nReadNo == 2) strRtn = ReadNode[5].nRet == 1 ? "1" : "0";
-					else if (nReadNo == 4) strRtn = ReadNode[6].strRet == "REMOTE" ? "1" : "0";
+					if (nReadNo == 0) strRtn = ReadNode[csReadCOH.MAINS_STATUS].nRet == 1 ? "1" : "0";
+					else if (nReadNo == 1) strRtn = ReadNode[csReadCOH.EMS_STATUS].nRet == 1 ? "1" : "0";
+					else if (nReadNo == 2) strRtn = ReadNode[csReadCOH.PILOT_LASER_STATE].nRet == 1 ? "1" : "0";
+					else if (nReadNo == 4) strRtn = ReadNode[csReadCOH.CONTROL_MODE].strRet == "REMOTE" ? "1" : "0";
 					else strRtn = "0";
 
 				}
@@ -1290,8 +1290,8 @@ namespace TalnoTec
 
 		public void GetLaserPower(out double power1, out double power2)
 		{
-			power1 = ReadNode[17].dRet;
-			power2 = ReadNode[18].dRet;
+			power1 = ReadNode[csReadCOH.LASER_POWER_CENTER].dRet;
+			power2 = ReadNode[csReadCOH.LASER_POWER_RING].dRet;
 		}
 
 		/// <summary>
@@ -1336,7 +1336,7 @@ namespace TalnoTec
 
 		public bool GetLaserError()
 		{
-			return ReadNode[4].nRet == 1 ? true : false;
+			return ReadNode[csReadCOH.ERROR_STATUS].nRet == 1 ? true : false;
 		}
 		public bool GetExternalActivation()
 		{
@@ -1350,7 +1350,7 @@ namespace TalnoTec
 		{
 			lock (readNodeLock)
 			{
-				return ReadNode[1].nRet == 1 ? true : false;  //ReadNode[1] == Emission On State
+				return ReadNode[csReadCOH.EMS_STATUS].nRet == 1 ? true : false;
 			}
 		}
 
@@ -1366,7 +1366,7 @@ namespace TalnoTec
 		{
 			lock (readNodeLock)
 			{
-				return ReadNode[2].nRet == 1 ? true : false;
+				return ReadNode[csReadCOH.MAINS_STATUS].nRet == 1 ? true : false;
 			}
 		}
 
@@ -1456,63 +1456,63 @@ namespace TalnoTec
 
 		public bool GetInitCommunication()
 		{
-			return ReadNode[0].nRet == 1 ? true : false;
+			return ReadNode[csReadCOH.INIT_COMMUNICATION].nRet == 1 ? true : false;
 		}
 
 		public bool GetEmissionStatus()
 		{
-			return ReadNode[1].nRet == 1 ? true : false;
+			return ReadNode[csReadCOH.EMS_STATUS].nRet == 1 ? true : false;
 		}
 
 		public bool GetWariningStatus()
 		{
-			return ReadNode[3].nRet == 1 ? true : false;
+			return ReadNode[csReadCOH.WARNING_STATUS].nRet == 1 ? true : false;
 		}
 
 		public bool GetPilotLaserStatus()
 		{
-			return ReadNode[5].nRet == 1 ? true : false;
+			return ReadNode[csReadCOH.PILOT_LASER_STATE].nRet == 1 ? true : false;
 		}
 
 		public string GetControlMode()
 		{
-			return ReadNode[6].strRet;
+			return ReadNode[csReadCOH.CONTROL_MODE].strRet;
 		}
 
 		public string GetPowerCenter()
 		{
-			return ReadNode[17].strRet;
+			return ReadNode[csReadCOH.LASER_POWER_CENTER].strRet;
 		}
 
 		public string GetPowerRing()
 		{
-			return ReadNode[18].strRet;
+			return ReadNode[csReadCOH.LASER_POWER_RING].strRet;
 		}
 
 		public bool GetStartLaserSetBitStatus()
 		{
-			return WriteNode[0].nSettingValue == 1 ? true : false;
+			return WriteNode[csWriteCOH.SYSTEM_START].nSettingValue == 1 ? true : false;
 		}
 
 		public bool GetLaserStartSetBitStatus()
 		{
-			return WriteNode[1].nSettingValue == 1 ? true : false;
+			return WriteNode[csWriteCOH.LASER_START].nSettingValue == 1 ? true : false;
 		}
 
 		public bool GetPilotLaserSetBitStatus()
 		{
-			return WriteNode[2].nSettingValue == 1 ? true : false;
+			return WriteNode[csWriteCOH.PILOT_LASER].nSettingValue == 1 ? true : false;
 		}
 
 		public bool GetLaserResetSetBitStatus()
 		{
-			return WriteNode[3].nSettingValue == 1 ? true : false;
+			return WriteNode[csWriteCOH.LASER_RESET].nSettingValue == 1 ? true : false;
 		}
 
 		public bool GetControlModeSetStatus()
 		{
 			// True means REMOTE was last requested.
-			return WriteNode[4].nSettingValue == 1 ? true : false;
+			return WriteNode[csWriteCOH.CONTROL_MODE].nSettingValue == 1 ? true : false;
 		}
 	}
 }

@@ -163,17 +163,13 @@ namespace TalnoTec
 
         public int PilotLaserOn()
         {
-            int Result = 0;
             // The guide beam is a bare output write with no interlock check.
-            Result = SetLaserDOCommand(PAIXIO.ePCDOAddress.PILOT_LASER_START, true) == true ? 0 : -4000000;
-            return Result;
+            return SetLaserDOCommand(PAIXIO.ePCDOAddress.PILOT_LASER_START, true) == true ? 0 : -4000000;
         }
 
         public int PilotLaserOff()
         {
-            int Result = 0;
-            Result = SetLaserDOCommand(PAIXIO.ePCDOAddress.PILOT_LASER_START, false) == true ? 0 : -4000000;
-            return Result;
+            return SetLaserDOCommand(PAIXIO.ePCDOAddress.PILOT_LASER_START, false) == true ? 0 : -4000000;
         }
 
         public bool GetConnected()
@@ -199,8 +195,7 @@ namespace TalnoTec
             // Polls every 300 ms and stops as soon as the unit reports disconnected.
             while (GetConnected())
             {
-                int delay = 300;
-                System.Threading.Thread.Sleep(delay);
+                System.Threading.Thread.Sleep(300);
                 GetLaserAllStatus();
             }
         }
@@ -405,10 +400,10 @@ namespace TalnoTec
             else
                 _IO._iOUnit.WriteDoBit(Convert.ToInt32(PAIXIO.ePDOAddress.LASER_READY), false);
 
-            bool[] arrDataDI = new bool[Convert.ToInt32(_IO._iOUnit.GetDICount())];
+            bool[] arrDataDO = new bool[Convert.ToInt32(_IO._iOUnit.GetDICount())];
             // Outputs are read into an array sized from the input count, and only the read result
             // is returned.
-            int Result = _IO._iOUnit.GetDoArray(ref arrDataDI);
+            int Result = _IO._iOUnit.GetDoArray(ref arrDataDO);
 
             if (Result == 0)
             {                
