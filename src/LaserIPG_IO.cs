@@ -134,15 +134,11 @@ namespace TalnoTec
         /// </summary>
         public int PilotLaserOn()
         {
-            int res = SetLaserDOCommand(IOModuleInfo.eADOAddress.LMA_OUT, true) ? 0 : -4000000;
-
-            return res;
+            return SetLaserDOCommand(IOModuleInfo.eADOAddress.LMA_OUT, true) ? 0 : -4000000;
         }
         public int PilotLaserOff()
         {
-            int res = SetLaserDOCommand(IOModuleInfo.eADOAddress.LMA_OUT, false) ? 0 : -4000000;
-
-            return res;
+            return SetLaserDOCommand(IOModuleInfo.eADOAddress.LMA_OUT, false) ? 0 : -4000000;
         }
         public bool GetConnected()
         {
@@ -175,8 +171,7 @@ namespace TalnoTec
             // immediately.
             while (GetConnected())
             {
-                int nPollingTime = 300;
-                Thread.Sleep(nPollingTime);
+                Thread.Sleep(300);
                 GetLaserAllStatus();
             }
         }

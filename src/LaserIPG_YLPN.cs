@@ -201,7 +201,7 @@ namespace TalnoTec
             if (_IsSimul == true) return 0;
             // -17000 means not connected, and -2000 means the write failed. The other setters use
             // the same codes.
-            if (IsCommError == true) return -17000;
+            if (IsCommError == true) return (int)eLaserErr.COMMUNICATION_ERR;
 
             eSetCommand cmd = isEnable ? eSetCommand.EEON : eSetCommand.EEOFF;
             return SendCommand(cmd) ? 0 : -2000;
@@ -214,7 +214,7 @@ namespace TalnoTec
         public int SetEmission(bool isOn)
         {
             if (_IsSimul == true) return 0;
-            if (IsCommError == true) return -17000;
+            if (IsCommError == true) return (int)eLaserErr.COMMUNICATION_ERR;
 
             eSetCommand cmd = isOn ? eSetCommand.LaserEmissionOn : eSetCommand.LaserEmissionOff;
             return SendCommand(cmd) ? 0 : -2000;
@@ -230,7 +230,7 @@ namespace TalnoTec
                 _OperatingPower = power;
                 return 0;
             }
-            if (IsCommError == true) return -17000;
+            if (IsCommError == true) return (int)eLaserErr.COMMUNICATION_ERR;
 
             return SetOperatingPower((float)power) ? 0 : -2000;
         }
@@ -246,7 +246,7 @@ namespace TalnoTec
 
             float value;
             if (GetOperatingPowerInPercent(out value))
-                return (double)value;
+                return value;
 
             return -1;
         }
@@ -261,7 +261,7 @@ namespace TalnoTec
 
             float value;
             if (GetOperatingPowerInWatt(out value))
-                return (double)value;
+                return value;
 
             return -1;
         }
@@ -276,7 +276,7 @@ namespace TalnoTec
             if (IsCommError == true) return -1;
             float value;
             if (GetOperatingPulseEnergy(out value))
-                return (double)value;
+                return value;
 
             return -1;
         }
@@ -295,7 +295,7 @@ namespace TalnoTec
             
             // Calls the float overload below, since the argument is cast to float. That is not
             // recursion into this method.
-            if (IsCommError == true) return -17000;
+            if (IsCommError == true) return (int)eLaserErr.COMMUNICATION_ERR;
 
             // The value is sent with one decimal place, so 12.34 goes out as "12.3".
             return SetPulseRepetitionRate((float)repetitionRate) ? 0 : -2000;
@@ -312,7 +312,7 @@ namespace TalnoTec
             if (IsCommError == true) return -1;
             float value;
             if (GetPulseRepetitionRate(out value))
-                return (double)value;
+                return value;
 
             return -1;
         }
@@ -328,7 +328,7 @@ namespace TalnoTec
 
             float temperature;
             if (GetDeviceTemperature(out temperature))
-                return (double)temperature;
+                return temperature;
 
             return -1;
         }
@@ -340,7 +340,7 @@ namespace TalnoTec
         public int ResetAlarm()
         {
             if (_IsSimul == true) return 0;
-            if (IsCommError == true) return -17000;
+            if (IsCommError == true) return (int)eLaserErr.COMMUNICATION_ERR;
 
             return SendCommand(eSetCommand.ResetAlarms) ? 0 : -2000;
         }
@@ -380,7 +380,7 @@ namespace TalnoTec
             string sCmd = GetCommand((int)eReadCommand.ReadAPDModeDescription, parameter);
             string received = WriteAndReadLine(sCmd);
 
-            return ParseCommand(received, out retValue, eReadCommand.ReadAPDModeDescription); ;
+            return ParseCommand(received, out retValue, eReadCommand.ReadAPDModeDescription);
         }
         /// <summary>
         /// Read command with short return value
@@ -468,7 +468,7 @@ namespace TalnoTec
         }
         private bool SendCommand(eSetCommand cmdCode, int value)
         {
-            return Write(GetCommand((int)cmdCode, (int)value));
+            return Write(GetCommand((int)cmdCode, value));
         }
         private bool SendCommand(eSetCommand cmdCode, float value, int digitsAfterPoint=1)
         {

@@ -469,8 +469,7 @@ namespace TalnoTec
         private void UpdateLaserStatus()
         {
             // The thread waits 300 ms, refreshes the status once and then exits.
-            int nThreadInterval = 300; // ms
-            Thread.Sleep(nThreadInterval);
+            Thread.Sleep(300); // ms
 
             GetLaserAllStatus();
         }
@@ -528,7 +527,6 @@ namespace TalnoTec
 
         public string GetPowerCenter()
         {
-            double w = this.stLaserData.SetPower;
             return "";
         }
 
@@ -564,11 +562,11 @@ namespace TalnoTec
         #endregion
 
 
-        /// <summary>ì¥ºñ¿Í Åë½Å½Ã TCP/UDP ·¡ÇÎ ALL-in-ONE</summary>
-        private int SendNReceive(eFunctionCommand eSetCommand, byte[] nData, out STRUCT_COMMAND_RESPONSE stReceive)
+        /// <summary>Sends one command frame to the laser and reads its reply.</summary>
+        private int SendNReceive(eFunctionCommand command, byte[] nData, out STRUCT_COMMAND_RESPONSE stReceive)
         {
             STRUCT_COMMAND_REQUEST stQuery = new STRUCT_COMMAND_REQUEST(nData);
-            stQuery.nCommandCode = (ushort)eSetCommand;
+            stQuery.nCommandCode = (ushort)command;
             stQuery.nReserve = 0;
             // A null payload is allowed, as for status queries, and is sent as a zero data size.
             if (nData == null)
