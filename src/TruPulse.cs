@@ -279,9 +279,7 @@ namespace TalnoTec
         // 0x45 SetInterfaceMode
         public bool SetInterfaceMode(byte mode)
         {
-            var result = ExecAck(eFunctionCommand.SetInterfaceMode, new byte[] { mode });
-         
-            return result;
+            return ExecAck(eFunctionCommand.SetInterfaceMode, new byte[] { mode });
         }
 
         // 0x46 GetInterfaceMode
@@ -346,8 +344,7 @@ namespace TalnoTec
         {
             try
             {
-                var mod = U16BE(channel);
-                var r = Exec(eFunctionCommand.GetAnalogueSignal, mod);
+                var r = Exec(eFunctionCommand.GetAnalogueSignal, U16BE(channel));
                 // The value comes from data bytes 2 to 3; the first two data bytes are not read.
                 // The returned channel is the caller's argument, not from the reply.
                 ushort value = r.DataU16BE(2);
@@ -410,8 +407,7 @@ namespace TalnoTec
         // 0x4A SetPumpDutyFactor
         public bool SetPumpDutyFactor(ushort permille)
         {
-            var result = ExecAck(eFunctionCommand.SetPumpDutyFactor, U16BE(permille));
-            return result;
+            return ExecAck(eFunctionCommand.SetPumpDutyFactor, U16BE(permille));
         }
 
         // 0x55 GetPumpDutyFactor
@@ -506,10 +502,10 @@ namespace TalnoTec
             try
             {
                 var r = Exec(eFunctionCommand.QueryHardwareInterface);
-                uint HighRaw = (uint)(r.DataU16BE(0));
-                uint LowRaw = (uint)(r.DataU16BE(2));
-                uint ActiveAnalogRaw = (uint)(r.DataU16BE(4));
-                uint SimmerAnalogRaw = (uint)(r.DataU16BE(6));
+                uint HighRaw = r.DataU16BE(0);
+                uint LowRaw = r.DataU16BE(2);
+                uint ActiveAnalogRaw = r.DataU16BE(4);
+                uint SimmerAnalogRaw = r.DataU16BE(6);
                 return (HighRaw, LowRaw, ActiveAnalogRaw, SimmerAnalogRaw);
             }
             catch (Exception ex)
@@ -581,8 +577,7 @@ namespace TalnoTec
 
         private bool ExecAck(eFunctionCommand cmd, byte[] args = null)
         {
-            var resp = Exec(cmd, args);
-            return resp.ResponseOk;
+            return Exec(cmd, args).ResponseOk;
         }
 
         /// <summary>

@@ -176,8 +176,7 @@ namespace TalnoTec
         {
             // Single output with no delay and no read-back; GetPilotLaserSetBitStatus reads the
             // output back.
-            int iRet = SetLaserDOCommand(IOModuleInfo.eADOAddress.ADO_Pilot_On, true) ? 0 : ERROR_DEV;
-            return iRet;
+            return SetLaserDOCommand(IOModuleInfo.eADOAddress.ADO_Pilot_On, true) ? 0 : ERROR_DEV;
         }
 
         /// <summary>
@@ -185,8 +184,7 @@ namespace TalnoTec
         /// </summary>
         public int PilotLaserOff()
         {
-            int iRet = SetLaserDOCommand(IOModuleInfo.eADOAddress.ADO_Pilot_On, false) ? 0 : ERROR_DEV;
-            return iRet;
+            return SetLaserDOCommand(IOModuleInfo.eADOAddress.ADO_Pilot_On, false) ? 0 : ERROR_DEV;
         }
 
         /// <summary>
@@ -222,8 +220,7 @@ namespace TalnoTec
             while (GetConnected())
             {
                 // Poll period in milliseconds; the sleep comes before each read.
-                int iResult = 300;
-                Thread.Sleep(iResult);
+                Thread.Sleep(300);
 
                 // The result is discarded and no field is updated, so a failed read does not stop
                 // the loop.
@@ -348,10 +345,10 @@ namespace TalnoTec
         {
             if (_IsSimul) return false;
 
-            bool _bSetStatus = false;
-            GetLaserDoStatus(IOModuleInfo.eADOAddress.ADO_Laser_Start, out _bSetStatus);
+            bool bSetStatus = false;
+            GetLaserDoStatus(IOModuleInfo.eADOAddress.ADO_Laser_Start, out bSetStatus);
 
-            return _bSetStatus;
+            return bSetStatus;
         }
 
         /// <summary>
@@ -361,10 +358,10 @@ namespace TalnoTec
         {
             if (_IsSimul) return false;
 
-            bool _bSetStatus = false;
-            GetLaserDoStatus(IOModuleInfo.eADOAddress.ADO_Pilot_On, out _bSetStatus);
+            bool bSetStatus = false;
+            GetLaserDoStatus(IOModuleInfo.eADOAddress.ADO_Pilot_On, out bSetStatus);
 
-            return _bSetStatus;
+            return bSetStatus;
         }
 
         /// <summary>
@@ -374,10 +371,10 @@ namespace TalnoTec
         {
             if (_IsSimul) return false;
 
-            bool _bSetStatus = false;
-            GetLaserDoStatus(IOModuleInfo.eADOAddress.ADO_Laser_Reset, out _bSetStatus);
+            bool bSetStatus = false;
+            GetLaserDoStatus(IOModuleInfo.eADOAddress.ADO_Laser_Reset, out bSetStatus);
 
-            return _bSetStatus;
+            return bSetStatus;
         }
 
         /// <summary>
