@@ -44,8 +44,7 @@ namespace TalnoTec
 		{
 			// In simulation no connection is made and 0 is returned.
 			if (_IsSimul) return 0;
-			SocketConnConfig config = Config.ConnConfig as SocketConnConfig;
-			return Connect(config);
+			return Connect(Config.ConnConfig as SocketConnConfig);
 		}
 
 		public void DisConnect()
@@ -200,7 +199,7 @@ namespace TalnoTec
 		{
 			if (_IsCommError)
 			{
-				return -17000;
+				return (int)eLaserErr.COMMUNICATION_ERR;
 			}
 			byte[] recv;
 			// A result of 0 from SendAndRecieve means success; the reply bytes are discarded.
@@ -235,7 +234,7 @@ namespace TalnoTec
 		{
 			if (_IsCommError)
 			{
-				return -17000;
+				return (int)eLaserErr.COMMUNICATION_ERR;
 			}
 			byte[] recv;
 			return SendAndRecieve(bEmission?"START":"STOP", out recv, 2000);
@@ -245,7 +244,7 @@ namespace TalnoTec
 		{
 			if (_IsCommError)
 			{
-				return -17000;
+				return (int)eLaserErr.COMMUNICATION_ERR;
 			}
 			byte[] recv;
 			// The value is sent with one decimal, so 12.34 goes out as "RL=12.3" and 12.35 rounds.
@@ -256,7 +255,7 @@ namespace TalnoTec
 		{
 			if (_IsCommError)
 			{
-				return -17000;
+				return (int)eLaserErr.COMMUNICATION_ERR;
 			}
 			byte[] recv;
 			return SendAndRecieve(string.Format("PM={0}", iTrigger), out recv, 2000);
@@ -266,7 +265,7 @@ namespace TalnoTec
 		{
 			if (_IsCommError)
 			{
-				return -17000;
+				return (int)eLaserErr.COMMUNICATION_ERR;
 			}
 			byte[] recv;
 			return SendAndRecieve(string.Format("BURST={0}", iBurst), out recv, 2000);
@@ -276,7 +275,7 @@ namespace TalnoTec
 		{
 			if (_IsCommError)
 			{
-				return -17000;
+				return (int)eLaserErr.COMMUNICATION_ERR;
 			}
 			byte[] recv;
 			return SendAndRecieve(string.Format("RRAMPSET={0}", iRepRate), out recv, 2000);

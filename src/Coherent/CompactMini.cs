@@ -341,9 +341,7 @@ namespace TalnoTec.Coherent
                 Log.E("Reconnect: Port Close is failed", "Reconnect");
             }
 
-            int iRes = ConnectAndInit();
-
-            return iRes;
+            return ConnectAndInit();
         }
 
         public void ErrorReset()
@@ -383,11 +381,11 @@ namespace TalnoTec.Coherent
         #region..Private Methods
         private string Laser_CMD_Send(string strCMD)
         {
-            string sRetern = strCMD + Convert.ToChar(asciiCR);
+            string sCommand = strCMD + Convert.ToChar(asciiCR);
 
             // On a read failure IsNetworkError stays set until ConnectAndInit opens the port
             // again, so LaserInit reports failure if any command in its sequence failed.
-            if (!ReadExisting(sRetern, out var strRes, Convert.ToChar(asciiCR)))
+            if (!ReadExisting(sCommand, out var strRes, Convert.ToChar(asciiCR)))
             {
                 IsNetworkError = true;
                 return string.Empty;

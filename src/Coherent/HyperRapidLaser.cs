@@ -227,7 +227,7 @@ namespace TalnoTec.Coherent
             // spare byte, so at most 49 bytes are accepted.
             if (wReturn > 0 && wReturn < MAX_RECV_BUFF_SIZE)
             {
-                pBuff[wReturn] = (Byte)(0);
+                pBuff[wReturn] = 0;
                 _FailCount = 0;
             }
             else
@@ -263,8 +263,7 @@ namespace TalnoTec.Coherent
         {
             if (!IsActivated) return null;
             if (!IsPortOpen()) return null;
-            int commandLength = strCMD.Length;
-            if (commandLength == 0) return null;
+            if (strCMD.Length == 0) return null;
             strCMD += "\r\n";
             return WriteAndReadLine(strCMD);
         }
@@ -300,7 +299,7 @@ namespace TalnoTec.Coherent
         {
             if (IsSimul) return 0;
 
-            if (iDiodeNo < 1 || iDiodeNo > 3)
+            if (iDiodeNo < 1 || iDiodeNo > MAX_DIODE_NUMBER)
             {
                 Log.FuncE("존재하지 않는 번호입니다.", "GetDiodeOperatingHours");
                 return -100;
@@ -607,7 +606,7 @@ namespace TalnoTec.Coherent
         /// </summary>
         public double GetActualDiodeCurrent(int iDiodeNo)
         {
-            if (iDiodeNo < 1 || iDiodeNo > 3)
+            if (iDiodeNo < 1 || iDiodeNo > MAX_DIODE_NUMBER)
             {
                 Log.FuncE("존재하지 않는 번호입니다.", "GetActualDiodeCurrent");
                 return -100;

@@ -86,7 +86,7 @@ namespace TalnoTec.Coherent
         {
             if (_IsCommError) return (int)ErrorConst.NetErrorSendCommand;
             //.. SetAlarmReset does not allow reset of errors when in Emission ON Mode! Errors must be cleared first, then Emission ON performed.
-            return (int)SendAndRecieve("FACK=1", out var rev, 2000);
+            return SendAndRecieve("FACK=1", out var rev, 2000);
         }
 
         internal string GetStatus()
@@ -104,32 +104,32 @@ namespace TalnoTec.Coherent
         internal int SetEmission(bool bEmission)
         {
             if (_IsCommError) return (int)ErrorConst.NetErrorSendCommand;
-            return (int)SendAndRecieve(bEmission ? "START" : "STOP", out var rev, 2000);
+            return SendAndRecieve(bEmission ? "START" : "STOP", out var rev, 2000);
         }
 
         internal int SetPower(double dPower)
         {
             if (_IsCommError) return (int)ErrorConst.NetErrorSendCommand;
             // Power is sent with one decimal, for example 12.345 becomes "RL=12.3".
-            return (int)SendAndRecieve(string.Format(CultureInfo.InvariantCulture, "RL={0:0.0}", dPower), out var rev, 2000);
+            return SendAndRecieve(string.Format(CultureInfo.InvariantCulture, "RL={0:0.0}", dPower), out var rev, 2000);
         }
 
         internal int SetTrigger(int iTrigger)
         {
             if (_IsCommError) return (int)ErrorConst.NetErrorSendCommand;
-            return (int)SendAndRecieve(string.Format("PM={0}", iTrigger), out var rev, 2000);
+            return SendAndRecieve(string.Format("PM={0}", iTrigger), out var rev, 2000);
         }
 
         internal int SetBurst(int iBurst)
         {
             if (_IsCommError) return (int)ErrorConst.NetErrorSendCommand;
-            return (int)SendAndRecieve(string.Format("BURST={0}", iBurst), out var rev, 2000);
+            return SendAndRecieve(string.Format("BURST={0}", iBurst), out var rev, 2000);
         }
 
         internal int SetRepRate(int iRepRate)
         {
             if (_IsCommError) return (int)ErrorConst.NetErrorSendCommand;
-            return (int)SendAndRecieve(string.Format("RRAMPSET={0}", iRepRate), out var rev, 2000);
+            return SendAndRecieve(string.Format("RRAMPSET={0}", iRepRate), out var rev, 2000);
         }
 
         /// <summary>
@@ -198,7 +198,7 @@ namespace TalnoTec.Coherent
         protected override int DoActivate(IDeviceConfig config)
         {
             if (IsSimul) return (int)ErrorConst.None;
-            return _LaserRapidLX.OnInit(config.ConnConfig as SocketConnConfig);
+            return _LaserRapidLX.OnInit(config.ConnConfig);
         }
 
         protected override int DoDeactivate()

@@ -176,17 +176,17 @@ namespace TalnoTec.Coherent
                 // Fault also leaves IsSystemActivated as it was.
                 switch (laser.GetLaserState())
                 {
-                    case -1:
+                    case (int)HyperRapidLaser._tagLaserState.LASER_STATE_BOOT:
                         IsSystemActivated = false;
                         IsSystemReady = false;
                         curSystemStatus = "Boot";
                         break;
-                    case 0:
+                    case (int)HyperRapidLaser._tagLaserState.LASER_STATE_READY:
                         IsSystemActivated = false;
                         IsSystemReady = true;
                         curSystemStatus = "Ready";
                         break;
-                    case 1:
+                    case (int)HyperRapidLaser._tagLaserState.LASER_STATE_ON:
                         IsSystemActivated = true;
                         IsSystemReady = false;
                         curSystemStatus = "On";
@@ -194,7 +194,7 @@ namespace TalnoTec.Coherent
                         // CurAmp below reports 2 as "Internal & Gated".
                         if (laser.GetPM() != 2) laser.SetPM(2);
                         break;
-                    case 2:
+                    case (int)HyperRapidLaser._tagLaserState.LASER_STATE_FAULT:
                         IsSystemReady = false;
                         curSystemStatus = "Fault";
                         break;
@@ -234,10 +234,9 @@ namespace TalnoTec.Coherent
             {
                 CurTransmission = laser.GetTransmission();
             }
-            // string.Format with a single placeholder only passes the chosen text through.
-            CurAmp = string.Format("{0}", laser.GetPM() == 2 ? "Internal & Gated" : "Internal");
+            CurAmp = laser.GetPM() == 2 ? "Internal & Gated" : "Internal";
 
-            int laserMode = laser.GetLaserState();
+            laser.GetLaserState();
         }
         private void Connect(object obj)
         {
