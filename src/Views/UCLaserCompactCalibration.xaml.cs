@@ -125,10 +125,10 @@ namespace TalnoTec.Views
         public bool IsLin1SegEnable { get; set; }
         public bool IsLin2SegEnable { get; set; }
 
-        public stPowerModelEnable(bool isLUTEnable, bool isLinSegEnalbe, bool isLin2SegEanble) {
+        public stPowerModelEnable(bool isLUTEnable, bool isLin1SegEnable, bool isLin2SegEnable) {
             IsLUTEnable  = isLUTEnable;
-            IsLin1SegEnable = isLinSegEnalbe;
-            IsLin2SegEnable = isLin2SegEanble;
+            IsLin1SegEnable = isLin1SegEnable;
+            IsLin2SegEnable = isLin2SegEnable;
         }
     }
 }

@@ -39,7 +39,7 @@ namespace TalnoTec.Views {
 
         public ICommand CMD_VisibleChanged { get; }
 
-        public ICommand CMD_CopyFromCurernt2New { get; }
+        public ICommand CMD_CopyFromCurrent2New { get; }
 
         public ICommand CMD_PowerMeterSetZero { get; }
 
@@ -125,7 +125,7 @@ namespace TalnoTec.Views {
         public double PowerMeterWatt {
             get => _powerMeterWatt;
             set {
-                SetProperty(ref _powerMeterWatt, Math.Round(value, 4));
+                SetProperty(ref _powerMeterWatt, Math.Round(value, precision4));
             }
         }
 
@@ -551,7 +551,7 @@ namespace TalnoTec.Views {
 
             CMD_VisibleChanged = new DelegateCommand(VisibleChanged);
 
-            CMD_CopyFromCurernt2New = new DelegateCommand(CopyFromCurrent2New);
+            CMD_CopyFromCurrent2New = new DelegateCommand(CopyFromCurrent2New);
             CMD_PowerMeterSetZero = new DelegateCommand(PowerMeterSetZero);
 
             CMD_LaserTargetPowerSet = new DelegateCommand(LaserTargetPowerSet);
@@ -598,7 +598,7 @@ namespace TalnoTec.Views {
                 PlotList[1].IsSelected = true;
                 foreach (var item in CurrentCalibData) {
                     var percent = item.PowerPerc;
-                    var watt = Math.Round(item.PowerWatt, 3);
+                    var watt = Math.Round(item.PowerWatt, precision3);
                     NewCalibData.Add(new PowerCalibData { PowerPerc = percent, PowerWatt = watt, Use = true });
                     observableValuesNew.Add(new ObservablePoint(percent, watt));
                 }
@@ -617,8 +617,8 @@ namespace TalnoTec.Views {
         /// </summary>
         private void SaveAsCSV(object obj) {
             string dataPath = ConfigurationManager.AppSettings["DATA_PATH"];
-            string folderPath = string.Format($"{dataPath}\\External\\Laser\\LaserCalData_{_laser.DeviceId}_{_fileIndex++}.csv");
-            if (File.Exists(folderPath)) File.Delete(folderPath);
+            string filePath = string.Format($"{dataPath}\\External\\Laser\\LaserCalData_{_laser.DeviceId}_{_fileIndex++}.csv");
+            if (File.Exists(filePath)) File.Delete(filePath);
             string total = "Laser Power[%], Power Meter[W]\r\n";
             string[] temp = new string[2];
 
@@ -627,7 +627,7 @@ namespace TalnoTec.Views {
                 temp[1] = NewCalibData[i].PowerWatt.ToString("F3");
                 total = $"{total}{temp[0]},{temp[1]}\r\n";
             }
-            File.AppendAllText(folderPath, total);
+            File.AppendAllText(filePath, total);
             MessageUtil.ShowSaveSuccessDialog();
             Log.V("Save as CSV is success", nameof(SaveAsCSV));
         }
@@ -663,20 +663,19 @@ namespace TalnoTec.Views {
                 _laser._rawConfig.StartDelay = StartDelay;
                 _laser._rawConfig.MeasureDelay = MeasurementDelay;
 
-                _laser._rawConfig.StartPower = Math.Round(BeginPowerPerc, 1);
-                _laser._rawConfig.EndPower = Math.Round(EndPowerPerc, 1);
-                _laser._rawConfig.StepPerc = Math.Round(MeasurementStepPerc, 1);
+                _laser._rawConfig.StartPower = Math.Round(BeginPowerPerc, precision1);
+                _laser._rawConfig.EndPower = Math.Round(EndPowerPerc, precision1);
+                _laser._rawConfig.StepPerc = Math.Round(MeasurementStepPerc, precision1);
 
                 _laser._rawConfig.ModelType = (int)MessageUtilLaserCompact.ResultCalibType;
                 // Both parameter slots are always written. In one-segment mode the second slot
                 // keeps the value from any earlier two-segment solve.
-                _laser._rawConfig.ModelParamA0 = Math.Round(_estModelParamA[0], 3);
-                _laser._rawConfig.ModelParamB0 = Math.Round(_estModelParamB[0], 3);
-                _laser._rawConfig.ModelParamA1 = Math.Round(_estModelParamA[1], 3);
-                _laser._rawConfig.ModelParamB1 = Math.Round(_estModelParamB[1], 3);
+                _laser._rawConfig.ModelParamA0 = Math.Round(_estModelParamA[0], precision3);
+                _laser._rawConfig.ModelParamB0 = Math.Round(_estModelParamB[0], precision3);
+                _laser._rawConfig.ModelParamA1 = Math.Round(_estModelParamA[1], precision3);
+                _laser._rawConfig.ModelParamB1 = Math.Round(_estModelParamB[1], precision3);
 
                 log = sw.ElapsedMilliseconds.ToString();
-                string[] temp = new string[2];
 
                 // The table is keyed by the percent formatted to one decimal, so two samples at
                 // the same rounded percent would collide on Add.
@@ -795,7 +794,7 @@ namespace TalnoTec.Views {
                     double s = k * 0.1;
                     double power = (s - line.A) / line.B;
                     if (power < 0) power = 0;
-                    observableValuesEstimatedModel.Add(new ObservablePoint(Math.Round(power, 3), s));
+                    observableValuesEstimatedModel.Add(new ObservablePoint(Math.Round(power, precision3), s));
                 }
             }
             else {
@@ -851,7 +850,7 @@ namespace TalnoTec.Views {
                         power = (s - line2.A) / line2.B;
                     }
                     if (power < 0) power = 0;
-                    observableValuesEstimatedModel.Add(new ObservablePoint(Math.Round(power, 3), s));
+                    observableValuesEstimatedModel.Add(new ObservablePoint(Math.Round(power, precision3), s));
                 }
             }
             IsModelSolved = true;
@@ -938,8 +937,8 @@ namespace TalnoTec.Views {
                 PlotList[0].IsSelected = true;
                 CurrentCalib = _laser.GetPowerCalData();
                 foreach (var item in CurrentCalib) {
-                    double percent = Math.Round(item.PowerPerc, 1);
-                    double watt = Math.Round(item.PowerWatt, 3);
+                    double percent = Math.Round(item.PowerPerc, precision1);
+                    double watt = Math.Round(item.PowerWatt, precision3);
                     CurrentCalibData.Add(new PowerCalibData { PowerPerc = percent, PowerWatt = watt, Use = true });
                     observableValuesCurrent.Add(new ObservablePoint(percent, watt));
                 }
@@ -1007,7 +1006,7 @@ namespace TalnoTec.Views {
                 List<(double PowerPerc, double PowerWatt)> CurrentCalib = _laser.GetPowerCalData();
                 foreach (var item in CurrentCalib) {
                     var power = item.PowerPerc;
-                    var watt = Math.Round(item.PowerWatt, 3);
+                    var watt = Math.Round(item.PowerWatt, precision3);
 
                     CurrentCalibData.Add(new PowerCalibData {
                         PowerPerc = power,
@@ -1239,7 +1238,7 @@ namespace TalnoTec.Views {
                 powerCalibPhase = ePowerCalibPhase.Finish;
             }
             else {
-                fPowerMeterValue = Math.Round(PowerMeterWatt, 3);
+                fPowerMeterValue = Math.Round(PowerMeterWatt, precision3);
             }
 
             switch (powerCalibPhase) {
@@ -1266,14 +1265,14 @@ namespace TalnoTec.Views {
                     // steps such as 0.1 increments still reach an end of exactly 100. Because of
                     // the >= test, a step that overshoots EndPowerPerc also ends the run, and the
                     // last sample is taken at the overshoot value.
-                    if (Math.Round(LaserTargetPower, 1) + EPS5 >= EndPowerPerc) powerCalibPhase = ePowerCalibPhase.Finish;
+                    if (Math.Round(LaserTargetPower, precision1) + EPS5 >= EndPowerPerc) powerCalibPhase = ePowerCalibPhase.Finish;
                     else powerCalibPhase = ePowerCalibPhase.LaserPowerSet;
                     break;
 
                 case ePowerCalibPhase.LaserPowerSet:
                     // The target is rounded to one decimal at every step, which stops
                     // floating-point drift from building up over a long run.
-                    LaserTargetPower = Math.Round(LaserTargetPower + MeasurementStepPerc, 1);
+                    LaserTargetPower = Math.Round(LaserTargetPower + MeasurementStepPerc, precision1);
                     _laser.SetOutputPower(LaserTargetPower);
                     powerCalibPhase = ePowerCalibPhase.Collecting;
                     break;
