@@ -90,11 +90,11 @@ namespace TalnoTec.Amplitude
         /// A value of -1 means nothing is queued for that coil. The initializer lists exactly e_MAX
         /// entries, so adding a coil name also needs one more -1 here.
         /// </summary>
-        int[] m_bCoilInputs_For_Write = new int[(int)e_COIL_INPUT.e_MAX] { -1, -1, -1, -1, -1, -1, -1, -1, -1 };
+        int[] m_nCoilInputs_For_Write = new int[(int)e_COIL_INPUT.e_MAX] { -1, -1, -1, -1, -1, -1, -1, -1, -1 };
         public int[] CoilInputs_For_Write
         {
-            set { m_bCoilInputs_For_Write = value; }
-            get { return m_bCoilInputs_For_Write; }
+            set { m_nCoilInputs_For_Write = value; }
+            get { return m_nCoilInputs_For_Write; }
         }
 
         bool[] m_bDiscreteInputs = new bool[(int)e_DISCRETE_INPUT.e_MAX];
@@ -115,11 +115,11 @@ namespace TalnoTec.Amplitude
         /// As with coils, -1 marks a free register slot. This makes -1 (0xFFFF) impossible to write
         /// as a real register value.
         /// </summary>
-        short[] m_usHoldingRegisteres_For_Write = new short[(int)e_HOLDING_REGISTER.e_MAX] { -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1 };
+        short[] m_sHoldingRegisteres_For_Write = new short[(int)e_HOLDING_REGISTER.e_MAX] { -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1 };
         public short[] HoldingRegisteres_For_Write
         {
-            set { m_usHoldingRegisteres_For_Write = value; }
-            get { return m_usHoldingRegisteres_For_Write; }
+            set { m_sHoldingRegisteres_For_Write = value; }
+            get { return m_sHoldingRegisteres_For_Write; }
         }
 
         ushort[] m_usInputRegisteres = new ushort[(int)e_INPUT_REGISTER.e_MAX];
@@ -267,7 +267,7 @@ namespace TalnoTec.Amplitude
                 // write, so a value queued meanwhile waits for the next scan, and a failed value is
                 // not retried.
                 int nValue = Interlocked.Exchange(ref CoilInputs_For_Write[i], -1);
-                if (nValue == (int)-1)
+                if (nValue == -1)
                     continue;
 
                 // A queued 1 writes true and any other value writes false.
@@ -278,7 +278,7 @@ namespace TalnoTec.Amplitude
             for (int i = 0; i < (int)e_HOLDING_REGISTER.e_MAX; i++)
             {
                 short sValue = Interlocked.Exchange(ref HoldingRegisteres_For_Write[i], (short)-1);
-                if (sValue == (short)-1)
+                if (sValue == -1)
                     continue;
 
                     // The short is sent as its bit pattern. Each slot was cleared above, whether or
@@ -379,56 +379,56 @@ namespace TalnoTec.Amplitude
         /// </summary>
         public UInt16 GetPulsePickerFrequency()
         {
-            return (UInt16)HoldingRegisteres[(int)e_HOLDING_REGISTER.e_PULSE_PICKER_FREQUENCY_SET];
+            return HoldingRegisteres[(int)e_HOLDING_REGISTER.e_PULSE_PICKER_FREQUENCY_SET];
         }
 
         public bool GetPulsePickerTrigger()
         {
-            return (bool)CoilInputs[(int)e_COIL_INPUT.e_PULSE_PICKER_TRIGGER_SYNC];
+            return CoilInputs[(int)e_COIL_INPUT.e_PULSE_PICKER_TRIGGER_SYNC];
         }
 
         public bool GetPulsePickerAlignment()
         {
-            return (bool)CoilInputs[(int)e_COIL_INPUT.e_PULSE_PICKER_ALIGNMENT_SYNC];
+            return CoilInputs[(int)e_COIL_INPUT.e_PULSE_PICKER_ALIGNMENT_SYNC];
         }
 
         public UInt16 GetBurstMode()
         {
-            return (UInt16)HoldingRegisteres[(int)e_HOLDING_REGISTER.e_BURST_MODE];
+            return HoldingRegisteres[(int)e_HOLDING_REGISTER.e_BURST_MODE];
         }
 
         public UInt16 GetWidth()
         {
-           return (UInt16)HoldingRegisteres[(int)e_HOLDING_REGISTER.e_EXTERNAL_MODULATOR_WIDTH];
+           return HoldingRegisteres[(int)e_HOLDING_REGISTER.e_EXTERNAL_MODULATOR_WIDTH];
         }
 
         public UInt16 GetDelay()
         {
-            return (UInt16)HoldingRegisteres[(int)e_HOLDING_REGISTER.e_EXTERNAL_MODULATOR_DELAY];
+            return HoldingRegisteres[(int)e_HOLDING_REGISTER.e_EXTERNAL_MODULATOR_DELAY];
         }
 
         public UInt16 GetFrequency()
         {
-            return (UInt16)HoldingRegisteres[(int)e_HOLDING_REGISTER.e_EXTERNAL_MODULATOR_FREQUENCY_SET];
+            return HoldingRegisteres[(int)e_HOLDING_REGISTER.e_EXTERNAL_MODULATOR_FREQUENCY_SET];
         }
         public bool GetTrigger()
         {
-            return (bool)CoilInputs[(int)e_COIL_INPUT.e_EXTERNAL_MODULATOR_TRIGGER_SYNC];
+            return CoilInputs[(int)e_COIL_INPUT.e_EXTERNAL_MODULATOR_TRIGGER_SYNC];
         }
 
         public bool GetGate()
         {
-            return (bool)CoilInputs[(int)e_COIL_INPUT.e_EXTERNAL_MODULATOR_GATE_SYNC];
+            return CoilInputs[(int)e_COIL_INPUT.e_EXTERNAL_MODULATOR_GATE_SYNC];
         }
 
         public bool GetAlignment()
         {
-          return (bool)CoilInputs[(int)e_COIL_INPUT.e_EXTERNAL_MODULATOR_ALIGNMENT_SYNC];
+          return CoilInputs[(int)e_COIL_INPUT.e_EXTERNAL_MODULATOR_ALIGNMENT_SYNC];
         }
 
         public UInt16 GetTransmissionPercent()
         {
-            return (UInt16)HoldingRegisteres[(int)e_HOLDING_REGISTER.e_EXTERNAL_MODULATOR_EFFICIENCY];
+            return HoldingRegisteres[(int)e_HOLDING_REGISTER.e_EXTERNAL_MODULATOR_EFFICIENCY];
         }
     }
 }

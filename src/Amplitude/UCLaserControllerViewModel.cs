@@ -51,11 +51,11 @@ namespace TalnoTec.Amplitude
         private double m_dAmplifier_Write = 0;
         private ushort m_usOscillator_Value = 0;
         private double m_dOscillator_Temp = 0;
-        private ushort m_dOscillator_PowerLD = 0;
+        private ushort m_usOscillator_PowerLD = 0;
         private ushort m_usPreamp1_Value = 0;
         private double m_dPreamp1_Temp = 0;
-        private ushort m_dPreamp1_PowerLD = 0;
-        private double m_usAmplifier_Value = 0;
+        private ushort m_usPreamp1_PowerLD = 0;
+        private double m_dAmplifier_Value = 0;
         private double m_dAmplifier_Temp = 0;
         private double m_dAmplifier_PowerLD = 0;
 
@@ -201,8 +201,8 @@ namespace TalnoTec.Amplitude
 
         public ushort Oscillator_PowerLD
         {
-            get => m_dOscillator_PowerLD;
-            set => this.SetProperty(ref m_dOscillator_PowerLD, value);
+            get => m_usOscillator_PowerLD;
+            set => this.SetProperty(ref m_usOscillator_PowerLD, value);
         }
 
         public ushort Preamp1_Value
@@ -219,14 +219,14 @@ namespace TalnoTec.Amplitude
 
         public ushort Preamp1_PowerLD
         {
-            get => m_dPreamp1_PowerLD;
-            set => this.SetProperty(ref m_dPreamp1_PowerLD, value);
+            get => m_usPreamp1_PowerLD;
+            set => this.SetProperty(ref m_usPreamp1_PowerLD, value);
         }
 
         public double Amplifier_Value
         {
-            get => m_usAmplifier_Value;
-            set => this.SetProperty(ref m_usAmplifier_Value, value);
+            get => m_dAmplifier_Value;
+            set => this.SetProperty(ref m_dAmplifier_Value, value);
         }
 
         public double Amplifier_Temp
@@ -379,35 +379,35 @@ namespace TalnoTec.Amplitude
 
             // Discrete input map: 0 oscillator ready, 1 interlock, 2 key, 3 modelock, 4 front end
             // ready, 5 shutter.
-            IsInterlock = m_LaserDevice.DiscreteInputs[1];
-            IsModelock = m_LaserDevice.DiscreteInputs[3];
-            IsFrontEndReady = m_LaserDevice.DiscreteInputs[4];
-            IsOscillatorReady = m_LaserDevice.DiscreteInputs[0];
-            IsKey = m_LaserDevice.DiscreteInputs[2];
+            IsInterlock = m_LaserDevice.DiscreteInputs[(int)LaserSatsumaDisplay.e_DISCRETE_INPUT.e_INTERLOCK];
+            IsModelock = m_LaserDevice.DiscreteInputs[(int)LaserSatsumaDisplay.e_DISCRETE_INPUT.e_MODE_LOCK];
+            IsFrontEndReady = m_LaserDevice.DiscreteInputs[(int)LaserSatsumaDisplay.e_DISCRETE_INPUT.e_FRONT_END_READY];
+            IsOscillatorReady = m_LaserDevice.DiscreteInputs[(int)LaserSatsumaDisplay.e_DISCRETE_INPUT.e_OSCILLATOR_READY];
+            IsKey = m_LaserDevice.DiscreteInputs[(int)LaserSatsumaDisplay.e_DISCRETE_INPUT.e_KEY];
             // Mirrors activation, which the check above has just found true.
             IsStatus = m_LaserDevice.IsActivated;
-            IsShutter = m_LaserDevice.DiscreteInputs[5];
+            IsShutter = m_LaserDevice.DiscreteInputs[(int)LaserSatsumaDisplay.e_DISCRETE_INPUT.e_SHUTTER];
 
             // The division is by 1000.0, not 1000, so the fraction survives. Raw 1500 gives 1.5,
             // where integer division would give 1.
-            OutputPower = (double)(m_LaserDevice.InputRegisteres[12] / 1000.0);
+            OutputPower = m_LaserDevice.InputRegisteres[(int)LaserSatsumaDisplay.e_INPUT_REGISTER.e_OUTPUPT_POWER] / 1000.0;
 
-            Oscillator_Value = m_LaserDevice.InputRegisteres[1];
+            Oscillator_Value = m_LaserDevice.InputRegisteres[(int)LaserSatsumaDisplay.e_INPUT_REGISTER.e_OSCILLATOR_LD_CURRENT];
             // Temperatures and the oscillator and preamp diode values are shown unscaled. Only
             // output power, the amplifier value and the amplifier diode power are divided by 1000.
-            Oscillator_Temp = (double)(m_LaserDevice.InputRegisteres[2]);
-            Oscillator_PowerLD = (ushort)(m_LaserDevice.InputRegisteres[3]);
+            Oscillator_Temp = m_LaserDevice.InputRegisteres[(int)LaserSatsumaDisplay.e_INPUT_REGISTER.e_OSCILLATOR_LD_TEMP];
+            Oscillator_PowerLD = m_LaserDevice.InputRegisteres[(int)LaserSatsumaDisplay.e_INPUT_REGISTER.e_OSCILLATOR_LD_POWER];
 
-            PulsePicker = m_LaserDevice.InputRegisteres[10];
+            PulsePicker = m_LaserDevice.InputRegisteres[(int)LaserSatsumaDisplay.e_INPUT_REGISTER.e_PULSE_PICKER_FREQUENCY];
 
 
-            Preamp1_Value = m_LaserDevice.InputRegisteres[4];
-            Preamp1_Temp = (double)(m_LaserDevice.InputRegisteres[5]);
-            Preamp1_PowerLD = m_LaserDevice.InputRegisteres[6];
+            Preamp1_Value = m_LaserDevice.InputRegisteres[(int)LaserSatsumaDisplay.e_INPUT_REGISTER.e_PREAMP1_LD_CURRENT];
+            Preamp1_Temp = m_LaserDevice.InputRegisteres[(int)LaserSatsumaDisplay.e_INPUT_REGISTER.e_PREAMP1_LD_TEMP];
+            Preamp1_PowerLD = m_LaserDevice.InputRegisteres[(int)LaserSatsumaDisplay.e_INPUT_REGISTER.e_PREAMP1_LD_POWER];
 
-            Amplifier_Value = (double)(m_LaserDevice.InputRegisteres[7] / 1000.0);
-            Amplifier_Temp = (double)(m_LaserDevice.InputRegisteres[9]);
-            Amplifier_PowerLD = (double)(m_LaserDevice.InputRegisteres[8] / 1000.0);
+            Amplifier_Value = m_LaserDevice.InputRegisteres[(int)LaserSatsumaDisplay.e_INPUT_REGISTER.e_AMPLIFIER_LD_CURRENT] / 1000.0;
+            Amplifier_Temp = m_LaserDevice.InputRegisteres[(int)LaserSatsumaDisplay.e_INPUT_REGISTER.e_AMPLIFIER_LD_TEMP];
+            Amplifier_PowerLD = m_LaserDevice.InputRegisteres[(int)LaserSatsumaDisplay.e_INPUT_REGISTER.e_AMPLIFIER_LD_POWER] / 1000.0;
         }
         #endregion
 

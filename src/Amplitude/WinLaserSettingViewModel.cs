@@ -45,7 +45,7 @@ namespace TalnoTec.Amplitude
         public ICommand CMD_SetPulsePickerFrequency { get; }
         private short m_WritePulsePickerFrequency = 0;
 
-        public ushort WritTransmissionPercent
+        public ushort WriteTransmissionPercent
         {
             get => m_WriteTransmissionPercent;
             set => this.SetProperty(ref m_WriteTransmissionPercent, value);
@@ -313,7 +313,7 @@ namespace TalnoTec.Amplitude
 
                 // The device works in hundredths of a percent, so 4500 reads back as 45.
                 m_WriteTransmissionPercent = (ushort)(m_LaserDevice.GetTransmissionPercent() / 100);
-                OnPropertyChanged("WritTransmissionPercent");
+                OnPropertyChanged("WriteTransmissionPercent");
             }
         }
 
@@ -348,7 +348,7 @@ namespace TalnoTec.Amplitude
         {
             // Percent is converted to hundredths, so 45 becomes 4500. Products above 65535 wrap in
             // the ushort cast, so 700 is sent as 4464.
-            m_LaserDevice?.SetTransmissionPercent((ushort)(WritTransmissionPercent * 100));
+            m_LaserDevice?.SetTransmissionPercent((ushort)(WriteTransmissionPercent * 100));
         }
 
         private void SetPulsePickerFrequencyMin(object obj)
