@@ -254,7 +254,7 @@ namespace TalnoTec
         public int RS232_ReadBytes(ref byte[] readBuff, int size)
         {
             // The size argument is not used. The read is bounded by the length of readBuff.
-            return (int)Read(readBuff);
+            return Read(readBuff);
         }
 
         /// <summary>
@@ -651,7 +651,7 @@ namespace TalnoTec
 
             // Maps a raw index onto SendParam. Out-of-range values return false without sending
             // anything.
-            if (nIndex >= 0 && (int)nIndex < (int)SendParam.NL202_Set_MaxCnt)
+            if (nIndex >= 0 && nIndex < (int)SendParam.NL202_Set_MaxCnt)
                 return SetLaserParam((SendParam)nIndex, dValue);
             else
                 return false;
@@ -677,7 +677,7 @@ namespace TalnoTec
         /// <returns></returns>
         public bool GetLaserParam(int nIndex)
         {
-            if (nIndex >= 0 && (int)nIndex < (int)ReadParam.NL202_Get_MaxCnt)
+            if (nIndex >= 0 && nIndex < (int)ReadParam.NL202_Get_MaxCnt)
                 return GetLaserParam((ReadParam)nIndex);
             else
                 return false;
@@ -725,7 +725,7 @@ namespace TalnoTec
                             // ArgumentOutOfRangeException, caught below.
                             tempStr = s.Substring(4, n - 7);
                             if (tempStr == "Idle")
-                                _NL202Status.State = (int)ReadParam.NL202_Get_State;
+                                _NL202Status.State = 0;
                             else if (tempStr == "Running")
                                 _NL202Status.State = 1;
                             else if (tempStr == "Error")

@@ -118,16 +118,16 @@ namespace TalnoTec.Welbelix
             if (_isSimul)
             {
                 _isConnected = true;
-                _NL202Status.State = 0;
+                _NL202Status.State = (int)State.LASER_IDLE;
             }
             else
             {
-                int nMode;
+                int nRet;
                 // Returns 0 both when the port opens and when it is already open; a port number
                 // outside 0 to 16 returns FAIL.
-                nMode = _deviceNL202.RS232_OpenComport();
+                nRet = _deviceNL202.RS232_OpenComport();
 
-                if (nMode == 0)
+                if (nRet == 0)
                 {
                     _isConnected = true;
 
@@ -181,7 +181,7 @@ namespace TalnoTec.Welbelix
 
             if (_isSimul)
             {
-                _NL202Status.State = 1;
+                _NL202Status.State = (int)State.LASER_RUNNING;
                 return true;
             }
             else
@@ -204,7 +204,7 @@ namespace TalnoTec.Welbelix
 
             if (_isSimul)
             {
-                _NL202Status.State = 0;
+                _NL202Status.State = (int)State.LASER_IDLE;
                 return true;
             }
             else
@@ -221,7 +221,7 @@ namespace TalnoTec.Welbelix
 
             if (_isSimul)
             {
-                _NL202Status.State = 0;
+                _NL202Status.State = (int)State.LASER_IDLE;
                 return true;
             }
             else
@@ -453,7 +453,7 @@ namespace TalnoTec.Welbelix
             int nLength = 0;
             // The buffer holds 32 bytes, but the read is given 4095 as its size; a longer reply
             // is cut to the buffer.
-            Byte[] szRecv = new Byte[32];
+            Byte[] szRecv = new Byte[NL202.BUF_MAX];
 
             _mutexLaser.WaitOne();
             try

@@ -154,8 +154,8 @@ namespace TalnoTec.Welbelix
         {
             _laser.GetLaserParam((int)eLaserParamIndex.STATE);
             var state = _laser.GetState();
-            if (state == 2 ||
-                state == 3)
+            if (state == (int)LaserDeviceNL202.State.LASER_ERROR ||
+                state == (int)LaserDeviceNL202.State.LASER_NOTINITIALIZED)
             {
                 return CHECK_LASER_FAULT_CODE;
             }

@@ -32,8 +32,7 @@ namespace TalnoTec.Welbelix
             // Frame 1 is the caller of GetFuncName, not GetFuncName itself.
             StackFrame frame = new StackFrame(1);
             var method = frame.GetMethod();
-            var funcName = method.Name;
-            return funcName;
+            return method.Name;
         }
 
         public NL202Laser(string deviceId, eLaserDeviceType type, bool isSimulBySetting)
@@ -58,14 +57,14 @@ namespace TalnoTec.Welbelix
             _config = config as LaserConfig;
             // Simulation is on if either the constructor flag or the per-device config flag is
             // set.
-            _laserObj = new LaserDeviceNL202(DeviceId, config as LaserConfig, _isSimulBySetting || _config.IsSimul);
+            _laserObj = new LaserDeviceNL202(DeviceId, _config, _isSimulBySetting || _config.IsSimul);
 
             _laserObj.Connect();
             IsSimul = _isSimulBySetting || _config.IsSimul;
 
             // A failed connection still leaves _laserObj assigned; the code reads the connection
             // state only after Connect has returned.
-            return _laserObj.GetConnected() ? 0 : -17000;
+            return _laserObj.GetConnected() ? 0 : (int)eLaserErr.COMMUNICATION_ERR;
         }
 
         /// <summary>

@@ -50,7 +50,7 @@ namespace TalnoTec.Welbelix
         /// <summary>
         /// True only when the state read from the laser is exactly 1.
         /// </summary>
-        public bool IsServoOn => _getLaserStatusState == 1;
+        public bool IsServoOn => _getLaserStatusState == (int)State.LASER_RUNNING;
 
         private int _getLaserStatusEnergyLevel;
 
@@ -356,8 +356,7 @@ namespace TalnoTec.Welbelix
         private void ClearLog(object obj)
         {
             var viewCommand = LaserLogViewModel.GetType().GetProperty("CMD_Clear").GetValue(LaserLogViewModel);
-            var viewC = viewCommand as ICommand;
-            viewC.Execute(null);
+            (viewCommand as ICommand).Execute(null);
         }
 
         /// <summary>
