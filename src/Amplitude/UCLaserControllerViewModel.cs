@@ -377,8 +377,6 @@ namespace TalnoTec.Amplitude
                 return;
             }
 
-            // Discrete input map: 0 oscillator ready, 1 interlock, 2 key, 3 modelock, 4 front end
-            // ready, 5 shutter.
             IsInterlock = m_LaserDevice.DiscreteInputs[(int)LaserSatsumaDisplay.e_DISCRETE_INPUT.e_INTERLOCK];
             IsModelock = m_LaserDevice.DiscreteInputs[(int)LaserSatsumaDisplay.e_DISCRETE_INPUT.e_MODE_LOCK];
             IsFrontEndReady = m_LaserDevice.DiscreteInputs[(int)LaserSatsumaDisplay.e_DISCRETE_INPUT.e_FRONT_END_READY];
